@@ -1,0 +1,452 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media;
+using System.Windows.Media.Animation;
+using System.Windows.Shapes;
+using System.Windows.Threading;
+using DiagHubv2.Installers;
+using DiagHubv2.Security;
+using DiagHubv2.Services;
+using System.ServiceProcess;
+using System.Windows.Controls.Primitives;
+using Microsoft.Win32;
+using DiagHubv2.Localization;
+
+namespace DiagHubv2;
+
+public partial class MainWindow : Window
+{
+    // =======================================================================
+    // v1.5.0 — AUTORUNS TAB HELPERS
+    // Onglets : services Windows, tâches planifiées et applications au
+    // démarrage. Chaque item : Nom, Éditeur, État, Action (Désactiver / Activer).
+    // L'item "essentiel" (critical) n'a pas de bouton d'action pour empêcher
+    // l'utilisateur de désactiver un service Windows indispensable.
+    // =======================================================================
+
+    private Border BuildAutorunsTabButton(string label, int count, string tabKey, bool fr)
+    {
+        // The Tag holds the tab key so a click handler can tell which tab was pressed. The tab
+        // starts with a transparent bottom border, and the active tab's border is set later by
+        // SwitchAutorunsTab.
+        var b = new Border
+        {
+            Background = new SolidColorBrush(Color.FromArgb(30, 34, 211, 238)),
+            BorderBrush = new SolidColorBrush(Color.FromArgb(0, 34, 211, 238)),
+            BorderThickness = new Thickness(0, 0, 0, 2),
+            CornerRadius = new CornerRadius(4),
+            Padding = new Thickness(16, 10, 16, 10),
+            Margin = new Thickness(0, 0, 12, 0),
+            Cursor = Cursors.Hand,
+            Name = "AutorunsTab_" + tabKey,
+            Tag = tabKey
+        };
+
+        var sp = new StackPanel { Orientation = Orientation.Horizontal };
+        sp.Children.Add(new TextBlock
+        {
+            Text = label,
+            FontFamily = new FontFamily("pack://application:,,,/Fonts/#Inter Tight"),
+            FontSize = 13,
+            FontWeight = FontWeights.SemiBold,
+            Foreground = new SolidColorBrush(Color.FromRgb(240, 252, 255)),
+            VerticalAlignment = VerticalAlignment.Center
+        });
+        sp.Children.Add(new TextBlock
+        {
+            Text = count.ToString(),
+            FontFamily = new FontFamily("pack://application:,,,/Fonts/#Inter Tight"),
+            FontSize = 11,
+            Foreground = new SolidColorBrush(Color.FromArgb(150, 34, 211, 238)),
+            Margin = new Thickness(8, 0, 0, 0),
+            VerticalAlignment = VerticalAlignment.Center
+        });
+
+        b.Child = sp;
+        return b;
+    }
+
+    private void SwitchAutorunsTab(
+        string tabKey,
+        (string key, string label, List<Services.AutorunsEntry>? items)[] tabs,
+        Grid grid,
+        Dictionary<string, Border> tabButtons,
+        bool isAdmin)
+    {
+        var tab = tabs.FirstOrDefault(t => t.key == tabKey);
+        // FirstOrDefault on a tuple array yields a default tuple whose items are null when the key
+        // is unknown, so an unknown key or a tab whose items are null leaves the current content
+        // untouched.
+        if (tab.items == null) return;
+
+        // This assumes the list ScrollViewer is always the second child of the grid. Reordering
+        // the grid's children would make this cast throw.
+        var scroll = (ScrollViewer)grid.Children[1];
+        scroll.Content = BuildAutorunsListContent(tab.label, tab.items, tabKey, isAdmin);
+
+        // Highlight active tab
+        foreach (var (key, _, _) in tabs)
+        {
+            // Every tab's underline is reset on each switch. Only the active tab gets an opaque
+            // cyan bottom border; the others keep the same color with alpha 0, so the 2-pixel
+            // border keeps its space and the layout does not shift.
+            if (tabButtons.TryGetValue(key, out var btn))
+                btn.BorderBrush = new SolidColorBrush(key == tabKey
+                    ? Color.FromRgb(34, 211, 238)
+                    : Color.FromArgb(0, 34, 211, 238));
+        }
+    }
+
+    private FrameworkElement BuildAutorunsListContent(
+        string tabLabel,
+        List<Services.AutorunsEntry> items,
+        string tabKey,
+        bool isAdmin)
+    {
+        var container = new StackPanel();
+
+        // ——— Bandeau d'avertissement sur l'onglet Services ———
+        if (tabKey == "services")
+        {
+            var warningBox = new Border
+            {
+                Background = new SolidColorBrush(Color.FromArgb(40, 12, 22, 32)),
+                BorderBrush = new SolidColorBrush(Color.FromArgb(120, 245, 158, 11)),
+                BorderThickness = new Thickness(1),
+                CornerRadius = new CornerRadius(3),
+                Padding = new Thickness(14, 10, 14, 10),
+                Margin = new Thickness(0, 0, 0, 12)
+            };
+            warningBox.Child = new TextBlock
+            {
+                Text = (_lang == "fr"
+                    ? "⚠ Outil avancé. Désactiver un service Windows peut casser ton système (réseau coupé, sons silencés, mises à jour bloquées…). Si tu ne sais pas exactement à quoi sert un service, ne le touche pas. Les services marqués \"Essentiel\" sont protégés."
+                    : "⚠ Advanced tool. Disabling a Windows service can break your system (no network, no sound, no Windows updates...). If you don't know exactly what a service does, leave it alone. Services marked \"Essential\" are protected."),
+                FontFamily = new FontFamily("pack://application:,,,/Fonts/#Inter Tight"),
+                FontSize = 12,
+                Foreground = new SolidColorBrush(Color.FromArgb(220, 245, 200, 130)),
+                TextWrapping = TextWrapping.Wrap
+            };
+            container.Children.Add(warningBox);
+        }
+
+
+        // An empty list returns early with a single placeholder card and no header row.
+        if (items.Count == 0)
+        {
+            var empty = BuildAdvCard(16);
+            empty.Child = new TextBlock
+            {
+                Text = _lang == "fr" ? "Aucun élément dans cette catégorie." : "No items in this category.",
+                FontFamily = new FontFamily("pack://application:,,,/Fonts/#Inter Tight"),
+                FontSize = 13,
+                Foreground = new SolidColorBrush(Color.FromArgb(150, 198, 230, 240))
+            };
+            container.Children.Add(empty);
+            return container;
+        }
+
+        // Header row (colonnes)
+        var header = BuildAdvCard(12);
+        var headerGrid = new Grid();
+        // Header and rows share the same column layout: a star-sized name column and two
+        // auto-sized columns. The header's auto columns are sized separately from each row's, so
+        // header labels can drift from the row content below them.
+        headerGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+        headerGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+        headerGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+
+        var h1 = new TextBlock
+        {
+            Text = _lang == "fr" ? "Nom" : "Name",
+            FontFamily = new FontFamily("pack://application:,,,/Fonts/#Inter Tight"),
+            FontSize = 11,
+            FontWeight = FontWeights.SemiBold,
+            Foreground = new SolidColorBrush(Color.FromArgb(150, 150, 200, 215))
+        };
+        Grid.SetColumn(h1, 0);
+        headerGrid.Children.Add(h1);
+
+        var h2 = new TextBlock
+        {
+            Text = _lang == "fr" ? "Éditeur" : "Publisher",
+            FontFamily = new FontFamily("pack://application:,,,/Fonts/#Inter Tight"),
+            FontSize = 11,
+            FontWeight = FontWeights.SemiBold,
+            Foreground = new SolidColorBrush(Color.FromArgb(150, 150, 200, 215)),
+            Margin = new Thickness(20, 0, 0, 0)
+        };
+        Grid.SetColumn(h2, 1);
+        headerGrid.Children.Add(h2);
+
+        var h3 = new TextBlock
+        {
+            Text =  _lang == "fr" ? "Action" : "Action",
+            FontFamily = new FontFamily("pack://application:,,,/Fonts/#Inter Tight"),
+            FontSize = 11,
+            FontWeight = FontWeights.SemiBold,
+            Foreground = new SolidColorBrush(Color.FromArgb(150, 150, 200, 215)),
+            Margin = new Thickness(20, 0, 0, 0)
+        };
+        Grid.SetColumn(h3, 2);
+        headerGrid.Children.Add(h3);
+
+        header.Child = headerGrid;
+        container.Children.Add(header);
+
+        // Rows
+        foreach (var item in items)
+        {
+            var row = BuildAutorunsItemRow(item, tabKey, isAdmin);
+            container.Children.Add(row);
+        }
+
+        return container;
+    }
+
+    private FrameworkElement BuildAutorunsItemRow(Services.AutorunsEntry item, string tabKey, bool isAdmin)
+    {
+        var rowBorder = BuildAdvCard(12);
+        var grid = new Grid();
+        grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+        grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+        grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+
+        // Colonne 1 — Nom + description
+        var nameStack = new StackPanel();
+        var nameRow = new StackPanel { Orientation = Orientation.Horizontal };
+        var statusDot = new Ellipse
+        {
+            Width = 8, Height = 8,
+            Fill = new SolidColorBrush(
+                item.IsCritical ? Color.FromRgb(63, 203, 110)
+                : item.IsEnabled ? Color.FromRgb(34, 211, 238)
+                : Color.FromRgb(255, 193, 7)),
+            VerticalAlignment = VerticalAlignment.Center,
+            Margin = new Thickness(0, 0, 10, 0)
+        };
+        nameRow.Children.Add(statusDot);
+        nameRow.Children.Add(new TextBlock
+        {
+            Text = item.Name,
+            FontFamily = new FontFamily("pack://application:,,,/Fonts/#Inter Tight"),
+            FontSize = 13,
+            FontWeight = FontWeights.SemiBold,
+            Foreground = new SolidColorBrush(Color.FromRgb(240, 252, 255)),
+            VerticalAlignment = VerticalAlignment.Center
+        });
+        nameStack.Children.Add(nameRow);
+
+        // The description line is added only when it has visible text. Its left margin of 18
+        // equals the 8-pixel dot plus its 10-pixel margin, so the text lines up under the name.
+        if (!string.IsNullOrWhiteSpace(item.Description))
+        {
+            nameStack.Children.Add(new TextBlock
+            {
+                Text = item.Description,
+                FontFamily = new FontFamily("pack://application:,,,/Fonts/#Inter Tight"),
+                FontSize = 11,
+                Foreground = new SolidColorBrush(Color.FromArgb(120, 198, 230, 240)),
+                TextWrapping = TextWrapping.Wrap,
+                Margin = new Thickness(18, 4, 0, 0)
+            });
+        }
+
+        Grid.SetColumn(nameStack, 0);
+        grid.Children.Add(nameStack);
+
+        // Colonne 2 — Éditeur
+        var pubText = new TextBlock
+        {
+            Text = item.Publisher,
+            FontFamily = new FontFamily("pack://application:,,,/Fonts/#Inter Tight"),
+            FontSize = 11,
+            Foreground = new SolidColorBrush(Color.FromArgb(150, 150, 200, 215)),
+            Margin = new Thickness(20, 0, 0, 0),
+            VerticalAlignment = VerticalAlignment.Center
+        };
+        Grid.SetColumn(pubText, 1);
+        grid.Children.Add(pubText);
+
+        // Colonne 3 — Action
+        var actionStack = new StackPanel
+        {
+            Orientation = Orientation.Horizontal,
+            Margin = new Thickness(20, 0, 0, 0),
+            VerticalAlignment = VerticalAlignment.Center
+        };
+
+        // The order of these checks matters. Critical items never get an action button, even for
+        // administrators; non-critical items get one only when isAdmin is true.
+        if (item.IsCritical)
+        {
+            var cannotAct = new TextBlock
+            {
+                Text = _lang == "fr" ? "Essentiel" : "Essential",
+                FontFamily = new FontFamily("pack://application:,,,/Fonts/#Inter Tight"),
+                FontSize = 10,
+                Foreground = new SolidColorBrush(Color.FromRgb(63, 203, 110)),
+                FontWeight = FontWeights.SemiBold,
+                ToolTip = _lang == "fr"
+                    ? "Service Windows essentiel : ne pas désactiver, sinon Windows ne fonctionnera plus correctement"
+                    : "Essential Windows service : do not disable, Windows will malfunction otherwise"
+            };
+            actionStack.Children.Add(cannotAct);
+        }
+        else if (!isAdmin)
+        {
+            var noAdmin = new TextBlock
+            {
+                Text = _lang == "fr" ? "Admin requis" : "Admin required",
+                FontFamily = new FontFamily("pack://application:,,,/Fonts/#Inter Tight"),
+                FontSize = 10,
+                Foreground = new SolidColorBrush(Color.FromArgb(150, 150, 150, 150))
+            };
+            actionStack.Children.Add(noAdmin);
+        }
+        else
+        {
+            var actionBtn = new Border
+            {
+                Background = new SolidColorBrush(Color.FromRgb(34, 211, 238)),
+                BorderBrush = new SolidColorBrush(Color.FromRgb(34, 211, 238)),
+                BorderThickness = new Thickness(1),
+                CornerRadius = new CornerRadius(4),
+                Padding = new Thickness(12, 6, 12, 6),
+                Cursor = Cursors.Hand
+            };
+            actionBtn.Child = new TextBlock
+            {
+                Text = item.IsEnabled
+                    ? (_lang == "fr" ? "Désactiver" : "Disable")
+                    : (_lang == "fr" ? "Activer" : "Enable"),
+                FontFamily = new FontFamily("pack://application:,,,/Fonts/#Inter Tight"),
+                FontSize = 11,
+                FontWeight = FontWeights.SemiBold,
+                Foreground = new SolidColorBrush(Color.FromRgb(4, 7, 13))
+            };
+            actionBtn.MouseEnter += (s, ev) => actionBtn.Background = new SolidColorBrush(Color.FromRgb(75, 220, 245));
+            actionBtn.MouseLeave += (s, ev) => actionBtn.Background = new SolidColorBrush(Color.FromRgb(34, 211, 238));
+            // The lambda captures this row's item and tab key, so each button toggles exactly the
+            // entry it was built for.
+            actionBtn.MouseLeftButtonUp += (s, ev) => ToggleAutorunItem(item, tabKey);
+            actionStack.Children.Add(actionBtn);
+        }
+
+        Grid.SetColumn(actionStack, 2);
+        grid.Children.Add(actionStack);
+
+        rowBorder.Child = grid;
+        return rowBorder;
+    }
+
+    private void ToggleAutorunItem(Services.AutorunsEntry item, string tabKey)
+    {
+        // The toggle direction comes from the in-memory state captured at click time. The row
+        // built earlier is not rebuilt, so its label and dot keep the old state until the list is
+        // rendered again.
+        bool enable = !item.IsEnabled;
+        string actionWord = item.IsEnabled
+            ? (_lang == "fr" ? "Désactiver" : "Disable")
+            : (_lang == "fr" ? "Activer" : "Enable");
+
+        var confirmMsg = _lang == "fr"
+            ? $"{actionWord} \"{item.Name}\" ?\n\nChemin : {item.Location}\n\nCette action peut nécessiter les droits administrateur."
+            : $"{actionWord} \"{item.Name}\" ?\n\nPath : {item.Location}\n\nThis action may require administrator rights.";
+
+        bool confirm = ShowConfirmDialog(
+            actionWord,
+            confirmMsg,
+            actionWord,
+            _lang == "fr" ? "Annuler" : "Cancel",
+            isDestructive: !enable);
+
+        if (!confirm) return;
+
+        string msg = "";
+        bool ok = false;
+        try
+        {
+            switch (tabKey)
+            {
+                case "services":
+                    // Services and tasks are addressed by Location, falling back to Name when
+                    // Location is null. Startup apps are always addressed by Name only.
+                    ok = enable
+                        ? Services.AutorunsService.TryEnableService(item.Location ?? item.Name, out msg)
+                        : Services.AutorunsService.TryDisableService(item.Location ?? item.Name, out msg);
+                    break;
+                case "tasks":
+                    ok = Services.AutorunsService.TryToggleScheduledTask(item.Location ?? item.Name, enable, out msg);
+                    break;
+                case "apps":
+                ok = Services.AutorunsService.TryToggleStartupApp(item.Name, enable, out msg);
+                break;
+                default:
+                    msg = _lang == "fr" ? "Catégorie inconnue" : "Unknown category";
+                    break;
+            }
+        }
+        catch (Exception ex) { msg = ex.Message; }
+
+        if (ok)
+        {
+            ShowInfoDialog(_lang == "fr" ? "Succès" : "Success", _lang == "fr" ? $"\"{item.Name}\" {(enable ? "activé" : "désactivé")} avec succès.\n\nL'effet sera visible au prochain démarrage Windows." : $"\"{item.Name}\" {(enable ? "enabled" : "disabled")} successfully.\n\nEffect visible at next Windows boot.", "OK");
+            // The entry's flag is updated only after a reported success, so a failed or cancelled
+            // action leaves IsEnabled unchanged.
+            item.IsEnabled = enable;
+        }
+        else
+        {
+            ShowInfoDialog(_lang == "fr" ? "Erreur" : "Error", _lang == "fr" ? $"Modification échouée : {msg}\n\nVérifie que DiagHub est lancé en administrateur." : $"Modification failed: {msg}\n\nMake sure DiagHub is running as administrator.", "OK");
+        }
+    }
+
+    /// <summary>
+    /// Any failure reading the current Windows identity is treated as not being an administrator.
+    /// </summary>
+    private bool IsRunningAsAdmin()
+    {
+        try
+        {
+            var identity = System.Security.Principal.WindowsIdentity.GetCurrent();
+            var principal = new System.Security.Principal.WindowsPrincipal(identity);
+            return principal.IsInRole(System.Security.Principal.WindowsBuiltInRole.Administrator);
+        }
+        catch { return false; }
+    }
+
+    // =======================================================================
+    // v1.6.0 — Battery Health Tab
+    // Affiche le rapport de batterie, chargé en arrière-plan puis rendu
+    // une fois disponible.
+    // =======================================================================
+    private FrameworkElement BuildBatteryHealthTab()
+    {
+        var container = new Grid();
+
+        // Placeholders affichés pendant le chargement async
+        RenderBatteryTabContent(container, null);
+
+        // Async load
+        System.Threading.Tasks.Task.Run(() => BatteryReportParser.GenerateAndParse()).ContinueWith(t =>
+        {
+            // The continuation runs on the UI thread, because it is scheduled on the
+            // synchronization context captured when this method runs. By the time it fires the
+            // user may have switched tabs, so rendering is skipped unless the battery tab is still
+            // the current one.
+            if (_currentAdvTab != "battery") return;
+            // A faulted parse makes t.Result throw an AggregateException here, so GenerateAndParse
+            // failures surface inside this continuation rather than being swallowed.
+            RenderBatteryTabContent(container, t.Result);
+        }, System.Threading.Tasks.TaskScheduler.FromCurrentSynchronizationContext());
+
+        return container;
+    }
+}

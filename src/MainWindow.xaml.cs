@@ -1,0 +1,722 @@
+using DiagHubv2.Services;
+using System;
+using System.Collections.Generic;
+using System.Runtime.InteropServices;
+using System.Management;
+using System.Net.NetworkInformation;
+using System.Threading;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Documents;
+using System.Windows.Media;
+using System.Windows.Media.Animation;
+using System.Windows.Threading;
+using DiagHubv2.Models;
+using System.ComponentModel;
+using System.Windows.Shapes;
+using Microsoft.Win32;
+using WinForms = System.Windows.Forms;
+
+namespace DiagHubv2
+{
+    /// <summary>
+    /// Fenêtre principale de DiagHub.
+    /// </summary>
+    public partial class MainWindow : Window
+    {
+        // ─── Advanced Tools overlay ───
+        private int _planProblemCount;
+        private bool _planHasProblems;
+        private string _currentAdvTab;
+        private bool _advWheelHooked;
+        private DispatcherTimer _advToolsTimer;
+        private System.Threading.CancellationTokenSource _advToolsCts;
+
+        // Premier passage dans le pôle expert (takeover plein écran invitant)
+        private Grid _advTutoOverlay;
+        private Border _advTutoCard;
+        private const string AdvTutoRegistryKey = @"Software\DiagHub";
+        private const string AdvTutoRegistryName = "AdvToolsTutoSeen";
+
+        private BackgroundWorker _diagWorker;
+
+        // Throttle thermique CPU -- lecture des raisons de la derniere mesure
+        internal DiagHubv2.Services.ThrottleResult _lastThrottleResult;
+        // ─── State ───
+        private DateTime _scanStartTime;
+        private DiagHubv2.Services.UpdateInfo _updateInfo;
+
+        // ─── Guide de capture ───
+        private Grid _captureGuideOverlay;
+        private Border _captureGuideCard;
+        private DispatcherTimer _coachTimer;
+        private const string CaptureRegistryKey = @"Software\DiagHub";
+        private const string CaptureDirValueName = "CaptureDir";
+        private const string CaptureNoticedName = "CaptureDirNoticed";
+        // CaptureDir personnalise (registre)
+        private static string _customCaptureDir;
+        private bool _captureNoticeQueued; // notice signaler déjà tentée cette session
+
+        // ─── Changelog ───
+        private const string ChangelogRegistryKey = @"Software\DiagHub";
+        private const string ChangelogRegistryName = "LastSeenVersion";
+        private bool _changelogHintPending;
+        private string _selectedModule;
+        private bool _detailIsSymptom;
+
+        // === Live preview dev-only ===
+        private Border _devPreviewPanel;
+        private TextBlock _devStateDisplay;
+        private bool _devPreviewVisible;
+        private string _lastDevScenario;
+
+        // Sauvegarde pour restaurer proprement après preview
+        private Dictionary<string, string> _devSavedModuleStates;
+        private int _devSavedScore;
+        private string _devSavedScenario;
+        // ─── Élévation ───
+        private const string ElevateRegistryKey = @"Software\DiagHub";
+        private const string ElevateRegistryName = "AlwaysElevate";
+        private const string ElevTaskName = "DiagHubElevated";
+        private const string ElevTaskExePathName = "TaskExePath";
+        
+        // ─── Sondage de sortie ───
+        private bool _exitSurveyShown;       // one-shot
+        private bool _exitSurveyClosing;     // anti re-entry : fermeture in-flight du sondage
+        private string _esRelevance, _esDirection, _esFluidity, _esUsefulness;
+        private int _esRating;
+        private string _esComment;
+        private int _esStep;
+        private bool _esInDirection;
+        private Window _exitSurveyWindow;
+        private StackPanel _esQuestionArea, _esProgressDots;
+        private TextBlock _esBackBtn; private TextBox _esCommentBox;
+        private StackPanel _esStarsRow;
+        private string _feedbackImagePath;   // capture optionnelle
+        private bool _feedbackSending;       // anti double-envoi
+        // ─── Glossaire ───
+        private GlossaryView _glossaryView;
+        private Grid _glossaryBody;
+        private StackPanel _glossaryBreadcrumb;
+        private string _glossarySelectedCategory;
+        private string _glossarySelectedTermKey;
+        private TextBox _glossarySearchBox;
+        private StackPanel _glossaryListPanel;
+        private ScrollViewer _glossaryListScroll;
+        private StackPanel _glossaryDetailPanel;
+        private bool _glossaryHotkeyHooked;
+        private TextBlock _glossarySearchResultsHeader;
+        // ─── Topbar / sphère ───
+        private DispatcherTimer _brandHoldTimer;
+        private const int BrandHoldMillis = 2000;
+        private DispatcherTimer _captionUpdateTimer;
+        private ScaleTransform _sphereHoverScale;
+        private Ellipse _hoverBoostGlow;
+        private Storyboard _protectionPipPulse;
+        // ─── Optimisation ───
+        private Grid _optimizeOverlay;
+        private Border _optimizeCard;
+        private bool _optimizeProposalShown;
+        private Func<UIElement>[] _optSteps;
+        private int _optStepIndex;
+        private long _optFreedBytes;
+        private int _optStartupDisabled;
+        private int _optUpdatesInstalled;
+        private bool _optUpdatesReboot;
+        private CancellationTokenSource _optUpdateCts;
+        private const string OptimizeRegistryKey = @"Software\DiagHub";
+        private const string OptimizeRegistryName = "OptimizeProposalSeen";
+        private const double ProgressTrackWidth = 360;
+        // ─── Historique ───
+        private string _historyExpanded;
+        private string _historyRenaming;
+        internal string _lastRelevanceAnswer;
+        internal string _lastRelevanceDirection;
+        // ─── Variables ───
+        private CancellationTokenSource _scanCts;
+        private DateTime _scanResultShownAt;
+        // Banner sécurité résumé / détaillé
+        private bool _securityDetailOpen;
+
+        private Border _sphereAtmosphere;
+        private Path _scoreArcPath;
+        private TextBlock _scoreTxt;
+        private TextBlock _scoreIndexLabel;
+        private TextBlock _scoreOnTenLabel;
+        private TextBlock _stateLabel;
+        private Ellipse _statePip;
+        private Ellipse _innerPulseRing;       // anneau autour du score
+        private Ellipse _outerGlow;            // halo pulsant externe
+        private Path _scanSweep;               // balayage rotatif pendant scan
+        private Canvas _scanSweepContainer;    // container pour masquer _scanSweep
+        private Ellipse _deepGlow;             // halo atmosphérique
+        private ScaleTransform _outerGlowScale;
+        private ScaleTransform _innerPulseScale;
+
+        // ─── Animation du score ───
+        private DispatcherTimer _scoreProgressTimer;
+        private int _displayScore;             // score affiché
+        private double _scoreProgressElapsed;  // secondes écoulées
+
+        // ─── Geometry constants ───
+        private const double CX = 280;
+        private const double CY = 280;
+        private const double ARC_R = 160;
+        private const double CIRC = 1005.3096491487338;   // 2π × 160
+
+        private Ellipse _sphereHaloEllipse;
+        private Color _lastAmbientColor = Color.FromRgb(0x1A, 0x2A, 0x3A);
+        private Color _lastArcColor = Color.FromRgb(0x22, 0xC5, 0x5E);
+        // Cache des arcs
+        private PathGeometry _arcGeoCache;
+        private PathFigure _arcFigCache;
+        private ArcSegment _arcSeg1Cache;
+        private ArcSegment _arcSeg2Cache;
+        private SolidColorBrush _arcStrokeBrush;
+        private CancellationTokenSource _storageScanCts;
+        private StorageScanner.FolderNode _storageRoot;
+        private bool _storageScanRunning;
+        // Progression live du scan stockage
+        private DateTime _scanStartedAt;
+        private DispatcherTimer _scanLiveTimer;
+        private int _scanLastFoldersCount;
+        // Filtres stockage
+        private string _activeExtFilter;       // null = pas de filtre ext
+        private string _activeSearch;          // null = pas de recherche
+        private DispatcherTimer _searchDebounce;
+        // ── State ──
+        private Border _symptomModalBackdrop;
+        private Border _symptomModalPanel;
+        private bool _symptomModalVisible;
+        internal bool _showCardPills;   // pilules sur la sphère : réglage interne (off)
+        private DispatcherTimer _symptomAnalyzeTimer;
+        private bool _symptomsNavBuilt;
+        private DispatcherTimer _focusedDiagTimer;
+        private bool _focusedDiagActive;
+        private string _savedStateLabelText; // pour restaurer le libellé après focused diag
+        private TipsView _tipsView;
+        private string _tipsCategory;
+        private const string TipsMythsKey = "__myths__";
+        // ─── Détail des composants de l'indice santé ───
+        private System.Collections.Generic.List<DiagHubv2.Services.ComponentGrade> _componentGrades;
+        private bool _componentsExpanded;
+        // ─── Monitoring ───
+        private bool _processUserInteracting;
+        // ─── Widget liste des processus : recherche ───
+        private TextBox _processSearchBox;
+        private DiagHubv2.Services.TrayMonitorService _trayMonitor;
+        private WinForms.NotifyIcon _notifyIcon;
+        private bool _backgroundMonitorActive;
+        private bool _trayQuitRequested;
+        // ─── Signal global posé par une 2ᵉ instance ───
+        private const string ShowSignalName = @"Local\DiagHub.ShowSignal";
+        private EventWaitHandle _showSignal;
+        private const string TutorialFlagRegistryKey = @"Software\DiagHub";
+        private const string TutorialFlagRegistryName = "TutorialSeen";
+        private const string TutorialFlagRegistryNameAdmin = "TutorialSeenAdmin";
+
+        // -- Visite animée 7 slides post-scan --
+        private int _tutorialFullStep;     // slide courante 0..6
+        private const int FullTourSlideCount = 7;
+        private Brush _prebuyLabelOriginalBrush; // couleur mémorisée avant pulse rouge
+        internal DiagHubv2.Models.InstallState _updatesInstallState;
+        internal bool _updatesInstallReboot;
+        internal int _updatesInstallCount;
+        private CancellationTokenSource _updatesInstallCts;
+        private CancellationTokenSource _updatesScanCts;
+        private DateTime _updatesScanResultShownAt;
+        private DiagHubv2.Models.WindowsUpdateDetails _lastUpdateDetails;
+        private bool _updatesDetailOpen;
+        private bool _usageVerdictOpen;
+
+        // ─── Persistance position/taille/état fenêtre ───
+        private const string WinPlacementKey = @"Software\DiagHub";
+        private const string RegWinState = "WindowState";
+        private const string RegWinLeft = "WindowLeft";
+        private const string RegWinTop = "WindowTop";
+        private const string RegWinWidth = "WindowWidth";
+        private const string RegWinHeight = "WindowHeight";
+        private int _score;
+        private bool _scanCompleteHealth;
+        private bool _scanCompletePrebuy;
+        private DateTime _sessionStart;
+        private DispatcherTimer _sessionTimer;
+        private bool _introDone;
+        internal bool _pendingTourAfterScan;
+        internal bool _isDesktop;
+        private DispatcherTimer _resizeDebounce;
+        // Mise à l'échelle
+        private const double NaturalW = 1200;
+        private const double NaturalH = 820;
+        private double _requiredContentH;
+        private bool _scaleRefreshQueued;
+        // Widgets surveillance flottants
+        private NetWidget _netWidget;
+        private MonitorWidget _monitorWidget;
+
+        // Éléments nommés du XAML
+        internal System.Windows.Controls.Grid RootGrid;
+        internal System.Windows.Media.ScaleTransform RootScale;
+        internal System.Windows.Controls.Border AmbientGlowTop;
+        internal System.Windows.Controls.Border AmbientGlowBottom;
+        internal System.Windows.Controls.Grid TopChrome;
+        internal System.Windows.Controls.Border BrandEasterEgg;
+        internal System.Windows.Controls.TextBlock BrandLabel;
+        internal System.Windows.Controls.Button BtnProtection;
+        internal System.Windows.Shapes.Path ProtectionPip;
+        internal System.Windows.Media.Effects.DropShadowEffect ProtectionPipGlow;
+        internal System.Windows.Controls.TextBlock ProtectionLabelKey;
+        internal System.Windows.Controls.TextBlock ProtectionLabelValue;
+        internal System.Windows.Controls.Button BtnChangelogPill;
+        internal System.Windows.Controls.TextBlock BtnChangelogPillLabel;
+        internal System.Windows.Controls.Border ProtectionDivider;
+        internal System.Windows.Controls.Button BtnSignaler;
+        internal System.Windows.Controls.TextBlock BtnSignalerLabel;
+        internal System.Windows.Controls.Button BtnRateStar;
+        internal System.Windows.Media.RotateTransform DashStarRotate;
+        internal System.Windows.Controls.TextBlock MetaScanLabel;
+        internal System.Windows.Controls.TextBlock MetaLastScan;
+        internal System.Windows.Controls.Border TopRatingPill;
+        internal System.Windows.Controls.TextBlock TopRatingValue;
+        internal System.Windows.Controls.TextBlock TopRatingCount;
+        internal System.Windows.Controls.Button LangFRBtn;
+        internal System.Windows.Controls.Button LangENBtn;
+        internal System.Windows.Controls.Button BtnMore;
+        internal System.Windows.Controls.Button BtnMaximize;
+        internal System.Windows.Controls.Grid MainStage;
+        internal System.Windows.Controls.StackPanel LeftColumn;
+        internal System.Windows.Controls.StackPanel VerdictStack;
+        internal System.Windows.Controls.Border ComponentsCard;
+        internal System.Windows.Controls.StackPanel ComponentsCardBadges;
+        internal System.Windows.Controls.TextBlock ComponentsCardChevron;
+        internal System.Windows.Controls.Border ComponentsExpandedPanel;
+        internal System.Windows.Controls.StackPanel ComponentsExpandedContent;
+        internal System.Windows.Controls.StackPanel VerdictArea;
+        internal System.Windows.Controls.TextBlock VerdictText;
+        internal System.Windows.Controls.TextBlock VerdictSubText;
+        internal System.Windows.Controls.TextBlock SphereClickHint;
+        internal System.Windows.Controls.StackPanel ComprendreBlock;
+        internal System.Windows.Controls.Border ModeSegmentBorder;
+        internal System.Windows.Controls.Button BtnModeSimple;
+        internal System.Windows.Shapes.Ellipse BtnModeSimpleDot;
+        internal System.Windows.Controls.TextBlock BtnModeSimpleLabel;
+        internal System.Windows.Controls.Button BtnModePrebuy;
+        internal System.Windows.Shapes.Ellipse BtnModePrebuyDot;
+        internal System.Windows.Controls.TextBlock BtnModePrebuyLabel;
+        internal System.Windows.Controls.StackPanel ModulesHeader;
+        internal System.Windows.Controls.TextBlock ModulesHeaderText;
+        internal System.Windows.Controls.StackPanel RightColumn;
+        // Barre d'actions sous la sphère
+        internal System.Windows.Controls.Grid SubSphereBar;
+        internal System.Windows.Controls.StackPanel SubSphereButtons;
+        internal System.Windows.Controls.Button BtnOptimizePc;
+        internal System.Windows.Controls.Button BtnLaunchAnalysis;
+        internal System.Windows.Controls.TextBlock BtnLaunchLabel;
+        internal System.Windows.Controls.Button BtnSphereRescanCaption;
+        internal System.Windows.Documents.Run SphereRescanCaptionLabel;
+        internal System.Windows.Controls.Button BtnPowerReport;
+        internal System.Windows.Controls.Button BtnSignalerBottom;
+        internal System.Windows.Controls.TextBlock BtnSignalerBottomLabel;
+        internal System.Windows.Controls.Border SymptomsNavBar;
+        internal System.Windows.Controls.TextBlock SymptomsNavTitle;
+        internal System.Windows.Controls.StackPanel SymptomsNavChips;
+        internal System.Windows.Controls.Grid UsageVerdictOverlay;
+        internal System.Windows.Shapes.Rectangle UsageVerdictBackdrop;
+        internal System.Windows.Controls.Border UsageVerdictCard;
+        internal System.Windows.Controls.Viewbox SphereViewbox;
+        internal System.Windows.Controls.Canvas SphereCanvas;
+        internal System.Windows.Shapes.Ellipse SphereHitArea;
+        internal System.Windows.Controls.Border PerfLegend;
+        internal System.Windows.Controls.TextBlock SphereIdleHint;
+        internal System.Windows.Controls.Border PowerReportOverlay;
+        internal System.Windows.Controls.Button BtnPowerReportExport;
+        internal System.Windows.Controls.TextBlock BtnPowerReportExportLabel;
+        internal System.Windows.Controls.Button BtnPowerReportClose;
+        internal System.Windows.Controls.ScrollViewer PowerReportScroll;
+        internal System.Windows.Controls.StackPanel PowerReportBody;
+        internal System.Windows.Controls.Grid BottomChrome;
+        internal System.Windows.Controls.Button BtnAbout;
+        internal System.Windows.Controls.TextBlock BottomLeft;
+        internal System.Windows.Controls.TextBlock BottomRight;
+        internal System.Windows.Controls.Button BtnSymptoms;
+        internal System.Windows.Controls.TextBlock BtnSymptomsLabel;
+        internal System.Windows.Controls.Border DetailBackdrop;
+        internal System.Windows.Controls.Border DetailPanel;
+        internal System.Windows.Media.SolidColorBrush DetailPanelBorder;
+        internal System.Windows.Controls.ScrollViewer DetailScroll;
+        internal System.Windows.Controls.StackPanel DetailContent;
+        // ── Détails techniques en bas de la fiche module ──
+        internal System.Windows.Controls.Border DetailTechFooter;
+        internal System.Windows.Controls.StackPanel DetailTechContent;
+        // Modal Symptoms
+        internal System.Windows.Controls.Border SymptomsBackdrop;
+        internal System.Windows.Controls.Border SymptomsPanel;
+        internal System.Windows.Controls.StackPanel SymptomsHeader;
+        internal System.Windows.Controls.StackPanel SymptomsContent;
+        internal System.Windows.Controls.StackPanel SymptomsFooter;
+        internal System.Windows.Controls.Border MoreMenuPanel;
+        internal System.Windows.Controls.StackPanel MoreMenuContent;
+        internal System.Windows.Controls.Border InfoOverlay;
+        internal System.Windows.Controls.StackPanel InfoDetails;
+        internal System.Windows.Controls.Grid AdvancedToolsOverlay;
+        internal System.Windows.Controls.Border AdvancedToolsPanel;
+        // Header de l'overlay Outils avancés
+        internal System.Windows.Controls.Button BtnAdvBack;
+        internal System.Windows.Controls.TextBlock AdvToolsHeaderTitle;
+        internal System.Windows.Controls.TextBlock AdvToolsSubtitle;
+        internal System.Windows.Controls.Button BtnAdvToolsHelp;
+        internal System.Windows.Controls.Button BtnCloseAdvTools;
+        // Body : liste des outils / détail de l'outil sélectionné
+        internal System.Windows.Controls.Grid AdvToolsListView;
+        internal System.Windows.Controls.ScrollViewer AdvToolsDetailView;
+        internal System.Windows.Controls.Grid AdvToolsBody;
+        // ─── Storage Analyzer overlay ───
+        internal System.Windows.Controls.Border StorageOverlay;
+        // Header
+        internal System.Windows.Controls.Button BtnStorageBack;
+        internal System.Windows.Controls.StackPanel StorageBreadcrumb;
+        internal System.Windows.Controls.TextBlock StorageHeaderTotal;
+        internal System.Windows.Controls.TextBlock StorageHeaderStats;
+        internal System.Windows.Controls.TextBlock StorageHeaderDrive;
+        internal System.Windows.Controls.Button BtnCloseStorage;
+        // Body states
+        internal System.Windows.Controls.Grid StorageBodyHost;
+        // État scanning (progress)
+        internal System.Windows.Controls.StackPanel StorageScanProgress;
+        internal System.Windows.Controls.TextBlock StorageScanRootLabel;
+        internal System.Windows.Controls.TextBlock StorageScanCounter;
+        // État results
+        internal System.Windows.Controls.Grid StorageBodyContent;
+        internal System.Windows.Controls.Canvas StorageTreemap;
+        internal System.Windows.Controls.WrapPanel StorageLegend;
+        internal System.Windows.Controls.TextBox StorageSearchBox;
+        internal System.Windows.Controls.TextBlock StorageSearchPlaceholder;
+        internal System.Windows.Controls.Button BtnStorageSearchClear;
+        internal System.Windows.Controls.TreeView StorageTreeView;
+        internal System.Windows.Controls.ScrollViewer StorageSearchResultsScroll;
+        internal System.Windows.Controls.StackPanel StorageSearchResults;
+        // Footer
+        internal System.Windows.Controls.Button BtnStorageClean;
+        internal System.Windows.Controls.Button BtnStorageRecycle;
+        internal System.Windows.Controls.Button BtnStorageRescan;
+        internal System.Windows.Controls.TextBlock StorageActionToast;
+        // Changelog overlay
+        internal System.Windows.Controls.Grid ChangelogOverlay;
+        internal System.Windows.Controls.TextBlock ChangelogHeaderTitle;
+        internal System.Windows.Controls.TextBlock ChangelogSubtitle;
+        internal System.Windows.Controls.Button BtnCloseChangelog;
+        internal System.Windows.Controls.StackPanel ChangelogContent;
+        internal System.Windows.Controls.Canvas ChangelogHintCanvas;
+        // Historique PC
+        internal System.Windows.Controls.Grid PcHistoryOverlay;
+        internal System.Windows.Controls.Grid PcHistoryContent;
+        // Overlay GLOSSAIRE
+        internal System.Windows.Controls.Grid GlossaryOverlay;
+        internal System.Windows.Controls.Border GlossaryBackdrop;
+        internal System.Windows.Controls.Grid GlossaryContent;
+        // Overlay "Conseils & astuces"
+        internal System.Windows.Controls.Grid TipsOverlay;
+        internal System.Windows.Controls.Border TipsBackdrop;
+        internal System.Windows.Controls.Grid TipsContent;
+        // ─── FEEDBACK OVERLAY ───
+        internal System.Windows.Controls.Grid FeedbackOverlay;
+        internal System.Windows.Controls.Border FeedbackOverlayPanel;
+        internal System.Windows.Controls.TextBlock FeedbackThankYou;
+        internal System.Windows.Controls.TextBlock FeedbackHeaderTitle;
+        internal System.Windows.Controls.TextBlock FeedbackSubtitle;
+        internal System.Windows.Controls.Button BtnCloseFeedback;
+        internal System.Windows.Controls.ComboBox FeedbackZoneCombo;
+        internal System.Windows.Controls.TextBlock FeedbackTextLabel;
+        internal System.Windows.Controls.TextBox FeedbackTextBox;
+        internal System.Windows.Controls.TextBlock FeedbackCharCount;
+        internal System.Windows.Controls.Button BtnFeedbackAttachImage;
+        internal System.Windows.Controls.TextBlock FeedbackImagePath;
+        internal System.Windows.Controls.Button BtnFeedbackRemoveImage;
+        internal System.Windows.Controls.TextBlock FeedbackCaptureHint;
+        internal System.Windows.Controls.TextBlock FeedbackEmailLabel;
+        internal System.Windows.Controls.TextBox FeedbackEmailBox;
+        internal System.Windows.Controls.TextBlock FeedbackStatus;
+        internal System.Windows.Controls.Button BtnFeedbackCancel;
+        internal System.Windows.Controls.Button BtnFeedbackSend;
+        // Tutoriel
+        internal System.Windows.Controls.Grid CaptureCoachLayer;
+        internal System.Windows.Controls.Grid TutorialOverlay;
+        internal System.Windows.Controls.Border TutorialBackdrop;
+        internal System.Windows.Controls.Grid TutorialHighlightLayer;
+        internal System.Windows.Controls.Border TutorialWelcomeBubble;
+        internal System.Windows.Controls.StackPanel TutorialWelcomeContent;
+        internal System.Windows.Controls.Border TutorialContextBubble;
+        internal System.Windows.Controls.StackPanel TutorialContextContent;
+        internal System.Windows.Controls.Canvas TutorialGuideCanvas;
+        // Intro du tutoriel
+        internal System.Windows.Controls.Border TutorialIntro;
+        internal System.Windows.Controls.StackPanel TutorialIntroContent;
+        // Modal de visite complète
+        internal System.Windows.Controls.Border TutorialModal;
+        internal System.Windows.Controls.StackPanel TutorialModalHeader;
+        internal System.Windows.Controls.StackPanel TutorialModalBody;
+        internal System.Windows.Controls.Grid TutorialModalFooter;
+        // Toast export
+        internal System.Windows.Controls.Border ExportToast;
+        internal System.Windows.Controls.TextBlock ExportToastText;
+        // ─── INTRO OVERLAY ───
+        internal System.Windows.Controls.Grid IntroOverlay;
+        internal System.Windows.Controls.Canvas IntroCanvas;
+        internal System.Windows.Controls.StackPanel IntroTextPanel;
+        internal System.Windows.Controls.TextBlock IntroTitle;
+        internal System.Windows.Controls.TextBlock IntroSub;
+        internal System.Windows.Controls.Border IntroProgress;
+        internal System.Windows.Controls.Border IntroProgressFill;
+        // ─── Update overlay ───
+        internal System.Windows.Controls.Grid UpdateOverlay;
+        internal System.Windows.Controls.TextBlock UpdateVersionText;
+        internal System.Windows.Controls.TextBlock UpdateSizeText;
+        internal System.Windows.Controls.Grid UpdateButtonsPanel;
+        internal System.Windows.Controls.Button BtnUpdateInstall;
+        internal System.Windows.Controls.Button BtnUpdateLater;
+        internal System.Windows.Controls.ProgressBar UpdateProgressBar;
+        internal System.Windows.Controls.TextBlock UpdateProgressText;
+        private bool _contentLoaded;
+
+        [DllImport("user32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
+        private static extern bool DestroyIcon(IntPtr handle);
+
+        /// <summary>
+        /// Compte les modules en état critique ou en alerte pour le plan d'action santé.
+        /// </summary>
+        internal void BuildHealthActionPlan()
+        {
+            // Both fields are reset before the mode check. Outside simple mode they stay at zero
+            // and false instead of keeping the counts from an earlier simple-mode pass.
+            _planProblemCount = 0;
+            _planHasProblems = false;
+
+            // BuildHealthActionPlan in mode Simple only.
+            if (_viewMode != "simple") return;
+            foreach (var kvp in _moduleData)
+            {
+                // A missing module value counts as no state. Only the exact strings "crit" and
+                // "warn" count as problems, so any other state, including null, is left out of the
+                // count.
+                string s = kvp.Value?.State;
+                if (s == "crit" || s == "warn") _planProblemCount++;
+            }
+            // _planHasProblems is true when at least one module is in "warn" or "crit". Two
+            // warnings and one critical give a count of 3.
+            _planHasProblems = _planProblemCount > 0;
+        }
+
+        /// <summary>
+        /// Ouvre l'overlay « Outils avancés » : liste des outils, ou directement
+        /// l'outil demandé.
+        /// </summary>
+        internal void ShowAdvancedTools(string initialTool = null, bool autoTuto = true)
+        {
+            // The top bar is hidden while the overlay is shown. CloseAdvancedTools brings it back
+            // only if the storage overlay is not open.
+            TopChrome.Visibility = Visibility.Collapsed;
+            AdvancedToolsOverlay.Visibility = Visibility.Visible;
+            // The opacity starts at 0 before the animation is set, so the overlay never flashes at
+            // full opacity for one frame before the 220 ms fade-in.
+            AdvancedToolsOverlay.Opacity = 0;
+            AdvancedToolsOverlay.BeginAnimation(System.Windows.UIElement.OpacityProperty,
+                new System.Windows.Media.Animation.DoubleAnimation(0, 1, new System.Windows.Duration(System.TimeSpan.FromMilliseconds(220))));
+
+            // The handler is added only on the first opening. AdvToolsDetailView outlives each
+            // open and close cycle, so adding it on every opening would stack handlers and scroll
+            // several times per notch.
+            if (!_advWheelHooked)
+            {
+                _advWheelHooked = true;
+                // Molette de la vue détail : un ScrollViewer interne qui peut encore
+                // défiler garde la main, sinon la vue détail défile.
+                AdvToolsDetailView.PreviewMouseWheel += (s, ev) =>
+                {
+                    // An event that another handler already marked as handled is left alone, so a
+                    // control that handles the wheel itself is not also scrolled from the outside.
+                    if (ev.Handled) return;
+                    ScrollViewer inner = FindInnerScrollViewer(ev.OriginalSource as DependencyObject);
+                    // The outer view only steps aside when the inner viewer can still move in the
+                    // wheel's direction. Once the inner viewer reaches its top or bottom, the same
+                    // gesture carries on into the detail view.
+                    if (inner != null && !ReferenceEquals(inner, AdvToolsDetailView) && CanInnerScroll(inner, ev.Delta))
+                        return; // le scrollviewer interne consommera à son tour
+                    // The raw wheel delta is used as pixels. A notch of 120 moves the view 120
+                    // units up or down, and the view clamps the offset to its own range.
+                    AdvToolsDetailView.ScrollToVerticalOffset(AdvToolsDetailView.VerticalOffset - ev.Delta);
+                    ev.Handled = true;
+                };
+            }
+
+            // Toujours reconstruire la liste à la (re)ouverture.
+            BuildAdvToolsList();
+
+            // A null or empty initialTool opens the list. Any other value is passed to ShowAdvTool
+            // as it stands.
+            if (string.IsNullOrEmpty(initialTool))
+            {
+                ShowToolList();
+            }
+            else
+            {
+                ShowAdvTool(initialTool);
+            }
+
+            // Passing autoTuto as false lets a caller open the tools without the first-visit
+            // tutorial being offered.
+            if (autoTuto)
+                MaybeOfferAdvToolsTuto();
+        }
+
+        // Remonte depuis la source jusqu'à la vue détail et renvoie le premier ScrollViewer rencontré.
+        private ScrollViewer FindInnerScrollViewer(DependencyObject source)
+        {
+            // The walk stops at the detail view itself, so the outer view is never returned as its
+            // own inner viewer. Null means no nested ScrollViewer lies between the source and the
+            // detail view.
+            while (source != null && !ReferenceEquals(source, AdvToolsDetailView))
+            {
+                if (source is ScrollViewer viewer)
+                    return viewer;
+                // Visual and Visual3D nodes walk up through the visual tree. Other nodes, such as
+                // content elements inside a TextBlock (a Run, a Hyperlink), have no visual parent,
+                // so they go through the logical tree instead. Without this split the walk would
+                // stop early at such a node.
+                source = source is Visual || source is System.Windows.Media.Media3D.Visual3D
+                    ? VisualTreeHelper.GetParent(source)
+                    : LogicalTreeHelper.GetParent(source);
+            }
+            return null;
+        }
+
+        private bool CanInnerScroll(ScrollViewer sv, double delta)
+        {
+            // A positive wheel delta means scrolling up, which is only possible while the offset
+            // is above 0. A negative or zero delta means scrolling down, which is only possible
+            // while there is height left below. At either end the inner viewer gives way, so the
+            // wheel moves the detail view instead.
+            if (delta > 0)
+                return sv.VerticalOffset > 0;
+            return sv.VerticalOffset < sv.ScrollableHeight;
+        }
+
+        /// <summary>
+        /// Ferme l'overlay "Outils avancés" (panel + state global). Symétrique de
+        /// ShowAdvancedTools.
+        /// </summary>
+        internal void CloseAdvancedTools()
+        {
+            // The fade starts from the current opacity rather than 1, so closing in the middle of
+            // the opening fade continues smoothly instead of jumping.
+            var fade = new System.Windows.Media.Animation.DoubleAnimation(AdvancedToolsOverlay.Opacity, 0,
+                new System.Windows.Duration(System.TimeSpan.FromMilliseconds(180)));
+            // All cleanup waits for the fade to finish. Collapsing the overlay or clearing its
+            // body earlier would cut the 180 ms fade short.
+            fade.Completed += (s, e) =>
+            {
+                AdvancedToolsOverlay.Visibility = Visibility.Collapsed;
+                // The tool body is emptied when the overlay closes. Each opening rebuilds the list
+                // or the selected tool, so nothing from the last session stays in the tree.
+                AdvToolsBody.Children.Clear();
+                // Ne réaffiche la barre du haut que si l'overlay stockage n'est pas ouvert
+                if (StorageOverlay.Visibility != Visibility.Visible)
+                    TopChrome.Visibility = Visibility.Visible;
+                // The timers of the advanced tools stop together with the overlay, so nothing
+                // keeps refreshing a hidden panel. The current tab is then reset so the next
+                // opening starts clean.
+                StopAdvToolsTimers();
+                _currentAdvTab = null;
+            };
+            // BeginAnimation on OpacityProperty replaces any opacity animation still running,
+            // including the fade-in from ShowAdvancedTools.
+            AdvancedToolsOverlay.BeginAnimation(System.Windows.UIElement.OpacityProperty, fade);
+        }
+
+        private void BtnCloseAdvTools_Click(object sender, System.Windows.RoutedEventArgs e) => CloseAdvancedTools();
+        private void BtnAdvBack_Click(object sender, System.Windows.RoutedEventArgs e) => ShowToolList();
+
+        // ════════════════ Liste des outils ════════════════
+
+        /// <summary>
+        /// Construit la grille des outils disponibles dans l'overlay, sur deux colonnes.
+        /// </summary>
+        private void BuildAdvToolsList()
+        {
+            // Children, columns and rows are all cleared before the rebuild. ShowAdvancedTools
+            // calls this on every opening, and without the clearing the cards and grid definitions
+            // would pile up each time.
+            AdvToolsListView.Children.Clear();
+            AdvToolsListView.ColumnDefinitions.Clear();
+            AdvToolsListView.RowDefinitions.Clear();
+
+            // 2 colonnes 50/50.
+            AdvToolsListView.ColumnDefinitions.Add(new System.Windows.Controls.ColumnDefinition { Width = new System.Windows.GridLength(1, System.Windows.GridUnitType.Star) });
+            AdvToolsListView.ColumnDefinitions.Add(new System.Windows.Controls.ColumnDefinition { Width = new System.Windows.GridLength(1, System.Windows.GridUnitType.Star) });
+
+            // Rounds up so an odd tool count still gets a row for its last card: 5 tools give (5 +
+            // 1) / 2 = 3 rows, 4 tools give 2. Each row is Auto height, so a row is as tall as its
+            // tallest card.
+            int rows = (AdvTabs.Length + 1) / 2;
+            for (int r = 0; r < rows; r++)
+                AdvToolsListView.RowDefinitions.Add(new System.Windows.Controls.RowDefinition { Height = System.Windows.GridLength.Auto });
+
+            bool fr = _lang == "fr";
+            for (int i = 0; i < AdvTabs.Length; i++)
+            {
+                var tab = AdvTabs[i];
+                // Each AdvTabs entry holds its key in Item1 and an argument passed through in
+                // Item4, with the French strings in Item2/Item5 and the English ones in
+                // Item3/Item6. A language other than "fr" always takes the English pair.
+                var card = BuildToolCard(tab.Item1, tab.Item4, fr ? tab.Item2 : tab.Item3, fr ? tab.Item5 : tab.Item6);
+                // Cards fill left to right, then top to bottom. Index i goes to column i % 2 and
+                // row i / 2, so card 0 sits at (row 0, col 0), card 1 at (0, 1), card 2 at (1, 0),
+                // and a fifth card at (2, 0) leaves the right cell of the last row empty.
+                System.Windows.Controls.Grid.SetColumn(card, i % 2);
+                System.Windows.Controls.Grid.SetRow(card, i / 2);
+                AdvToolsListView.Children.Add(card);
+            }
+        }
+
+        // Description d'une tool-card, avec les termes techniques liés au glossaire.
+        private System.Windows.Controls.TextBlock BuildAdvToolDescription(string toolKey, string description)
+        {
+            bool fr = _lang == "fr";
+            // The four known tool keys get fixed, bilingual descriptions with glossary links, and
+            // for these the description argument is ignored. Any other key falls back to plain
+            // text built from the description argument.
+            switch (toolKey)
+            {
+                case "disk":
+                    return fr
+                        ? JargonRichLine(12, "Santé ", ("SMART", "smart"), ", température, secteurs défectueux")
+                        : JargonRichLine(12, ("SMART", "smart"), " health, temperature, bad sectors");
+
+                case "process":
+                    return fr
+                        ? JargonRichLine(12, "Programmes actifs, ", ("CPU", "cpu"), " et ", ("RAM", "ram"), " en temps réel")
+                        : JargonRichLine(12, "Active programs, ", ("CPU", "cpu"), " and ", ("RAM", "ram"), " in real-time");
+
+                case "battery":
+                    return fr
+                        ? JargonRichLine(12, ("Cycles", "cycle"), " de charge, autonomie estimée, santé")
+                        : JargonRichLine(12, "Charge ", ("cycles", "cycle"), ", estimated autonomy, health");
+
+                case "autoruns":
+                    return fr
+                        ? JargonRichLine(12, "Apps, ", ("services", "service windows"), " et ", ("tâches", "tâche planifiée"), " au démarrage Windows")
+                        : JargonRichLine(12, "Apps, ", ("services", "service windows"), " and ", ("tasks", "tâche planifiée"), " at Windows startup");
+
+                // The fallback uses the same 12 pt size as the linked lines, so cards keep the
+                // same look whether or not their description has glossary links.
+                default:
+                    return new System.Windows.Controls.TextBlock
+                    {
+                        Text = description,
+                        FontFamily = new System.Windows.Media.FontFamily("pack://application:,,,/Fonts/#Inter Tight"),
+                        FontSize = 12,
+                        TextWrapping = System.Windows.TextWrapping.Wrap
+                    };
+            }
+        }
+    }
+}
