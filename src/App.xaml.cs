@@ -11,7 +11,7 @@ namespace DiagHubv2
         {
             // Single-instance : si DiagHub est déjà ouvert, on lui demande de passer au premier
             // plan et on quitte ce processus (évite les doublons).
-            if (MainWindow.SignalExistingInstance())
+            if (DiagHubv2.MainWindow.SignalExistingInstance())
             {
                 // Each refusal path calls Shutdown and then returns before base.OnStartup, so the
                 // main window is never opened.
@@ -22,14 +22,14 @@ namespace DiagHubv2
             // Auto-élévation immédiate : un double-clic simple fait apparaître UNE popup UAC
             // seulement (avant la fenêtre d'activation), pas deux.
             // Bypass debug : variable d'env. DIAGHUB_LAYOUTDUMP=1 empêche toute relance admin.
-            if (Environment.GetEnvironmentVariable("DIAGHUB_LAYOUTDUMP") != "1" && MainWindow.TryAutoElevateAtStartup())
+            if (Environment.GetEnvironmentVariable("DIAGHUB_LAYOUTDUMP") != "1" && DiagHubv2.MainWindow.TryAutoElevateAtStartup())
             {
                 Shutdown();
                 return;
             }
 
             // Crée la tâche planifiée de relance silencieuse au tout premier lancement (hors auto-élévation).
-            Task.Run(() => MainWindow.EnsureElevationTask());
+            Task.Run(() => DiagHubv2.MainWindow.EnsureElevationTask());
 
             // Vérif rapide côté client : demande le code s'il n'est pas encore activé.
             if (!ActivationService.IsActivated())

@@ -1,6 +1,5 @@
 using DiagHubv2.Models;
 using DiagHubv2.Services;
-using DiagHubv2.Theme;
 using System;
 using System.Threading;
 using System.Security.Principal;

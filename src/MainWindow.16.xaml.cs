@@ -10,13 +10,10 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Shapes;
 using System.Windows.Threading;
-using DiagHubv2.Installers;
-using DiagHubv2.Security;
 using DiagHubv2.Services;
 using System.ServiceProcess;
 using System.Windows.Controls.Primitives;
 using Microsoft.Win32;
-using DiagHubv2.Localization;
 
 namespace DiagHubv2;
 

@@ -10,7 +10,6 @@ using System.Windows.Shapes;
 using System.Windows.Threading;
 using System.Security.Cryptography;
 using Microsoft.Win32;
-using DiagHubv2.Helpers;
 using DiagHubv2.Models;
 using DiagHubv2.Services;
 

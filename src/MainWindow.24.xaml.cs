@@ -25,7 +25,6 @@ namespace DiagHubv2
             public IntPtr Handle { get; }
         }
 
-        private enum DiskColorState { Green, Orange, Red }
         private enum GlossaryView { Home, Category, Detail }
         private enum TipsView { Home, Category }
         // ── Exit-survey bubbles ──

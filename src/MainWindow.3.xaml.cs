@@ -30,7 +30,6 @@ using WpfDragDropEffects = System.Windows.DragDropEffects;
 using WpfDragEventArgs = System.Windows.DragEventArgs;
 using WpfPoint = System.Windows.Point;
 using WpfClipboard = System.Windows.Clipboard;
-using DebugWindow = DiagHubv2.Windows.ApplicationDebugDetails;
 
 namespace DiagHubv2
 {
@@ -171,7 +170,7 @@ namespace DiagHubv2
                 var sysForReport = _sysInfo;
                 // When consent was already given or refused, the report is handled at once; only
                 // the undecided case waits for the pop-up.
-                if (ScanReportService.GetConsent() == ScanReportConsent.Unknown)
+                if (ScanReportService.GetConsent() == ScanReportService.Consent.Unset)
                 {
                     // Laisser le temps a l'animation du score final de se poser
                     // avant la pop-up de consentement.
@@ -182,7 +181,7 @@ namespace DiagHubv2
                         // Consent is checked again at tick time because it may have been answered
                         // elsewhere during the delay; the report builder then decides from
                         // whatever answer results.
-                        if (ScanReportService.GetConsent() == ScanReportConsent.Unknown)
+                        if (ScanReportService.GetConsent() == ScanReportService.Consent.Unset)
                             AskScanConsent();
                         BuildAndSavePrebuyReport(score, scoreColor, sysForReport);
                     };
@@ -232,7 +231,7 @@ namespace DiagHubv2
             // Without accepted consent no report is generated at all, so a refused or still-open
             // prompt leaves the score box unstyled.
             if (DiagHubv2.Services.ScanReportService.GetConsent()
-                != DiagHubv2.Services.ScanReportConsent.Accepted)
+                != DiagHubv2.Services.ScanReportService.Consent.Granted)
                 return;
             AppendAvis(sys, _symptomResults, score);
             _lastReportSymptomCount = _symptomResults.Count;

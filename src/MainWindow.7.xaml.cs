@@ -14,7 +14,6 @@ using System.Windows.Media.Animation;
 using System.Windows.Media.Effects;
 using Forms = System.Windows.Forms;
 using DiagHubv2.Models;
-using DiagHubv2.Reports;
 using DiagHubv2.Services;
 
 namespace DiagHubv2

@@ -61,8 +61,6 @@ namespace DiagHubv2
         private const string ChangelogRegistryKey = @"Software\DiagHub";
         private const string ChangelogRegistryName = "LastSeenVersion";
         private bool _changelogHintPending;
-        private string _selectedModule;
-        private bool _detailIsSymptom;
 
         // === Live preview dev-only ===
         private Border _devPreviewPanel;
@@ -135,8 +133,6 @@ namespace DiagHubv2
         // ─── Variables ───
         private CancellationTokenSource _scanCts;
         private DateTime _scanResultShownAt;
-        // Banner sécurité résumé / détaillé
-        private bool _securityDetailOpen;
 
         private Border _sphereAtmosphere;
         private Path _scoreArcPath;
@@ -219,19 +215,16 @@ namespace DiagHubv2
         private int _tutorialFullStep;     // slide courante 0..6
         private const int FullTourSlideCount = 7;
         private Brush _prebuyLabelOriginalBrush; // couleur mémorisée avant pulse rouge
-        internal DiagHubv2.Models.InstallState _updatesInstallState;
         internal bool _updatesInstallReboot;
         internal int _updatesInstallCount;
         private CancellationTokenSource _updatesInstallCts;
         private CancellationTokenSource _updatesScanCts;
         private DateTime _updatesScanResultShownAt;
         private DiagHubv2.Models.WindowsUpdateDetails _lastUpdateDetails;
-        private bool _updatesDetailOpen;
         private bool _usageVerdictOpen;
 
         // ─── Persistance position/taille/état fenêtre ───
         private const string WinPlacementKey = @"Software\DiagHub";
-        private const string RegWinState = "WindowState";
         private const string RegWinLeft = "WindowLeft";
         private const string RegWinTop = "WindowTop";
         private const string RegWinWidth = "WindowWidth";
@@ -254,228 +247,6 @@ namespace DiagHubv2
         private NetWidget _netWidget;
         private MonitorWidget _monitorWidget;
 
-        // Éléments nommés du XAML
-        internal System.Windows.Controls.Grid RootGrid;
-        internal System.Windows.Media.ScaleTransform RootScale;
-        internal System.Windows.Controls.Border AmbientGlowTop;
-        internal System.Windows.Controls.Border AmbientGlowBottom;
-        internal System.Windows.Controls.Grid TopChrome;
-        internal System.Windows.Controls.Border BrandEasterEgg;
-        internal System.Windows.Controls.TextBlock BrandLabel;
-        internal System.Windows.Controls.Button BtnProtection;
-        internal System.Windows.Shapes.Path ProtectionPip;
-        internal System.Windows.Media.Effects.DropShadowEffect ProtectionPipGlow;
-        internal System.Windows.Controls.TextBlock ProtectionLabelKey;
-        internal System.Windows.Controls.TextBlock ProtectionLabelValue;
-        internal System.Windows.Controls.Button BtnChangelogPill;
-        internal System.Windows.Controls.TextBlock BtnChangelogPillLabel;
-        internal System.Windows.Controls.Border ProtectionDivider;
-        internal System.Windows.Controls.Button BtnSignaler;
-        internal System.Windows.Controls.TextBlock BtnSignalerLabel;
-        internal System.Windows.Controls.Button BtnRateStar;
-        internal System.Windows.Media.RotateTransform DashStarRotate;
-        internal System.Windows.Controls.TextBlock MetaScanLabel;
-        internal System.Windows.Controls.TextBlock MetaLastScan;
-        internal System.Windows.Controls.Border TopRatingPill;
-        internal System.Windows.Controls.TextBlock TopRatingValue;
-        internal System.Windows.Controls.TextBlock TopRatingCount;
-        internal System.Windows.Controls.Button LangFRBtn;
-        internal System.Windows.Controls.Button LangENBtn;
-        internal System.Windows.Controls.Button BtnMore;
-        internal System.Windows.Controls.Button BtnMaximize;
-        internal System.Windows.Controls.Grid MainStage;
-        internal System.Windows.Controls.StackPanel LeftColumn;
-        internal System.Windows.Controls.StackPanel VerdictStack;
-        internal System.Windows.Controls.Border ComponentsCard;
-        internal System.Windows.Controls.StackPanel ComponentsCardBadges;
-        internal System.Windows.Controls.TextBlock ComponentsCardChevron;
-        internal System.Windows.Controls.Border ComponentsExpandedPanel;
-        internal System.Windows.Controls.StackPanel ComponentsExpandedContent;
-        internal System.Windows.Controls.StackPanel VerdictArea;
-        internal System.Windows.Controls.TextBlock VerdictText;
-        internal System.Windows.Controls.TextBlock VerdictSubText;
-        internal System.Windows.Controls.TextBlock SphereClickHint;
-        internal System.Windows.Controls.StackPanel ComprendreBlock;
-        internal System.Windows.Controls.Border ModeSegmentBorder;
-        internal System.Windows.Controls.Button BtnModeSimple;
-        internal System.Windows.Shapes.Ellipse BtnModeSimpleDot;
-        internal System.Windows.Controls.TextBlock BtnModeSimpleLabel;
-        internal System.Windows.Controls.Button BtnModePrebuy;
-        internal System.Windows.Shapes.Ellipse BtnModePrebuyDot;
-        internal System.Windows.Controls.TextBlock BtnModePrebuyLabel;
-        internal System.Windows.Controls.StackPanel ModulesHeader;
-        internal System.Windows.Controls.TextBlock ModulesHeaderText;
-        internal System.Windows.Controls.StackPanel RightColumn;
-        // Barre d'actions sous la sphère
-        internal System.Windows.Controls.Grid SubSphereBar;
-        internal System.Windows.Controls.StackPanel SubSphereButtons;
-        internal System.Windows.Controls.Button BtnOptimizePc;
-        internal System.Windows.Controls.Button BtnLaunchAnalysis;
-        internal System.Windows.Controls.TextBlock BtnLaunchLabel;
-        internal System.Windows.Controls.Button BtnSphereRescanCaption;
-        internal System.Windows.Documents.Run SphereRescanCaptionLabel;
-        internal System.Windows.Controls.Button BtnPowerReport;
-        internal System.Windows.Controls.Button BtnSignalerBottom;
-        internal System.Windows.Controls.TextBlock BtnSignalerBottomLabel;
-        internal System.Windows.Controls.Border SymptomsNavBar;
-        internal System.Windows.Controls.TextBlock SymptomsNavTitle;
-        internal System.Windows.Controls.StackPanel SymptomsNavChips;
-        internal System.Windows.Controls.Grid UsageVerdictOverlay;
-        internal System.Windows.Shapes.Rectangle UsageVerdictBackdrop;
-        internal System.Windows.Controls.Border UsageVerdictCard;
-        internal System.Windows.Controls.Viewbox SphereViewbox;
-        internal System.Windows.Controls.Canvas SphereCanvas;
-        internal System.Windows.Shapes.Ellipse SphereHitArea;
-        internal System.Windows.Controls.Border PerfLegend;
-        internal System.Windows.Controls.TextBlock SphereIdleHint;
-        internal System.Windows.Controls.Border PowerReportOverlay;
-        internal System.Windows.Controls.Button BtnPowerReportExport;
-        internal System.Windows.Controls.TextBlock BtnPowerReportExportLabel;
-        internal System.Windows.Controls.Button BtnPowerReportClose;
-        internal System.Windows.Controls.ScrollViewer PowerReportScroll;
-        internal System.Windows.Controls.StackPanel PowerReportBody;
-        internal System.Windows.Controls.Grid BottomChrome;
-        internal System.Windows.Controls.Button BtnAbout;
-        internal System.Windows.Controls.TextBlock BottomLeft;
-        internal System.Windows.Controls.TextBlock BottomRight;
-        internal System.Windows.Controls.Button BtnSymptoms;
-        internal System.Windows.Controls.TextBlock BtnSymptomsLabel;
-        internal System.Windows.Controls.Border DetailBackdrop;
-        internal System.Windows.Controls.Border DetailPanel;
-        internal System.Windows.Media.SolidColorBrush DetailPanelBorder;
-        internal System.Windows.Controls.ScrollViewer DetailScroll;
-        internal System.Windows.Controls.StackPanel DetailContent;
-        // ── Détails techniques en bas de la fiche module ──
-        internal System.Windows.Controls.Border DetailTechFooter;
-        internal System.Windows.Controls.StackPanel DetailTechContent;
-        // Modal Symptoms
-        internal System.Windows.Controls.Border SymptomsBackdrop;
-        internal System.Windows.Controls.Border SymptomsPanel;
-        internal System.Windows.Controls.StackPanel SymptomsHeader;
-        internal System.Windows.Controls.StackPanel SymptomsContent;
-        internal System.Windows.Controls.StackPanel SymptomsFooter;
-        internal System.Windows.Controls.Border MoreMenuPanel;
-        internal System.Windows.Controls.StackPanel MoreMenuContent;
-        internal System.Windows.Controls.Border InfoOverlay;
-        internal System.Windows.Controls.StackPanel InfoDetails;
-        internal System.Windows.Controls.Grid AdvancedToolsOverlay;
-        internal System.Windows.Controls.Border AdvancedToolsPanel;
-        // Header de l'overlay Outils avancés
-        internal System.Windows.Controls.Button BtnAdvBack;
-        internal System.Windows.Controls.TextBlock AdvToolsHeaderTitle;
-        internal System.Windows.Controls.TextBlock AdvToolsSubtitle;
-        internal System.Windows.Controls.Button BtnAdvToolsHelp;
-        internal System.Windows.Controls.Button BtnCloseAdvTools;
-        // Body : liste des outils / détail de l'outil sélectionné
-        internal System.Windows.Controls.Grid AdvToolsListView;
-        internal System.Windows.Controls.ScrollViewer AdvToolsDetailView;
-        internal System.Windows.Controls.Grid AdvToolsBody;
-        // ─── Storage Analyzer overlay ───
-        internal System.Windows.Controls.Border StorageOverlay;
-        // Header
-        internal System.Windows.Controls.Button BtnStorageBack;
-        internal System.Windows.Controls.StackPanel StorageBreadcrumb;
-        internal System.Windows.Controls.TextBlock StorageHeaderTotal;
-        internal System.Windows.Controls.TextBlock StorageHeaderStats;
-        internal System.Windows.Controls.TextBlock StorageHeaderDrive;
-        internal System.Windows.Controls.Button BtnCloseStorage;
-        // Body states
-        internal System.Windows.Controls.Grid StorageBodyHost;
-        // État scanning (progress)
-        internal System.Windows.Controls.StackPanel StorageScanProgress;
-        internal System.Windows.Controls.TextBlock StorageScanRootLabel;
-        internal System.Windows.Controls.TextBlock StorageScanCounter;
-        // État results
-        internal System.Windows.Controls.Grid StorageBodyContent;
-        internal System.Windows.Controls.Canvas StorageTreemap;
-        internal System.Windows.Controls.WrapPanel StorageLegend;
-        internal System.Windows.Controls.TextBox StorageSearchBox;
-        internal System.Windows.Controls.TextBlock StorageSearchPlaceholder;
-        internal System.Windows.Controls.Button BtnStorageSearchClear;
-        internal System.Windows.Controls.TreeView StorageTreeView;
-        internal System.Windows.Controls.ScrollViewer StorageSearchResultsScroll;
-        internal System.Windows.Controls.StackPanel StorageSearchResults;
-        // Footer
-        internal System.Windows.Controls.Button BtnStorageClean;
-        internal System.Windows.Controls.Button BtnStorageRecycle;
-        internal System.Windows.Controls.Button BtnStorageRescan;
-        internal System.Windows.Controls.TextBlock StorageActionToast;
-        // Changelog overlay
-        internal System.Windows.Controls.Grid ChangelogOverlay;
-        internal System.Windows.Controls.TextBlock ChangelogHeaderTitle;
-        internal System.Windows.Controls.TextBlock ChangelogSubtitle;
-        internal System.Windows.Controls.Button BtnCloseChangelog;
-        internal System.Windows.Controls.StackPanel ChangelogContent;
-        internal System.Windows.Controls.Canvas ChangelogHintCanvas;
-        // Historique PC
-        internal System.Windows.Controls.Grid PcHistoryOverlay;
-        internal System.Windows.Controls.Grid PcHistoryContent;
-        // Overlay GLOSSAIRE
-        internal System.Windows.Controls.Grid GlossaryOverlay;
-        internal System.Windows.Controls.Border GlossaryBackdrop;
-        internal System.Windows.Controls.Grid GlossaryContent;
-        // Overlay "Conseils & astuces"
-        internal System.Windows.Controls.Grid TipsOverlay;
-        internal System.Windows.Controls.Border TipsBackdrop;
-        internal System.Windows.Controls.Grid TipsContent;
-        // ─── FEEDBACK OVERLAY ───
-        internal System.Windows.Controls.Grid FeedbackOverlay;
-        internal System.Windows.Controls.Border FeedbackOverlayPanel;
-        internal System.Windows.Controls.TextBlock FeedbackThankYou;
-        internal System.Windows.Controls.TextBlock FeedbackHeaderTitle;
-        internal System.Windows.Controls.TextBlock FeedbackSubtitle;
-        internal System.Windows.Controls.Button BtnCloseFeedback;
-        internal System.Windows.Controls.ComboBox FeedbackZoneCombo;
-        internal System.Windows.Controls.TextBlock FeedbackTextLabel;
-        internal System.Windows.Controls.TextBox FeedbackTextBox;
-        internal System.Windows.Controls.TextBlock FeedbackCharCount;
-        internal System.Windows.Controls.Button BtnFeedbackAttachImage;
-        internal System.Windows.Controls.TextBlock FeedbackImagePath;
-        internal System.Windows.Controls.Button BtnFeedbackRemoveImage;
-        internal System.Windows.Controls.TextBlock FeedbackCaptureHint;
-        internal System.Windows.Controls.TextBlock FeedbackEmailLabel;
-        internal System.Windows.Controls.TextBox FeedbackEmailBox;
-        internal System.Windows.Controls.TextBlock FeedbackStatus;
-        internal System.Windows.Controls.Button BtnFeedbackCancel;
-        internal System.Windows.Controls.Button BtnFeedbackSend;
-        // Tutoriel
-        internal System.Windows.Controls.Grid CaptureCoachLayer;
-        internal System.Windows.Controls.Grid TutorialOverlay;
-        internal System.Windows.Controls.Border TutorialBackdrop;
-        internal System.Windows.Controls.Grid TutorialHighlightLayer;
-        internal System.Windows.Controls.Border TutorialWelcomeBubble;
-        internal System.Windows.Controls.StackPanel TutorialWelcomeContent;
-        internal System.Windows.Controls.Border TutorialContextBubble;
-        internal System.Windows.Controls.StackPanel TutorialContextContent;
-        internal System.Windows.Controls.Canvas TutorialGuideCanvas;
-        // Intro du tutoriel
-        internal System.Windows.Controls.Border TutorialIntro;
-        internal System.Windows.Controls.StackPanel TutorialIntroContent;
-        // Modal de visite complète
-        internal System.Windows.Controls.Border TutorialModal;
-        internal System.Windows.Controls.StackPanel TutorialModalHeader;
-        internal System.Windows.Controls.StackPanel TutorialModalBody;
-        internal System.Windows.Controls.Grid TutorialModalFooter;
-        // Toast export
-        internal System.Windows.Controls.Border ExportToast;
-        internal System.Windows.Controls.TextBlock ExportToastText;
-        // ─── INTRO OVERLAY ───
-        internal System.Windows.Controls.Grid IntroOverlay;
-        internal System.Windows.Controls.Canvas IntroCanvas;
-        internal System.Windows.Controls.StackPanel IntroTextPanel;
-        internal System.Windows.Controls.TextBlock IntroTitle;
-        internal System.Windows.Controls.TextBlock IntroSub;
-        internal System.Windows.Controls.Border IntroProgress;
-        internal System.Windows.Controls.Border IntroProgressFill;
-        // ─── Update overlay ───
-        internal System.Windows.Controls.Grid UpdateOverlay;
-        internal System.Windows.Controls.TextBlock UpdateVersionText;
-        internal System.Windows.Controls.TextBlock UpdateSizeText;
-        internal System.Windows.Controls.Grid UpdateButtonsPanel;
-        internal System.Windows.Controls.Button BtnUpdateInstall;
-        internal System.Windows.Controls.Button BtnUpdateLater;
-        internal System.Windows.Controls.ProgressBar UpdateProgressBar;
-        internal System.Windows.Controls.TextBlock UpdateProgressText;
         private bool _contentLoaded;
 
         [DllImport("user32.dll", CharSet = CharSet.Unicode, SetLastError = true)]

@@ -12,7 +12,7 @@ namespace DiagHubv2
         /// Array order is the declaration order. The keys "battery" and "storage" also appear as
         /// health keys, so the same string serves more than one role.
         /// </summary>
-        private static readonly (string Key, string LabelFr, string LabelEn, string Glyph, string DescFr, string DescEn)[] AdvTabs = new[]
+        private static readonly (string Key, string FrLabel, string EnLabel, string Icon, string FrSubtitle, string EnSubtitle)[] AdvTabs = new[]
         {
             ("disk",      "Disque",               "Disk",              "▦", "Santé SMART, température, secteurs défectueux",     "SMART health, temperature, bad sectors"),
             ("process",   "Processus",            "Processes",         "⊞", "Programmes actifs, CPU et RAM en temps réel",        "Active programs, CPU and RAM in real-time"),

@@ -14,7 +14,7 @@ using System.Windows.Input;
 using DiagHubv2.Models;
 using Microsoft.CSharp.RuntimeBinder;
 using MDiag = System.Management.ManagementObject;
-using MS = System.Management;
+using Mgmt = System.Management;
 
 namespace DiagHubv2.Services
 {
@@ -23,12 +23,12 @@ namespace DiagHubv2.Services
         public static BatteryInfo GetBatteryInfo()
         {
             var bat = new BatteryInfo();
-            var opts = new MS.EnumerationOptions { Timeout = TimeSpan.FromSeconds(3) };
+            var opts = new Mgmt.EnumerationOptions { Timeout = TimeSpan.FromSeconds(3) };
             try
             {
-                var scope = new MS.ManagementScope(@"root\WMI");
-                var q = new MS.ObjectQuery("SELECT Voltage FROM BatteryStatus");
-                using var s = new MS.ManagementObjectSearcher(scope, q, opts);
+                var scope = new Mgmt.ManagementScope(@"root\WMI");
+                var q = new Mgmt.ObjectQuery("SELECT Voltage FROM BatteryStatus");
+                using var s = new Mgmt.ManagementObjectSearcher(scope, q, opts);
                 // A failed query or a machine with no battery returns early with every other field
                 // left at its default.
                 bat.HasBattery = s.Get().Count > 0;
@@ -41,20 +41,20 @@ namespace DiagHubv2.Services
 
             // The queries run in parallel and each one writes its own local. A query that fails
             // leaves its value at 0 or empty, and only the first instance is read.
-            var t1 = Task.Run(() => { try { using var s = new MS.ManagementObjectSearcher(new MS.ManagementScope(@"root\WMI"), new MS.ObjectQuery("SELECT FullChargedCapacity FROM BatteryFullChargedCapacity"), opts); foreach (MDiag m in s.Get()) { fullCap = Convert.ToUInt32(m["FullChargedCapacity"] ?? 0); break; } } catch { } });
-            var t2 = Task.Run(() => { try { using var s = new MS.ManagementObjectSearcher(new MS.ManagementScope(@"root\WMI"), new MS.ObjectQuery("SELECT DesignedCapacity FROM BatteryStaticData"), opts); foreach (MDiag m in s.Get()) { designCap = Convert.ToUInt32(m["DesignedCapacity"] ?? 0); break; } } catch { } });
+            var t1 = Task.Run(() => { try { using var s = new Mgmt.ManagementObjectSearcher(new Mgmt.ManagementScope(@"root\WMI"), new Mgmt.ObjectQuery("SELECT FullChargedCapacity FROM BatteryFullChargedCapacity"), opts); foreach (MDiag m in s.Get()) { fullCap = Convert.ToUInt32(m["FullChargedCapacity"] ?? 0); break; } } catch { } });
+            var t2 = Task.Run(() => { try { using var s = new Mgmt.ManagementObjectSearcher(new Mgmt.ManagementScope(@"root\WMI"), new Mgmt.ObjectQuery("SELECT DesignedCapacity FROM BatteryStaticData"), opts); foreach (MDiag m in s.Get()) { designCap = Convert.ToUInt32(m["DesignedCapacity"] ?? 0); break; } } catch { } });
             // Charging takes priority over discharging. Neither flag gives "Branché". Status stays
             // unset if this query fails.
-            var t3 = Task.Run(() => { try { using var s = new MS.ManagementObjectSearcher(new MS.ManagementScope(@"root\WMI"), new MS.ObjectQuery("SELECT Charging,Discharging FROM BatteryStatus"), opts); foreach (MDiag m in s.Get()) { bool c2 = Convert.ToUInt16(m["Charging"] ?? 0) > 0, d2 = Convert.ToUInt16(m["Discharging"] ?? 0) > 0; bat.Status = c2 ? "En charge" : d2 ? "Sur batterie" : "Branché"; break; } } catch { } });
-            var t4 = Task.Run(() => { try { using var s = new MS.ManagementObjectSearcher(new MS.ManagementScope(@"root\WMI"), new MS.ObjectQuery("SELECT DesignVoltage FROM BatteryStaticData"), opts); foreach (MDiag m in s.Get()) { voltage = Convert.ToUInt32(m["DesignVoltage"] ?? 0); break; } } catch { } });
-            var t5 = Task.Run(() => { try { using var s = new MS.ManagementObjectSearcher(new MS.ManagementScope(@"root\WMI"), new MS.ObjectQuery("SELECT CycleCount FROM BatteryCycleCount"), opts); foreach (MDiag m in s.Get()) { cycleCount = Convert.ToUInt32(m["CycleCount"] ?? 0); break; } } catch { } });
-            var t6 = Task.Run(() => { try { using var s = new MS.ManagementObjectSearcher(new MS.ManagementScope(@"root\CIMV2"), new MS.ObjectQuery("SELECT Chemistry FROM Win32_Battery"), opts); foreach (MDiag m in s.Get()) { chemistry = (m["Chemistry"] ?? "—").ToString()!; break; } } catch { } });
-            var t7 = Task.Run(() => { try { using var s = new MS.ManagementObjectSearcher(new MS.ManagementScope(@"root\CIMV2"), new MS.ObjectQuery("SELECT Manufacturer FROM Win32_Battery"), opts); foreach (MDiag m in s.Get()) { manufacturer = (m["Manufacturer"] ?? "—").ToString()!; break; } } catch { } });
+            var t3 = Task.Run(() => { try { using var s = new Mgmt.ManagementObjectSearcher(new Mgmt.ManagementScope(@"root\WMI"), new Mgmt.ObjectQuery("SELECT Charging,Discharging FROM BatteryStatus"), opts); foreach (MDiag m in s.Get()) { bool c2 = Convert.ToUInt16(m["Charging"] ?? 0) > 0, d2 = Convert.ToUInt16(m["Discharging"] ?? 0) > 0; bat.Status = c2 ? "En charge" : d2 ? "Sur batterie" : "Branché"; break; } } catch { } });
+            var t4 = Task.Run(() => { try { using var s = new Mgmt.ManagementObjectSearcher(new Mgmt.ManagementScope(@"root\WMI"), new Mgmt.ObjectQuery("SELECT DesignVoltage FROM BatteryStaticData"), opts); foreach (MDiag m in s.Get()) { voltage = Convert.ToUInt32(m["DesignVoltage"] ?? 0); break; } } catch { } });
+            var t5 = Task.Run(() => { try { using var s = new Mgmt.ManagementObjectSearcher(new Mgmt.ManagementScope(@"root\WMI"), new Mgmt.ObjectQuery("SELECT CycleCount FROM BatteryCycleCount"), opts); foreach (MDiag m in s.Get()) { cycleCount = Convert.ToUInt32(m["CycleCount"] ?? 0); break; } } catch { } });
+            var t6 = Task.Run(() => { try { using var s = new Mgmt.ManagementObjectSearcher(new Mgmt.ManagementScope(@"root\CIMV2"), new Mgmt.ObjectQuery("SELECT Chemistry FROM Win32_Battery"), opts); foreach (MDiag m in s.Get()) { chemistry = (m["Chemistry"] ?? "—").ToString()!; break; } } catch { } });
+            var t7 = Task.Run(() => { try { using var s = new Mgmt.ManagementObjectSearcher(new Mgmt.ManagementScope(@"root\CIMV2"), new Mgmt.ObjectQuery("SELECT Manufacturer FROM Win32_Battery"), opts); foreach (MDiag m in s.Get()) { manufacturer = (m["Manufacturer"] ?? "—").ToString()!; break; } } catch { } });
 
             int runtimeMinutes = -1;
             // Only values strictly inside the accepted range are kept. Everything else leaves -1,
             // meaning unknown.
-            var t8 = Task.Run(() => { try { using var s = new MS.ManagementObjectSearcher(new MS.ManagementScope(@"root\CIMV2"), new MS.ObjectQuery("SELECT EstimatedRunTime FROM Win32_Battery"), opts); foreach (MS.ManagementBaseObject m in s.Get()) { int rt = Convert.ToInt32(((MDiag)m)["EstimatedRunTime"] ?? -1); if (rt > 0 && rt < 71582788) runtimeMinutes = rt; break; } } catch { } });
+            var t8 = Task.Run(() => { try { using var s = new Mgmt.ManagementObjectSearcher(new Mgmt.ManagementScope(@"root\CIMV2"), new Mgmt.ObjectQuery("SELECT EstimatedRunTime FROM Win32_Battery"), opts); foreach (Mgmt.ManagementBaseObject m in s.Get()) { int rt = Convert.ToInt32(((MDiag)m)["EstimatedRunTime"] ?? -1); if (rt > 0 && rt < 71582788) runtimeMinutes = rt; break; } } catch { } });
 
             // All locals are read only after every task has finished, so nothing here sees a
             // partial result.
