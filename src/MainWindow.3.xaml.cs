@@ -454,7 +454,7 @@ namespace DiagHubv2
                 updates.Value = fr ? "À vérifier" : "Check";
                 updates.TechSpecs = (fr ? "Dernier check Windows Update il y a " : "Last Windows Update check ") + wu.DaysSinceLastCheck + (fr ? " jours · " : " days ago · ") + buildTxt;
             }
-            else if (wu.BuildStatus == BuildStatus.Current)
+            else if (wu.BuildStatus == BuildStatus.UpToDate)
             {
                 updates.State = "ok";
                 updates.Value = fr ? "À jour" : "Up to date";

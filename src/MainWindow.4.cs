@@ -175,7 +175,7 @@ namespace DiagHubv2 {
                         Grid.SetColumn(nameTxt, 0);
                         pRow.Children.Add(nameTxt);
                         var cpuTxt = new TextBlock {
-                            Text = p.CpuPct.ToString("F1", System.Globalization.CultureInfo.InvariantCulture) + " %",
+                            Text = p.CpuPercent.ToString("F1", System.Globalization.CultureInfo.InvariantCulture) + " %",
                             FontFamily = new FontFamily("pack://application:,,,/Fonts/#JetBrains Mono"),
                             FontSize = 12, Foreground = new SolidColorBrush(Color.FromArgb(0xB4, 0x22, 0xD3, 0xEE)),
                             VerticalAlignment = VerticalAlignment.Center

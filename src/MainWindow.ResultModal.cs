@@ -145,7 +145,7 @@ namespace DiagHubv2
                 return sp;
             }
             var analysis = SymptomAnalysisService.AnalyzeBySymptom(symptomKey);
-            if (analysis != null && analysis.Severity != Models.ProblemSeverity.NoProblem && !string.IsNullOrWhiteSpace(analysis.Advice))
+            if (analysis != null && analysis.Severity != Models.ResultSeverity.Ok && !string.IsNullOrWhiteSpace(analysis.Advice))
                 sp.Children.Add(new TextBlock { Text = analysis.Advice, FontFamily = new FontFamily("pack://application:,,,/Fonts/#Inter Tight"), FontSize = 14, Foreground = new SolidColorBrush(Color.FromRgb(240, 252, 255)), TextWrapping = TextWrapping.Wrap, LineHeight = 21 });
             else
             {

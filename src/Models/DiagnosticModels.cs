@@ -251,4 +251,40 @@ namespace DiagHubv2.Models
         /// </summary>
         public bool TimedOut { get; set; }
     }
+
+    /// <summary>
+    /// Sévérité d'un résultat, du moins grave au plus grave.
+    /// </summary>
+    public enum ResultSeverity { Ok, Info, Warning, Critical }
+
+    /// <summary>
+    /// Sévérité globale d'une analyse ; Unknown quand elle n'a pas pu conclure.
+    /// </summary>
+    public enum HealthStatus { Unknown, Ok, Warning, Critical }
+
+    /// <summary>
+    /// Retard du build Windows sur la dernière version publiée.
+    /// </summary>
+    public enum BuildStatus { Unknown, UpToDate, OneBehind, TwoOrMoreBehind }
+
+    public enum UpdateCategory { Security, Critical, Cumulative, Feature, Driver, Optional, Other }
+
+    /// <summary>
+    /// Une mise à jour Windows en attente (IUpdate WUApi).
+    /// </summary>
+    public class UpdateEntry
+    {
+        public string Title { get; set; } = "";
+        /// <summary>
+        /// "KB" suivi du numéro, vide quand l'update n'en a pas.
+        /// </summary>
+        public string Kb { get; set; } = "";
+        public UpdateCategory Category { get; set; } = UpdateCategory.Other;
+        public bool IsSecurity { get; set; }
+        public bool RebootRequired { get; set; }
+        /// <summary>
+        /// Taille de téléchargement lisible ("12 Mo"), vide quand inconnue.
+        /// </summary>
+        public string SizeLabel { get; set; } = "";
+    }
 }

@@ -5,6 +5,8 @@ using System.Linq;
 
 namespace DiagHubv2.Services
 {
+    public enum ProcessStatus { Running, Suspended }
+
     /// <summary>
     /// Vue d'ensemble "Tâches" : processus Windows triés par CPU instantané (%).
     /// </summary>

@@ -5,6 +5,8 @@ using System.Threading;
 
 namespace DiagHubv2.Services
 {
+    public enum ThrottleReason { None, Thermal, Power, Unknown }
+
     public class ThrottleResult
     {
         public bool Detected { get; set; }
