@@ -408,7 +408,7 @@ public partial class MainWindow : Window
     /// <summary>
     /// Any failure reading the current Windows identity is treated as not being an administrator.
     /// </summary>
-    private bool IsRunningAsAdmin()
+    private static bool IsAdmin()
     {
         try
         {

@@ -106,6 +106,114 @@ namespace DiagHubv2
             }
         }
 
+        /// <summary>
+        /// Passe en surveillance d'arrière-plan : icône de notification (pastille d'état, menu
+        /// Ouvrir / Quitter), TrayMonitorService démarré, fenêtre masquée. False quand l'icône ou
+        /// le service n'ont pas pu être créés (la fenêtre reste alors ouverte).
+        /// </summary>
+        private bool EnterBackgroundMonitor()
+        {
+            bool fr = _lang == "fr";
+            if (!_backgroundMonitorActive)
+            {
+                try
+                {
+                    var menu = new System.Windows.Forms.ContextMenuStrip();
+                    menu.Items.Add(fr ? "Ouvrir DiagHub" : "Open DiagHub", null, (s, e) => BringToFront());
+                    menu.Items.Add(fr ? "Quitter DiagHub" : "Quit DiagHub", null, (s, e) =>
+                    {
+                        _trayQuitRequested = true;
+                        Close();
+                        // Fermée sans sondage : quitte aussi les widgets restés ouverts.
+                        if (!_exitSurveyShown) Application.Current.Shutdown();
+                    });
+                    _notifyIcon = new System.Windows.Forms.NotifyIcon
+                    {
+                        Icon = CreateDotIcon(TrayMonitorService.Level.Ok),
+                        Text = "DiagHub",
+                        ContextMenuStrip = menu,
+                        Visible = true
+                    };
+                    _notifyIcon.DoubleClick += (s, e) => BringToFront();
+                    _notifyIcon.BalloonTipClicked += (s, e) => BringToFront();
+                    _trayMonitor = new TrayMonitorService();
+                    _trayMonitor.StateChanged += OnTrayStateChanged;
+                    // Retiré puis ajouté : un seul abonnement, même après plusieurs passages.
+                    Application.Current.Exit -= OnAppExitDisposeTray;
+                    Application.Current.Exit += OnAppExitDisposeTray;
+                    _trayMonitor.Start();
+                    _backgroundMonitorActive = true;
+                }
+                catch
+                {
+                    DisposeTray();
+                    return false;
+                }
+                _notifyIcon.ShowBalloonTip(4000, "DiagHub",
+                    fr ? "Surveillance active en arrière-plan : température, disque et protection."
+                       : "Monitoring in the background: temperature, disk and protection.",
+                    System.Windows.Forms.ToolTipIcon.Info);
+            }
+            MinimizeToTray();
+            return true;
+        }
+
+        /// <summary>Masque la fenêtre ; la surveillance continue depuis la zone de notification.</summary>
+        private void MinimizeToTray()
+        {
+            Hide();
+        }
+
+        /// <summary>Ramène la fenêtre au premier plan, depuis la zone de notification ou réduite.</summary>
+        private void BringToFront()
+        {
+            // Un signal peut arriver pendant la fermeture, quand la fenêtre ne peut plus s'afficher.
+            try
+            {
+                Show();
+                if (WindowState == WindowState.Minimized) WindowState = WindowState.Normal;
+                Activate();
+            }
+            catch { }
+        }
+
+        /// <summary>
+        /// Reçu sur un thread du pool : met à jour la pastille et l'infobulle, et signale par une
+        /// bulle chaque catégorie qui vient de se dégrader.
+        /// </summary>
+        private void OnTrayStateChanged(TrayMonitorService.Snapshot snap)
+        {
+            Dispatcher.BeginInvoke(new Action(() =>
+            {
+                if (_notifyIcon == null || snap == null) return;
+                bool fr = _lang == "fr";
+                var oldIcon = _notifyIcon.Icon;
+                _notifyIcon.Icon = CreateDotIcon(snap.Overall);
+                oldIcon?.Dispose();
+                bool crit = snap.Overall == TrayMonitorService.Level.Crit;
+                string state = crit ? (fr ? "alerte" : "alert")
+                    : snap.Overall == TrayMonitorService.Level.Warn ? (fr ? "à surveiller" : "to watch") : "OK";
+                // NotifyIcon.Text est limité à 63 caractères.
+                _notifyIcon.Text = "DiagHub · " + state + (snap.MaxTempC >= 0 ? " · " + snap.MaxTempC + " °C" : "");
+
+                string alert = "";
+                foreach (var category in snap.WorsenedCategories)
+                {
+                    if (category == "temp")
+                        alert += (fr ? "Température élevée : " : "High temperature: ") + snap.MaxTempC + " °C\n";
+                    else if (category == "smart")
+                        alert += (fr ? "Disque : état SMART " : "Disk: SMART status ") + snap.SmartWorstHealth + "\n";
+                    else if (category == "security")
+                        alert += fr ? "Protection Windows à vérifier\n" : "Windows protection needs a check\n";
+                }
+                if (alert.Length == 0) return;
+                _notifyIcon.ShowBalloonTip(8000,
+                    crit ? (fr ? "DiagHub : alerte" : "DiagHub: alert") : (fr ? "DiagHub : à surveiller" : "DiagHub: worth a look"),
+                    alert.TrimEnd('\n'),
+                    crit ? System.Windows.Forms.ToolTipIcon.Error : System.Windows.Forms.ToolTipIcon.Warning);
+            }));
+        }
+
         /// <summary>Per-account flag name (admin and standard user keep separate state).</summary>
         private string CurrentTutorialFlagName => IsAdmin() ? TutorialFlagRegistryNameAdmin : TutorialFlagRegistryName;
         /// <summary>

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.IO;
 using System.Windows;
 using System.Windows.Controls;
@@ -8,6 +10,7 @@ using System.Windows.Markup;
 using System.Windows.Media;
 using System.Windows.Media.Effects;
 using System.Windows.Shapes;
+using System.Threading.Tasks;
 
 namespace DiagHubv2;
 
@@ -30,6 +33,84 @@ public partial class MainWindow : Window, IComponentConnector
 		catch
 		{
 		}
+	}
+
+	/// <summary>
+	/// Date (UTC, format "o") du dernier sondage de sortie montré, dans les données utilisateur.
+	/// </summary>
+	private static string LastShownPath => System.IO.Path.Combine(DiagHubv2.Services.SystemInfoService.UserDataPath, "exit-survey-last.txt");
+
+	/// <summary>
+	/// Au premier Fermer d'une session où un score a été affiché, montre le sondage de sortie, au
+	/// plus une fois par semaine, et annule cette fermeture : FinishAndCloseApp quittera.
+	/// </summary>
+	private void TryInterceptExitForSurvey(CancelEventArgs e)
+	{
+		if (e.Cancel || _exitSurveyShown || !(_scanCompleteHealth || _scanCompletePrebuy))
+		{
+			return;
+		}
+		try
+		{
+			// Date absente ou illisible : sondage dû. Une erreur d'accès le saute, sans bloquer la sortie.
+			if (File.Exists(LastShownPath)
+				&& DateTime.TryParse(File.ReadAllText(LastShownPath).Trim(), CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out DateTime last)
+				&& (DateTime.UtcNow - last.ToUniversalTime()).TotalDays < 7.0)
+			{
+				return;
+			}
+		}
+		catch
+		{
+			return;
+		}
+		e.Cancel = true;
+		_exitSurveyShown = true;
+		// Ouvert après le Closing en cours, une fois la fermeture annulée.
+		Dispatcher.BeginInvoke(new Action(ShowExitSurveyModal));
+	}
+
+	/// <summary>
+	/// Fin du sondage (envoi, passer, fermer, Échap) : mémorise la date, envoie les réponses
+	/// données, puis quitte l'application après au plus 10 s d'attente des envois.
+	/// </summary>
+	private void FinishAndCloseApp()
+	{
+		if (_exitSurveyClosing)
+		{
+			return;
+		}
+		_exitSurveyClosing = true;
+		MarkShownNow();
+		// Appelé depuis son propre Closing, la fenêtre du sondage est déjà en train de se fermer.
+		try
+		{
+			_exitSurveyWindow?.Close();
+		}
+		catch
+		{
+		}
+		Hide();
+		List<Task> sends = new List<Task>();
+		try
+		{
+			// La direction ne vaut que pour « Non, semble faux » : un retour arrière la laisse en place.
+			sends.Add(DiagHubv2.Services.ScanReportService.SendRelevanceFeedbackAsync(_esRelevance,
+				_esRelevance == "not_relevant" ? _esDirection : null, _esFluidity, _esUsefulness));
+			if (_esRating >= 1 && _esRating <= 5)
+			{
+				sends.Add(DiagHubv2.Services.RatingService.SubmitRatingWithMinimalChannelAsync(_esRating));
+			}
+			if (!string.IsNullOrWhiteSpace(_esComment))
+			{
+				sends.Add(DiagHubv2.Services.FeedbackService.SendAsync("feedback", "exit_survey", _esComment.Trim(), null, IsAdmin(), 0, ""));
+			}
+		}
+		catch
+		{
+		}
+		Task.WhenAny(Task.WhenAll(sends), Task.Delay(10000)).ContinueWith(_ =>
+			Dispatcher.BeginInvoke(new Action(() => Application.Current.Shutdown())));
 	}
 
 	private void ShowExitSurveyModal()

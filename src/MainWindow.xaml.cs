@@ -252,6 +252,207 @@ namespace DiagHubv2
         [DllImport("user32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
         private static extern bool DestroyIcon(IntPtr handle);
 
+        // ─── Instance unique ───
+
+        /// <summary>
+        /// Si DiagHub tourne déjà (son signal nommé existe), le pose pour que l'instance ouverte
+        /// passe au premier plan et renvoie true ; sinon false.
+        /// </summary>
+        internal static bool SignalExistingInstance()
+        {
+            try
+            {
+                using (var existing = EventWaitHandle.OpenExisting(ShowSignalName))
+                {
+                    existing.Set();
+                    return true;
+                }
+            }
+            catch { return false; }
+        }
+
+        /// <summary>
+        /// Crée le signal nommé ; un thread d'arrière-plan ramène la fenêtre au premier plan chaque
+        /// fois qu'une 2ᵉ instance le pose.
+        /// </summary>
+        private void StartShowSignalListener()
+        {
+            EventWaitHandle signal;
+            try { signal = new EventWaitHandle(false, EventResetMode.AutoReset, ShowSignalName); }
+            catch { return; }
+            _showSignal = signal;
+            var listener = new Thread(() =>
+            {
+                try
+                {
+                    // TryRelaunchAsAdmin vide _showSignal puis pose le signal : la boucle s'arrête
+                    // et le nom est libéré pour l'instance élevée.
+                    while (signal.WaitOne() && ReferenceEquals(_showSignal, signal))
+                        Dispatcher.BeginInvoke(new Action(BringToFront));
+                    signal.Dispose();
+                }
+                catch { }
+            }) { IsBackground = true, Name = "DiagHub.ShowSignal" };
+            listener.Start();
+        }
+
+        // ─── Élévation ───
+
+        private static string CurrentExePath => System.Reflection.Assembly.GetExecutingAssembly().Location;
+
+        /// <summary>
+        /// « Toujours en administrateur » choisi (HKCU\Software\DiagHub AlwaysElevate = 1) et
+        /// processus non admin : relance élevée par la tâche planifiée si elle vise cet exe (pas de
+        /// popup UAC), sinon par le verbe runas. True quand une instance élevée a été lancée.
+        /// </summary>
+        internal static bool TryAutoElevateAtStartup()
+        {
+            try
+            {
+                if (IsAdmin()) return false;
+                string taskExe;
+                using (var key = Registry.CurrentUser.OpenSubKey(ElevateRegistryKey))
+                {
+                    if (key == null || Convert.ToString(key.GetValue(ElevateRegistryName)) != "1") return false;
+                    taskExe = key.GetValue(ElevTaskExePathName) as string;
+                }
+                if (string.Equals(taskExe, CurrentExePath, StringComparison.OrdinalIgnoreCase)
+                    && RunSchtasks("/Run /TN \"" + ElevTaskName + "\"") == 0)
+                    return true;
+                return StartElevated("");
+            }
+            catch { return false; }
+        }
+
+        /// <summary>
+        /// Crée la tâche planifiée de relance silencieuse (droits les plus élevés) et la recrée
+        /// quand l'exe a changé de place ; le chemin visé est mémorisé sous TaskExePath. Créer une
+        /// tâche /RL HIGHEST demande un processus admin : sans droits, rien n'est tenté.
+        /// </summary>
+        internal static void EnsureElevationTask()
+        {
+            try
+            {
+                if (!IsAdmin()) return;
+                string exe = CurrentExePath;
+                using (var key = Registry.CurrentUser.CreateSubKey(ElevateRegistryKey))
+                {
+                    if (key == null) return;
+                    if (string.Equals(key.GetValue(ElevTaskExePathName) as string, exe, StringComparison.OrdinalIgnoreCase)
+                        && RunSchtasks("/Query /TN \"" + ElevTaskName + "\"") == 0)
+                        return;
+                    // Déclencheur unique à 00:00 (déjà passé) : la tâche ne part que par /Run.
+                    if (RunSchtasks("/Create /F /TN \"" + ElevTaskName + "\" /TR \"\\\"" + exe + "\\\"\" /SC ONCE /ST 00:00 /RL HIGHEST") == 0)
+                        key.SetValue(ElevTaskExePathName, exe);
+                }
+            }
+            catch { }
+        }
+
+        private static int RunSchtasks(string arguments)
+        {
+            var psi = new System.Diagnostics.ProcessStartInfo("schtasks.exe", arguments)
+            {
+                UseShellExecute = false,
+                CreateNoWindow = true,
+                WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden
+            };
+            using (var proc = System.Diagnostics.Process.Start(psi))
+            {
+                if (proc == null || !proc.WaitForExit(15000)) return -1;
+                return proc.ExitCode;
+            }
+        }
+
+        // Lance cet exe avec le verbe runas ; false si l'UAC est refusé (Win32Exception 1223).
+        private static bool StartElevated(string arguments)
+        {
+            try
+            {
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(CurrentExePath, arguments ?? "")
+                {
+                    UseShellExecute = true,
+                    Verb = "runas",
+                    WorkingDirectory = System.IO.Path.GetDirectoryName(CurrentExePath)
+                });
+                return true;
+            }
+            catch { return false; }
+        }
+
+        /// <summary>
+        /// Relance DiagHub élevé avec <paramref name="args"/> (ex. --open=advtools-disk). True quand
+        /// la nouvelle instance a démarré : l'appelant ferme alors celle-ci, sans sondage ni
+        /// passage en arrière-plan.
+        /// </summary>
+        private bool TryRelaunchAsAdmin(string args)
+        {
+            if (!StartElevated(args)) return false;
+            _trayQuitRequested = true;
+            _exitSurveyShown = true;
+            // Libère le signal d'instance unique, sinon l'instance élevée se croirait en double.
+            var signal = _showSignal;
+            _showSignal = null;
+            try { signal?.Set(); } catch { }
+            return true;
+        }
+
+        /// <summary>Outil à rouvrir après une relance (--open=advtools-disk donne "disk"), sinon null.</summary>
+        private static string GetRestoreToolFromArgs()
+        {
+            const string prefix = "--open=advtools-";
+            foreach (var arg in Environment.GetCommandLineArgs())
+            {
+                if (arg.Length > prefix.Length && arg.StartsWith(prefix, StringComparison.OrdinalIgnoreCase))
+                    return arg.Substring(prefix.Length);
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Premier lancement : propose une seule fois « toujours lancer en administrateur » et
+        /// mémorise la réponse (AlwaysElevate "1" ou "0"). Sur oui, relance élevée tout de suite ;
+        /// sinon le tutoriel suit. True quand le dialogue a été montré.
+        /// </summary>
+        private bool TryShowFirstLaunchElevationDialog()
+        {
+            try
+            {
+                using (var key = Registry.CurrentUser.OpenSubKey(ElevateRegistryKey))
+                {
+                    if (key?.GetValue(ElevateRegistryName) != null) return false;
+                }
+            }
+            catch { return false; }
+
+            bool fr = _lang == "fr";
+            bool always = ShowConfirmDialog(
+                fr ? "Lancer DiagHub en administrateur ?" : "Run DiagHub as administrator?",
+                fr ? "Certaines analyses demandent les droits administrateur Windows : SMART détaillé des disques, services et tâches au démarrage, installation des mises à jour.\n\nLancer DiagHub toujours en administrateur ?"
+                   : "Some checks need Windows administrator rights: detailed disk SMART, startup services and tasks, installing updates.\n\nAlways run DiagHub as administrator?",
+                fr ? "Toujours en administrateur" : "Always as administrator",
+                fr ? "Non merci" : "No thanks");
+            try
+            {
+                using (var key = Registry.CurrentUser.CreateSubKey(ElevateRegistryKey))
+                    key?.SetValue(ElevateRegistryName, always ? "1" : "0");
+            }
+            catch { }
+
+            // L'instance élevée, dont le drapeau de tutoriel est distinct, montrera le tutoriel.
+            if (always && !IsAdmin())
+            {
+                SaveWindowPlacement();
+                if (TryRelaunchAsAdmin(""))
+                {
+                    Application.Current.Shutdown();
+                    return true;
+                }
+            }
+            TryShowFirstLaunchTutorial();
+            return true;
+        }
+
         /// <summary>
         /// Compte les modules en état critique ou en alerte pour le plan d'action santé.
         /// </summary>
