@@ -25,7 +25,7 @@ namespace DiagHubv2.Tests
         {
             string s = "say \"hi\" C:\\Users\\x\n\r\t\u0001\u001f é";
             Assert.Equal(s, new JavaScriptSerializer().Deserialize<string>(FeedbackService.JsonString(s)));
-            Assert.Equal("\"\"", FeedbackService.JsonString(null));
+            Assert.Equal("null", FeedbackService.JsonString(null));
         }
     }
 }

@@ -81,13 +81,15 @@ namespace DiagHubv2.Services
         }
 
         /// <summary>
-        /// A string as a JSON literal, quotes included: backslash, quote and every control
-        /// character are escaped, so null gives "".
+        /// A string as a JSON literal, quotes included (GlossaryExporter quotes through it too).
         /// </summary>
         public static string JsonString(string s)
         {
-            var sb = new StringBuilder("\"");
-            foreach (char c in s ?? "")
+            // A null string becomes an unquoted JSON null, not the empty string "".
+            if (s == null) return "null";
+            var sb = new StringBuilder(s.Length + 4);
+            sb.Append('"');
+            foreach (char c in s)
             {
                 switch (c)
                 {
@@ -96,13 +98,18 @@ namespace DiagHubv2.Services
                     case '\n': sb.Append("\\n"); break;
                     case '\r': sb.Append("\\r"); break;
                     case '\t': sb.Append("\\t"); break;
+                    case '\b': sb.Append("\\b"); break;
+                    case '\f': sb.Append("\\f"); break;
                     default:
-                        if (c < ' ') sb.Append("\\u").Append(((int)c).ToString("x4"));
-                        else sb.Append(c);
+                        if (c < 0x20)
+                            sb.AppendFormat("\\u{0:x4}", (int)c);
+                        else
+                            sb.Append(c);
                         break;
                 }
             }
-            return sb.Append('"').ToString();
+            sb.Append('"');
+            return sb.ToString();
         }
 
         // POST JSON ; tout échec (réseau, délai, HTTP non 2xx) devient un SendResult en échec.

@@ -115,33 +115,6 @@ namespace DiagHubv2.Services
             sb.Append("      ]");
         }
 
-        private static string QuoteString(string s)
-        {
-            // A null string becomes an unquoted JSON null, not the empty string "".
-            if (s == null) return "null";
-            var sb = new StringBuilder(s.Length + 4);
-            sb.Append('"');
-            foreach (char c in s)
-            {
-                switch (c)
-                {
-                    case '"': sb.Append("\\\""); break;
-                    case '\\': sb.Append("\\\\"); break;
-                    case '\n': sb.Append("\\n"); break;
-                    case '\r': sb.Append("\\r"); break;
-                    case '\t': sb.Append("\\t"); break;
-                    case '\b': sb.Append("\\b"); break;
-                    case '\f': sb.Append("\\f"); break;
-                    default:
-                        if (c < 0x20)
-                            sb.AppendFormat("\\u{0:x4}", (int)c);
-                        else
-                            sb.Append(c);
-                        break;
-                }
-            }
-            sb.Append('"');
-            return sb.ToString();
-        }
+        private static string QuoteString(string s) => FeedbackService.JsonString(s);
     }
 }
