@@ -51,6 +51,8 @@ public partial class MainWindow
         // [1.9] Widget monitoring : CPU/RAM/temp/ping/débit en direct
         AddMoreMenuItem(isFr ? "Widget monitoring" : "Monitoring widget", isFr ? "CPU, RAM, température, ping, débit en direct" : "CPU, RAM, temperature, ping, throughput live", () =>
         { MoreMenuPanel.Visibility = Visibility.Collapsed; OpenMonitorWidget(); });
+        AddMoreMenuItem(isFr ? "Widget réseau" : "Network widget", isFr ? "Ping et débit en direct, test de débit" : "Live ping and throughput, speed test", () =>
+        { MoreMenuPanel.Visibility = Visibility.Collapsed; OpenNetworkWidget(); });
         AddMoreMenuItem(isFr ? "Surveiller en arrière-plan" : "Monitor in background", isFr ? "Température, disque et protection, fenêtre masquée" : "Temperature, disk & protection, window hidden", () =>
         { MoreMenuPanel.Visibility = Visibility.Collapsed; EnterBackgroundMonitor(); });
 

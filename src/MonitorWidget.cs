@@ -24,24 +24,24 @@ namespace DiagHubv2 {
     // ═══════════════════════════════════════════════════════════════════════
     public class MonitorWidget : Window {
 
-        private static readonly Color Cyan =
+        internal static readonly Color Cyan =
             (Color)ColorConverter.ConvertFromString("#22D3EE");
-        private static readonly Color Green =
+        internal static readonly Color Green =
             (Color)ColorConverter.ConvertFromString("#34D399");
         private static readonly Color Amber =
             (Color)ColorConverter.ConvertFromString("#F59E0B");
-        private static readonly Color Red =
+        internal static readonly Color Red =
             (Color)ColorConverter.ConvertFromString("#EF4444");
 
-        private static readonly Brush CyanBrush = new SolidColorBrush(Cyan);
-        private static readonly Brush BorderCyan =
+        internal static readonly Brush CyanBrush = new SolidColorBrush(Cyan);
+        internal static readonly Brush BorderCyan =
             MakeBrush("#3322D3EE");
-        private static readonly Brush Muted = MakeBrush("#B3B4D7E1");
-        private static readonly Brush Faint = MakeBrush("#66B4D7E1");
+        internal static readonly Brush Muted = MakeBrush("#B3B4D7E1");
+        internal static readonly Brush Faint = MakeBrush("#66B4D7E1");
 
         private static readonly FontFamily Mono =
             new FontFamily("pack://application:,,,/Fonts/#JetBrains Mono");
-        private static readonly FontFamily Ui =
+        internal static readonly FontFamily Ui =
             new FontFamily("pack://application:,,,/Fonts/#Inter Tight");
 
         private static readonly string CfgPath = System.IO.Path.Combine(
@@ -193,7 +193,7 @@ namespace DiagHubv2 {
             _fullPanel.Children.Add(grid);
         }
 
-        private void AddTile(Grid grid, int row, int col, string label, string unit, out TextBlock value) {
+        internal static void AddTile(Grid grid, int row, int col, string label, string unit, out TextBlock value) {
             var cell = new StackPanel {
                 HorizontalAlignment = HorizontalAlignment.Center,
                 VerticalAlignment = VerticalAlignment.Center,
@@ -480,14 +480,14 @@ namespace DiagHubv2 {
             }
         }
 
-        private static void SetVal(TextBlock tb, string text, Color c) {
+        internal static void SetVal(TextBlock tb, string text, Color c) {
             if (tb == null) return;
             tb.Text = text;
             tb.Foreground = new SolidColorBrush(c);
             if (tb.Effect is DropShadowEffect ds) ds.Color = c;
         }
 
-        private static void SetMuted(TextBlock tb) {
+        internal static void SetMuted(TextBlock tb) {
             if (tb == null) return;
             tb.Text = "—";
             tb.Foreground = Muted;
@@ -497,7 +497,7 @@ namespace DiagHubv2 {
         /// Below 10 one decimal is kept (9.96 → "10.0"). From 10 up the value is rounded to an
         /// integer (10.4 → "10").
         /// </summary>
-        private static string FormatMbps(float m) {
+        internal static string FormatMbps(float m) {
             if (m < 0) m = 0;
             return m < 10
                 ? m.ToString("0.0", CultureInfo.InvariantCulture)    // 0.4, 2.3
@@ -508,7 +508,7 @@ namespace DiagHubv2 {
         private static Color CpuColor(double p) => p < 60 ? Green : p < 85 ? Amber : Red;
         private static Color RamColor(double p) => p < 70 ? Green : p < 90 ? Amber : Red;
         private static Color TempColor(double t) => t < 60 ? Green : t < 80 ? Amber : Red;
-        private static Color LatencyColor(int ms) => ms < 40 ? Green : ms < 100 ? Amber : Red;
+        internal static Color LatencyColor(int ms) => ms < 40 ? Green : ms < 100 ? Amber : Red;
 
         // ───────────────────── Mode compact (ULTRA / slim) ────────────────
         private void ApplyCompact() {
@@ -621,7 +621,7 @@ namespace DiagHubv2 {
         }
 
         // ─────────────────────────── Helpers UI ───────────────────────────
-        private Border MakeIconButton(string glyph, string tip, Action action) {
+        internal static Border MakeIconButton(string glyph, string tip, Action action) {
             var b = new Border {
                 Width = 22, Height = 22, Margin = new Thickness(4, 0, 0, 0),
                 CornerRadius = new CornerRadius(4),
@@ -648,7 +648,7 @@ namespace DiagHubv2 {
             new Run(text) { Foreground = brush, FontSize = size,
                             FontWeight = bold ? FontWeights.Bold : FontWeights.Normal };
 
-        private static SolidColorBrush MakeBrush(string hex) =>
+        internal static SolidColorBrush MakeBrush(string hex) =>
             new SolidColorBrush(Hex(hex));
 
         private static Color Hex(string hex) => (Color)ColorConverter.ConvertFromString(hex);
