@@ -115,7 +115,7 @@ namespace DiagHubv2.Services
             sb.Append("      ]");
         }
 
-        private static string QuoteString(string s)
+        internal static string QuoteString(string s)
         {
             // A null string becomes an unquoted JSON null, not the empty string "".
             if (s == null) return "null";
