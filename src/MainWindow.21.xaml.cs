@@ -426,9 +426,11 @@ namespace DiagHubv2
 
         public MainWindow()
         {
-            // InitializeComponent must run first, because the builders and handlers below use the
-            // named elements it creates.
+            // InitializeComponent and InitializeLayout must run first, because the builders and
+            // handlers below use the named elements InitializeLayout creates and PlaceLayout places.
             InitializeComponent();
+            InitializeLayout();
+            PlaceLayout();
             Services.SessionContext.Initialize();
             InstallCrashLogger();
             StartShowSignalListener();

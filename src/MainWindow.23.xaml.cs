@@ -572,5 +572,368 @@ namespace DiagHubv2
             UpdateProgressBar = new ProgressBar();
             UpdateProgressText = new TextBlock();
         }
+
+        /// <summary>
+        /// Places every element that InitializeLayout creates into one tree under RootGrid, the
+        /// window's content. RootGrid has no rows: the code adds its own full-page overlays to it
+        /// without a row span, and ReserveLayoutSpace gives MainStage and the sphere the margins
+        /// that keep the top strip and the bottom band free. TopChrome sits at the top,
+        /// BottomChrome at the bottom and MainStage between them. Every overlay and panel lies
+        /// above the rest and starts collapsed, except IntroOverlay, which the intro shows first.
+        /// </summary>
+        private void PlaceLayout()
+        {
+            var scrim = new SolidColorBrush(Color.FromArgb(210, 4, 7, 13));
+            var panel = new SolidColorBrush(Color.FromRgb(7, 14, 22));
+            var accent = new SolidColorBrush(Color.FromRgb(34, 211, 238));
+            // A centred card in the panel colour, for the overlays that hold a single block.
+            Border Card(UIElement child, double maxWidth) => new Border
+            {
+                Background = panel, Padding = new Thickness(16), Margin = new Thickness(40),
+                MaxWidth = maxWidth, VerticalAlignment = VerticalAlignment.Center, Child = child
+            };
+
+            Content = RootGrid;
+            RootGrid.LayoutTransform = RootScale;
+
+            // The ambient glows lie behind everything. UpdateAmbientColors blends the score colour
+            // into their gradient stops.
+            AmbientGlowTop.VerticalAlignment = VerticalAlignment.Top;
+            AmbientGlowBottom.VerticalAlignment = VerticalAlignment.Bottom;
+            foreach (var glow in new[] { AmbientGlowTop, AmbientGlowBottom })
+            {
+                glow.Height = 300;
+                glow.IsHitTestVisible = false;
+                glow.Background = new RadialGradientBrush(Color.FromArgb(40, 34, 211, 238), Color.FromArgb(0, 34, 211, 238));
+            }
+
+            // Top strip: brand, protection, changelog, signal and rating on the left; scan meta,
+            // rating pill, language, more and the window buttons on the right. A press in its
+            // first 66 px drags the window (Window_MouseLeftButtonDown).
+            BrandLabel.Text = "DiagHub";
+            BrandEasterEgg.Child = BrandLabel;
+            ProtectionPip.Data = new EllipseGeometry(new Point(4, 4), 4, 4);
+            ProtectionPip.Effect = ProtectionPipGlow;
+            ProtectionLabelKey.Text = "PROTECTION";
+            BtnProtection.Content = PlaceInRow(ProtectionPip, ProtectionLabelKey, ProtectionLabelValue);
+            BtnChangelogPillLabel.Text = "QUOI DE NEUF";
+            BtnChangelogPill.Content = BtnChangelogPillLabel;
+            ProtectionDivider.Width = 1;
+            BtnSignalerLabel.Text = "⚑ SIGNALER";
+            BtnSignaler.Content = BtnSignalerLabel;
+            BtnRateStar.Content = new TextBlock { Text = "★", RenderTransform = DashStarRotate, RenderTransformOrigin = new Point(0.5, 0.5) };
+            TopRatingPill.Child = PlaceInRow(TopRatingValue, TopRatingCount);
+            LangFRBtn.Content = "FR";
+            LangENBtn.Content = "EN";
+            BtnMore.Content = "···";
+            BtnMinimize.Content = "—";
+            BtnMaximize.Content = "□";
+            BtnClose.Content = "✕";
+            var topLeft = PlaceInRow(BrandEasterEgg, BtnProtection, BtnChangelogPill, ProtectionDivider, BtnSignaler, BtnRateStar);
+            topLeft.HorizontalAlignment = HorizontalAlignment.Left;
+            var topRight = PlaceInRow(MetaScanLabel, MetaLastScan, TopRatingPill, LangFRBtn, LangENBtn, BtnMore, BtnMinimize, BtnMaximize, BtnClose);
+            topRight.HorizontalAlignment = HorizontalAlignment.Right;
+            TopChrome.Height = 66;
+            TopChrome.VerticalAlignment = VerticalAlignment.Top;
+            PlaceIn(TopChrome, topLeft, topRight);
+
+            // MainStage: the module columns beside the sphere column, whose width
+            // ApplyResponsiveLayout sets; under the sphere, the sub-sphere bar and the verdict
+            // stack. BuildModuleColumns fills the two columns with the module cards.
+            MainStage.ColumnDefinitions.Add(new ColumnDefinition());
+            MainStage.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(280) });
+            MainStage.ColumnDefinitions.Add(new ColumnDefinition());
+            MainStage.RowDefinitions.Add(new RowDefinition());
+            MainStage.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            MainStage.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            LeftColumn.HorizontalAlignment = HorizontalAlignment.Right;
+            RightColumn.HorizontalAlignment = HorizontalAlignment.Left;
+            LeftColumn.VerticalAlignment = RightColumn.VerticalAlignment = VerticalAlignment.Center;
+            Grid.SetColumn(RightColumn, 2);
+
+            // A transparent background lets a release anywhere on the card count as its click.
+            ComponentsCard.Background = Brushes.Transparent;
+            ComponentsCard.Child = PlaceInRow(ComponentsCardBadges, ComponentsCardChevron);
+            ComponentsExpandedPanel.Child = ComponentsExpandedContent;
+            VerdictText.TextWrapping = VerdictSubText.TextWrapping = SphereClickHint.TextWrapping = TextWrapping.Wrap;
+            PlaceIn(VerdictArea, VerdictText, VerdictSubText, SphereClickHint);
+            BtnModeSimpleDot.Width = BtnModeSimpleDot.Height = BtnModePrebuyDot.Width = BtnModePrebuyDot.Height = 6;
+            BtnModeSimpleDot.Fill = BtnModePrebuyDot.Fill = accent;
+            BtnModeSimple.Content = PlaceInRow(BtnModeSimpleDot, BtnModeSimpleLabel);
+            BtnModePrebuy.Content = PlaceInRow(BtnModePrebuyDot, BtnModePrebuyLabel);
+            ModeSegmentBorder.Child = PlaceInRow(BtnModeSimple, BtnModePrebuy);
+            ModulesHeader.Children.Add(ModulesHeaderText);
+            PlaceIn(VerdictStack, ComponentsCard, ComponentsExpandedPanel, VerdictArea, ComprendreBlock, ModeSegmentBorder, ModulesHeader);
+
+            BtnOptimizePc.Content = "OPTIMISER MON PC";
+            BtnLaunchLabel.Text = "LANCER L'ANALYSE";
+            BtnLaunchAnalysis.Content = BtnLaunchLabel;
+            BtnSphereRescanCaption.Content = new TextBlock(SphereRescanCaptionLabel);
+            BtnPowerReport.Content = "RAPPORT DE PERFORMANCE";
+            BtnSignalerBottomLabel.Text = "⚑ SIGNALER";
+            BtnSignalerBottom.Content = BtnSignalerBottomLabel;
+            PlaceIn(SubSphereButtons, BtnOptimizePc, BtnLaunchAnalysis, BtnSphereRescanCaption, BtnPowerReport, BtnSignalerBottom);
+            SubSphereButtons.HorizontalAlignment = HorizontalAlignment.Center;
+            SubSphereBar.Children.Add(SubSphereButtons);
+            Grid.SetColumn(SubSphereBar, 1);
+            Grid.SetRow(SubSphereBar, 1);
+            Grid.SetColumn(VerdictStack, 1);
+            Grid.SetRow(VerdictStack, 2);
+            PlaceIn(MainStage, LeftColumn, RightColumn, SubSphereBar, VerdictStack);
+
+            // The symptoms bar sits under the top strip; ReserveLayoutSpace moves MainStage and the
+            // sphere below it.
+            SymptomsNavBar.Child = PlaceIn(new StackPanel(), SymptomsNavTitle, SymptomsNavChips);
+            SymptomsNavBar.HorizontalAlignment = HorizontalAlignment.Center;
+            SymptomsNavBar.VerticalAlignment = VerticalAlignment.Top;
+            SymptomsNavBar.Margin = new Thickness(0, 76, 0, 0);
+
+            // The sphere and its idle hint take the margins ReserveLayoutSpace gives them, above
+            // the sub-sphere bar, and lie above the atmosphere UpdateAmbientColors adds at Z-index
+            // 2. BuildSphere clears SphereCanvas, so the hit area lies beside the canvas.
+            SphereCanvas.Width = SphereCanvas.Height = 2 * CX;
+            SphereHitArea.Width = SphereHitArea.Height = 2 * ARC_R;
+            SphereHitArea.Fill = Brushes.Transparent;
+            SphereViewbox.Child = PlaceIn(new Grid(), SphereCanvas, SphereHitArea);
+            SphereIdleHint.Text = "Sphère en veille";
+            SphereIdleHint.HorizontalAlignment = HorizontalAlignment.Center;
+            SphereIdleHint.VerticalAlignment = VerticalAlignment.Center;
+            SphereIdleHint.IsHitTestVisible = false;
+            Panel.SetZIndex(SphereViewbox, 3);
+            Panel.SetZIndex(SphereIdleHint, 3);
+            PerfLegend.HorizontalAlignment = HorizontalAlignment.Center;
+            PerfLegend.VerticalAlignment = VerticalAlignment.Bottom;
+            PerfLegend.Margin = new Thickness(0, 0, 0, 20);
+
+            BtnAbout.Content = "À PROPOS";
+            BtnSymptoms.Content = BtnSymptomsLabel;
+            var bottomLeft = PlaceInRow(BtnAbout, BottomLeft, BtnSymptoms);
+            bottomLeft.HorizontalAlignment = HorizontalAlignment.Left;
+            BottomRight.HorizontalAlignment = HorizontalAlignment.Right;
+            BottomRight.VerticalAlignment = VerticalAlignment.Center;
+            BottomChrome.Height = 86;
+            BottomChrome.VerticalAlignment = VerticalAlignment.Bottom;
+            PlaceIn(BottomChrome, bottomLeft, BottomRight);
+
+            PlaceIn(RootGrid, AmbientGlowTop, AmbientGlowBottom, TopChrome, MainStage, SymptomsNavBar, SphereViewbox, SphereIdleHint, PerfLegend, BottomChrome);
+            // These parts of the main screen start hidden; the code shows each once it applies.
+            foreach (var hidden in new UIElement[] { TopRatingPill, ComponentsCard, ComponentsExpandedPanel, ComprendreBlock, ModeSegmentBorder, ModulesHeader,
+                BtnOptimizePc, BtnLaunchAnalysis, BtnSphereRescanCaption, BtnPowerReport, BtnSymptoms, SymptomsNavBar, SphereHitArea, SphereIdleHint, PerfLegend })
+                hidden.Visibility = Visibility.Collapsed;
+
+            // A press beside the usage verdict card closes it (the Loaded handler wires the
+            // backdrop).
+            UsageVerdictBackdrop.Fill = Brushes.Transparent;
+            UsageVerdictCard.Background = panel;
+            UsageVerdictCard.VerticalAlignment = VerticalAlignment.Center;
+            PlaceIn(UsageVerdictOverlay, UsageVerdictBackdrop, UsageVerdictCard);
+
+            PowerReportOverlay.Background = scrim;
+            BtnPowerReportExportLabel.Text = "EXPORTER";
+            BtnPowerReportExport.Content = BtnPowerReportExportLabel;
+            BtnPowerReportClose.Content = "✕";
+            PowerReportScroll.Content = PowerReportBody;
+            PowerReportOverlay.Child = Card(PlaceInDock(PlaceInRow(BtnPowerReportExport, BtnPowerReportClose), null, PowerReportScroll), 760);
+
+            // The detail panel slides in from the right and the symptoms panel from the left; a
+            // press on either backdrop closes its panel. The more menu drops down under BtnMore.
+            DetailBackdrop.Background = SymptomsBackdrop.Background = scrim;
+            DetailPanel.Background = SymptomsPanel.Background = MoreMenuPanel.Background = panel;
+            DetailPanel.BorderBrush = DetailPanelBorder;
+            DetailPanel.BorderThickness = new Thickness(1);
+            DetailPanel.HorizontalAlignment = HorizontalAlignment.Right;
+            DetailScroll.Content = DetailContent;
+            DetailTechFooter.Child = DetailTechContent;
+            DetailTechFooter.Visibility = Visibility.Collapsed;
+            DetailPanel.Child = PlaceInDock(null, DetailTechFooter, DetailScroll);
+            SymptomsPanel.Width = 340;
+            SymptomsPanel.HorizontalAlignment = HorizontalAlignment.Left;
+            SymptomsPanel.Child = PlaceInDock(SymptomsHeader, SymptomsFooter, new ScrollViewer { Content = SymptomsContent });
+            MoreMenuPanel.Width = 320;
+            MoreMenuPanel.HorizontalAlignment = HorizontalAlignment.Right;
+            MoreMenuPanel.VerticalAlignment = VerticalAlignment.Top;
+            MoreMenuPanel.Margin = new Thickness(0, 60, 12, 0);
+            MoreMenuPanel.Child = MoreMenuContent;
+
+            InfoOverlay.Background = scrim;
+            BtnCloseInfo.Content = "✕";
+            InfoOverlay.Child = Card(PlaceInDock(PlaceInRow(BtnCloseInfo), null, new ScrollViewer { Content = InfoDetails }), 640);
+
+            // ApplyResponsiveLayout sizes the advanced tools panel; the list and the detail view
+            // take turns in its body.
+            AdvancedToolsOverlay.Background = scrim;
+            AdvancedToolsPanel.Background = panel;
+            BtnAdvBack.Content = "←";
+            BtnAdvToolsHelp.Content = "?";
+            BtnCloseAdvTools.Content = "✕";
+            AdvToolsDetailView.Content = AdvToolsBody;
+            AdvToolsDetailView.Visibility = Visibility.Collapsed;
+            var advHeader = PlaceInRow(BtnAdvBack, PlaceIn(new StackPanel(), AdvToolsHeaderTitle, AdvToolsSubtitle), BtnAdvToolsHelp, BtnCloseAdvTools);
+            AdvancedToolsPanel.Child = PlaceInDock(advHeader, null, PlaceIn(new Grid(), AdvToolsListView, AdvToolsDetailView));
+            AdvancedToolsOverlay.Children.Add(AdvancedToolsPanel);
+
+            // The storage manager fills the window: a header, the scan progress or the treemap
+            // with its side bar (legend, search, tree or search results), and the actions.
+            StorageOverlay.Background = panel;
+            BtnStorageBack.Content = "←";
+            BtnCloseStorage.Content = "✕";
+            StorageBreadcrumb.Orientation = Orientation.Horizontal;
+            StorageSearchPlaceholder.Text = "Rechercher…";
+            StorageSearchPlaceholder.VerticalAlignment = VerticalAlignment.Center;
+            StorageSearchPlaceholder.IsHitTestVisible = false;
+            BtnStorageSearchClear.Content = "✕";
+            BtnStorageSearchClear.HorizontalAlignment = HorizontalAlignment.Right;
+            BtnStorageSearchClear.Visibility = StorageSearchResultsScroll.Visibility = StorageActionToast.Visibility = Visibility.Collapsed;
+            StorageSearchResultsScroll.Content = StorageSearchResults;
+            BtnStorageClean.Content = "Vider les fichiers temporaires";
+            BtnStorageRecycle.Content = "Vider la corbeille";
+            BtnStorageRescan.Content = "Relancer l'analyse";
+            StorageBodyContent.ColumnDefinitions.Add(new ColumnDefinition());
+            StorageBodyContent.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(320) });
+            var storageSide = PlaceInDock(PlaceIn(new StackPanel(), StorageLegend, PlaceIn(new Grid(), StorageSearchBox, StorageSearchPlaceholder, BtnStorageSearchClear)),
+                null, PlaceIn(new Grid(), StorageTreeView, StorageSearchResultsScroll));
+            Grid.SetColumn(storageSide, 1);
+            PlaceIn(StorageBodyContent, StorageTreemap, storageSide);
+            StorageScanProgress.HorizontalAlignment = HorizontalAlignment.Center;
+            StorageScanProgress.VerticalAlignment = VerticalAlignment.Center;
+            PlaceIn(StorageScanProgress, StorageScanRootLabel, StorageScanCounter);
+            PlaceIn(StorageBodyHost, StorageScanProgress, StorageBodyContent);
+            StorageOverlay.Child = PlaceInDock(
+                PlaceInRow(BtnStorageBack, StorageBreadcrumb, StorageHeaderTotal, StorageHeaderStats, StorageHeaderDrive, BtnCloseStorage),
+                PlaceInRow(BtnStorageClean, BtnStorageRecycle, BtnStorageRescan, StorageActionToast),
+                StorageBodyHost);
+
+            ChangelogOverlay.Background = scrim;
+            BtnCloseChangelog.Content = "✕";
+            ChangelogOverlay.Children.Add(Card(PlaceInDock(PlaceInRow(PlaceIn(new StackPanel(), ChangelogHeaderTitle, ChangelogSubtitle), BtnCloseChangelog),
+                null, new ScrollViewer { Content = ChangelogContent }), 640));
+
+            // History, glossary and tips fill a page inset from the window's edges; a press on
+            // the glossary or tips backdrop closes its page.
+            PcHistoryOverlay.Background = GlossaryBackdrop.Background = TipsBackdrop.Background = scrim;
+            foreach (var page in new[] { PcHistoryContent, GlossaryContent, TipsContent })
+            {
+                page.Background = panel;
+                page.Margin = new Thickness(40);
+            }
+            PcHistoryOverlay.Children.Add(PcHistoryContent);
+            PlaceIn(GlossaryOverlay, GlossaryBackdrop, GlossaryContent);
+            PlaceIn(TipsOverlay, TipsBackdrop, TipsContent);
+
+            // ApplyResponsiveLayout sets the feedback panel's width.
+            FeedbackOverlay.Background = scrim;
+            FeedbackOverlayPanel.Background = panel;
+            FeedbackOverlayPanel.Padding = new Thickness(16);
+            FeedbackOverlayPanel.VerticalAlignment = VerticalAlignment.Center;
+            BtnCloseFeedback.Content = "✕";
+            BtnFeedbackAttachImage.Content = "Parcourir…";
+            BtnFeedbackRemoveImage.Content = "✕";
+            BtnFeedbackCancel.Content = "Annuler";
+            BtnFeedbackSend.Content = "Envoyer";
+            FeedbackThankYou.TextWrapping = FeedbackSubtitle.TextWrapping = FeedbackCaptureHint.TextWrapping = FeedbackStatus.TextWrapping = TextWrapping.Wrap;
+            FeedbackTextBox.AcceptsReturn = true;
+            FeedbackTextBox.TextWrapping = TextWrapping.Wrap;
+            FeedbackTextBox.Height = 120;
+            FeedbackOverlayPanel.Child = PlaceIn(new StackPanel(), PlaceInRow(FeedbackHeaderTitle, BtnCloseFeedback), FeedbackThankYou, FeedbackSubtitle,
+                FeedbackZoneCombo, FeedbackTextLabel, FeedbackTextBox, FeedbackCharCount,
+                PlaceInRow(BtnFeedbackAttachImage, FeedbackImagePath, BtnFeedbackRemoveImage), FeedbackCaptureHint,
+                FeedbackEmailLabel, FeedbackEmailBox, FeedbackStatus, PlaceInRow(BtnFeedbackCancel, BtnFeedbackSend));
+            FeedbackOverlay.Children.Add(FeedbackOverlayPanel);
+
+            // The tutorial's highlight layer and guide canvas share RootGrid's origin, as
+            // HighlightElement and the guide lines expect.
+            TutorialBackdrop.Background = scrim;
+            TutorialHighlightLayer.IsHitTestVisible = TutorialGuideCanvas.IsHitTestVisible = false;
+            TutorialWelcomeBubble.Child = TutorialWelcomeContent;
+            TutorialContextBubble.Child = TutorialContextContent;
+            TutorialIntro.Child = TutorialIntroContent;
+            TutorialModal.Child = PlaceIn(new StackPanel(), TutorialModalHeader, TutorialModalBody, TutorialModalFooter);
+            foreach (var bubble in new[] { TutorialWelcomeBubble, TutorialContextBubble, TutorialIntro, TutorialModal })
+            {
+                bubble.Background = panel;
+                bubble.Padding = new Thickness(20);
+                bubble.MaxWidth = 560;
+                bubble.VerticalAlignment = VerticalAlignment.Center;
+                bubble.Visibility = Visibility.Collapsed;
+            }
+            TutorialModal.VerticalAlignment = VerticalAlignment.Bottom;
+            PlaceIn(TutorialOverlay, TutorialBackdrop, TutorialHighlightLayer, TutorialGuideCanvas, TutorialWelcomeBubble, TutorialContextBubble, TutorialIntro, TutorialModal);
+
+            ExportToast.Background = panel;
+            ExportToast.Padding = new Thickness(12);
+            ExportToast.HorizontalAlignment = HorizontalAlignment.Center;
+            ExportToast.VerticalAlignment = VerticalAlignment.Bottom;
+            ExportToast.Margin = new Thickness(0, 0, 0, 100);
+            ExportToast.Child = ExportToastText;
+
+            // The intro covers the screen in the window's background. StartIntroAndScan centres
+            // its logo on IntroCanvas's size and grows IntroProgressFill to 280.
+            IntroOverlay.Background = Background;
+            IntroCanvas.Width = NaturalW;
+            IntroCanvas.Height = NaturalH;
+            PlaceIn(IntroTextPanel, IntroTitle, IntroSub);
+            IntroProgress.Width = 280;
+            IntroProgress.Height = 3;
+            IntroProgress.Background = new SolidColorBrush(Color.FromArgb(40, 34, 211, 238));
+            IntroProgressFill.HorizontalAlignment = HorizontalAlignment.Left;
+            IntroProgressFill.Background = accent;
+            IntroProgress.Child = IntroProgressFill;
+            var introBelow = PlaceIn(new StackPanel(), IntroTextPanel, IntroProgress);
+            introBelow.HorizontalAlignment = HorizontalAlignment.Center;
+            introBelow.VerticalAlignment = VerticalAlignment.Center;
+            introBelow.Margin = new Thickness(0, 200, 0, 0);
+            PlaceIn(IntroOverlay, IntroCanvas, introBelow);
+
+            UpdateOverlay.Background = scrim;
+            BtnUpdateInstall.Content = "Installer";
+            BtnUpdateLater.Content = "Plus tard";
+            UpdateButtonsPanel.Children.Add(PlaceInRow(BtnUpdateLater, BtnUpdateInstall));
+            UpdateProgressBar.Height = 6;
+            UpdateProgressBar.Visibility = UpdateProgressText.Visibility = Visibility.Collapsed;
+            UpdateOverlay.Children.Add(Card(PlaceIn(new StackPanel(), UpdateVersionText, UpdateSizeText, UpdateButtonsPanel, UpdateProgressBar, UpdateProgressText), 420));
+
+            // Every overlay and panel spans RootGrid above the main screen, at Z-index 10 (below
+            // the guide overlays the code adds at 30), and starts collapsed except the intro.
+            foreach (var overlay in new FrameworkElement[] { UsageVerdictOverlay, PowerReportOverlay, DetailBackdrop, DetailPanel, SymptomsBackdrop, SymptomsPanel,
+                MoreMenuPanel, InfoOverlay, AdvancedToolsOverlay, StorageOverlay, ChangelogOverlay, ChangelogHintCanvas, PcHistoryOverlay, GlossaryOverlay,
+                TipsOverlay, FeedbackOverlay, CaptureCoachLayer, TutorialOverlay, ExportToast, IntroOverlay, UpdateOverlay })
+            {
+                Panel.SetZIndex(overlay, 10);
+                overlay.Visibility = Visibility.Collapsed;
+                RootGrid.Children.Add(overlay);
+            }
+            IntroOverlay.Visibility = Visibility.Visible;
+        }
+
+        // Adds the children to the panel in order and returns the panel.
+        private static T PlaceIn<T>(T panel, params UIElement[] children) where T : Panel
+        {
+            foreach (var child in children)
+                panel.Children.Add(child);
+            return panel;
+        }
+
+        // A centred horizontal row, with a little space on each side of every child.
+        private static StackPanel PlaceInRow(params UIElement[] children)
+        {
+            foreach (var child in children)
+                if (child is FrameworkElement element) element.Margin = new Thickness(4, 0, 4, 0);
+            return PlaceIn(new StackPanel
+            {
+                Orientation = Orientation.Horizontal,
+                HorizontalAlignment = HorizontalAlignment.Center,
+                VerticalAlignment = VerticalAlignment.Center
+            }, children);
+        }
+
+        // A DockPanel with an optional top and bottom part around the part that fills the rest.
+        private static DockPanel PlaceInDock(UIElement top, UIElement bottom, UIElement fill)
+        {
+            var dock = new DockPanel();
+            if (top != null) { DockPanel.SetDock(top, Dock.Top); dock.Children.Add(top); }
+            if (bottom != null) { DockPanel.SetDock(bottom, Dock.Bottom); dock.Children.Add(bottom); }
+            dock.Children.Add(fill);
+            return dock;
+        }
     }
 }

@@ -247,8 +247,6 @@ namespace DiagHubv2
         private NetWidget _netWidget;
         private MonitorWidget _monitorWidget;
 
-        private bool _contentLoaded;
-
         [DllImport("user32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
         private static extern bool DestroyIcon(IntPtr handle);
 
