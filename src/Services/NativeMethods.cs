@@ -55,14 +55,18 @@ namespace DiagHubv2.Services
         private static extern bool GlobalMemoryStatusEx(ref MEMORYSTATUSEX lpBuffer);
 
         /// <summary>Installed RAM in bytes, or 0 when Windows does not answer.</summary>
-        internal static ulong GetTotalPhysicalMemory()
+        internal static ulong GetTotalPhysicalMemory() => GetPhysicalMemory().Total;
+
+        /// <summary>Installed and free RAM in bytes, both 0 when Windows does not answer.</summary>
+        internal static (ulong Total, ulong Available) GetPhysicalMemory()
         {
             try
             {
                 var status = new MEMORYSTATUSEX { dwLength = (uint)Marshal.SizeOf(typeof(MEMORYSTATUSEX)) };
-                return GlobalMemoryStatusEx(ref status) ? status.ullTotalPhys : 0;
+                if (GlobalMemoryStatusEx(ref status)) return (status.ullTotalPhys, status.ullAvailPhys);
             }
-            catch { return 0; }
+            catch { }
+            return (0, 0);
         }
 
         /// <summary>

@@ -103,7 +103,7 @@ namespace DiagHubv2.Services
         /// The program a command line starts: the quoted part, else up to ".exe", else up to the
         /// first space, with environment variables expanded.
         /// </summary>
-        private static string ExePath(string command)
+        internal static string ExePath(string command)
         {
             string c = (command ?? "").Trim();
             if (c.StartsWith("\""))
