@@ -5,6 +5,7 @@ using Xunit;
 
 namespace DiagHubv2.Tests
 {
+    [Collection("Run keys")]
     public class StartupServiceTests
     {
         private const string RunPath = @"Software\Microsoft\Windows\CurrentVersion\Run";
