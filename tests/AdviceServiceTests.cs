@@ -9,7 +9,7 @@ namespace DiagHubv2.Tests
 {
     public class AdviceServiceTests
     {
-        // The advice server is unreachable from here; the program then keeps what its cache of the last day holds.
+        // The advice server is unreachable from here; the program then falls back on its cache, even an old one.
         private const string Cache = @"{""version"": 3, ""updated_at"": ""2024-05-01"", ""cards"": {
   ""disk"": [
     {""label"": ""Passer au SSD"", ""target"": ""ssd"", ""description"": ""Gain \""immédiat\"" {x5}"", ""condition"": ""ssd:false""},
@@ -24,7 +24,9 @@ namespace DiagHubv2.Tests
         public async Task CachedAdviceIsShownWhenItsConditionsFitThePc()
         {
             Directory.CreateDirectory(UserHome.Data);
-            File.WriteAllText(Path.Combine(UserHome.Data, "advice-cache.json"), Cache);
+            string cache = Path.Combine(UserHome.Data, "advice-cache.json");
+            File.WriteAllText(cache, Cache);
+            File.SetLastWriteTimeUtc(cache, System.DateTime.UtcNow.AddDays(-3));
 
             await AdviceService.EnsureLoadedAsync();
 

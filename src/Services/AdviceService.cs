@@ -55,8 +55,8 @@ namespace DiagHubv2.Services
             }
             catch
             {
-                // En cas d'erreur (offline, timeout), retente le cache local
-                TryLoadFromCacheIfFresh();
+                // En cas d'erreur (offline, timeout), retente le cache local, même périmé
+                TryLoadFromCacheIfFresh(anyAge: true);
             }
         }
 
@@ -91,12 +91,12 @@ namespace DiagHubv2.Services
 
         private static string CachePath => System.IO.Path.Combine(SystemInfoService.UserDataPath, "advice-cache.json");
 
-        private static bool TryLoadFromCacheIfFresh()
+        private static bool TryLoadFromCacheIfFresh(bool anyAge = false)
         {
             try
             {
                 if (!File.Exists(CachePath)) return false;
-                if (DateTime.UtcNow - File.GetLastWriteTimeUtc(CachePath) > CacheTtl) return false;
+                if (!anyAge && DateTime.UtcNow - File.GetLastWriteTimeUtc(CachePath) > CacheTtl) return false;
                 _cards = ParseAdviceJson(File.ReadAllText(CachePath));
                 return true;
             }

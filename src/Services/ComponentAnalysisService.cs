@@ -152,7 +152,7 @@ public static class ComponentAnalysisService
             commentEn = "Integrated graphics. Sufficient for office work, standard video and light gaming. Not suitable for recent gaming or intensive creative work.";
         }
         // Top tier current gen
-        else if (n.Contains("rtx 40") || n.Contains("rtx 50") ||
+        else if ((n.Contains("rtx 40") && !n.Contains("rtx 4060")) || n.Contains("rtx 50") ||
                  n.Contains("rx 7900") || n.Contains("rx 7800"))
         {
             grade = "A";
