@@ -129,7 +129,7 @@ namespace DiagHubv2
             var dashedRt = new RotateTransform(0);
             dashed.RenderTransform = dashedRt;
             // This ring spins from the start, even before a scan, unlike the tick ring.
-            BeginRotateAnimation(dashedRt, 80.0, reverse: true);
+            BeginRotateAnimation(dashedRt, 80.0, counter: true);
             dashed.CacheMode = new BitmapCache(); // cache dashed ring bitmap
             SphereCanvas.Children.Add(dashed);
 
@@ -270,10 +270,10 @@ namespace DiagHubv2
             // - Orbital A: rx=120, ry=40, speed 14s, rotate strictly
             // - Orbital B: rx=40, ry=120, speed 18s, counter-rotate strictly
             // - Orbital C: rx=115, ry=75, rotation 45deg, speed 24s, rotate strictly
-            AddOrbital(rx: 120, ry: 40, rot: 0, speed: 14, reverse: false, Color.FromArgb(89, 34, 211, 238), 0.7);
+            AddOrbital(rx: 120, ry: 40, initAngle: 0, seconds: 14, counter: false, Color.FromArgb(89, 34, 211, 238), 0.7);
             // Swapping rx and ry turns orbital B a quarter turn from A without a rotation angle.
-            AddOrbital(rx: 40, ry: 120, rot: 0, speed: 18, reverse: true, Color.FromArgb(64, 34, 211, 238), 0.7);
-            AddOrbital(rx: 115, ry: 75, rot: 45, speed: 24, reverse: false, Color.FromArgb(46, 34, 211, 238), 0.6);
+            AddOrbital(rx: 40, ry: 120, initAngle: 0, seconds: 18, counter: true, Color.FromArgb(64, 34, 211, 238), 0.7);
+            AddOrbital(rx: 115, ry: 75, initAngle: 45, seconds: 24, counter: false, Color.FromArgb(46, 34, 211, 238), 0.6);
 
             // 8. Inner pulse ring (red/amber/green matching score, hidden until the scan completes)
             _innerPulseRing = new Ellipse
@@ -301,7 +301,7 @@ namespace DiagHubv2
 
             // 9. Particles
             for (int i = 0; i < 5; i++)
-                AddParticle(i, radius: 145, speedSeconds: 8 + i);
+                AddParticle(i, orbitR: 145, seconds: 8 + i);
 
             // 10. Scanning sweep container — container rotates, sweep drawn at top so it's always centred
             _scanSweepContainer = new Canvas { Width = 0, Height = 0 };

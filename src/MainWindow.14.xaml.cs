@@ -174,7 +174,7 @@ namespace DiagHubv2
         // ═══════════════════════════════════════════════════════
         //  Animation Helpers
         // ═══════════════════════════════════════════════════════
-        private static void BeginRotateAnimation(RotateTransform rt, double seconds, bool counter) {
+        private static void BeginRotateAnimation(RotateTransform rt, double seconds, bool counter = false) {
             var anim = new DoubleAnimation(0, counter ? -360 : 360, new Duration(TimeSpan.FromSeconds(seconds))) {
                 RepeatBehavior = RepeatBehavior.Forever
             };

@@ -362,7 +362,7 @@ public partial class MainWindow : Window
             confirmMsg,
             actionWord,
             _lang == "fr" ? "Annuler" : "Cancel",
-            isDestructive: !enable);
+            confirmIsDestructive: !enable);
 
         if (!confirm) return;
 

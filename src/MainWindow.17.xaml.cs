@@ -785,7 +785,7 @@ namespace DiagHubv2
                     // The flag is set before hiding the tutorial and starting the scan, so it is
                     // already in place when the scan finishes.
                     _pendingTourAfterScan = true;
-                    HideTutorial(immediate: false);
+                    HideTutorial(markSeen: false);
                     // The handler is called directly with null sender and args, so it must not
                     // depend on either.
                     BtnLaunchAnalysis_Click(null, null);

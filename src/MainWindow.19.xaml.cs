@@ -31,7 +31,7 @@ namespace DiagHubv2
                 return new Border { Height = 0 };
             // Overkill overrides the score colour entirely; the tint, hatch, glow and score label
             // all derive from this one accent.
-            var accent = overkill ? Color.FromRgb(192, 86, 255) : ScoreColor(score);
+            var accent = overkill ? Color.FromRgb(192, 86, 255) : GetColorForScore(score);
 
             var grid = new Grid { Margin = new Thickness(0, 0, 0, 10) };
             grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(110) });
@@ -254,7 +254,7 @@ namespace DiagHubv2
                 GetComponentWhyAction(i, usageKey, compScore, ramGb, isIGpu, hasSsd, vramGb, fr, out string why, out string action);
                 // Items with an empty explanation are skipped, e.g. any index outside 0..3.
                 if (!string.IsNullOrEmpty(why))
-                    panel.Children.Add(BuildWhyItem(compLabel, ScoreColor(compScore), why, action));
+                    panel.Children.Add(BuildWhyItem(compLabel, GetColorForScore(compScore), why, action));
             }
 
             // Null rather than an empty panel, so the caller can omit the whole block.

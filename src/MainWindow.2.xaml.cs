@@ -370,7 +370,7 @@ public partial class MainWindow : Window
                 var tab = target.Substring(5).Trim();
                 HideDetailPanel();
                 HideUsageVerdict();
-                ShowAdvancedTools(tab, autoScan: true);
+                ShowAdvancedTools(tab, autoTuto: true);
             }
         }
         catch { /* une action de carte ne doit jamais planter l'app */ }

@@ -45,7 +45,7 @@ public partial class MainWindow
         // Each action collapses the menu panel before running, so dialogs or pages it opens are
         // not covered by the menu.
         AddMoreMenuItem(T("advancedTools"), null, () =>
-        { MoreMenuPanel.Visibility = Visibility.Collapsed; ShowAdvancedTools(null, forceExpand: true); });
+        { MoreMenuPanel.Visibility = Visibility.Collapsed; ShowAdvancedTools(null, autoTuto: true); });
 
         AddMoreMenuSection(isFr ? "SURVEILLANCE" : "MONITORING");
         // [1.9] Widget monitoring : CPU/RAM/temp/ping/débit en direct

@@ -238,6 +238,71 @@ namespace DiagHubv2
             ApplyScoreBoxStyle(score, scoreColor);
         }
 
+        // Rapport anonyme de fin de scan, via ScanReportService : il vérifie lui-même le
+        // consentement et ne renvoie pas deux fois le même PC en 24 h. Tourne hors du thread UI
+        // (OnScanComplete le lance en tâche) : seuls des champs sont lus, aucun contrôle.
+        private void SentStartScan(int score)
+        {
+            var sys = _sysInfo;
+            if (sys == null) return;
+            bool prebuy = _viewMode == "prebuy";
+            ScanReportService.MaybeSendInBackground(sys, BenchmarkService.Compute(sys),
+                prebuy ? -1 : score,
+                prebuy ? GetUsageGrade(score) : null,
+                _symptomResults.Select(r => r.SymptomKey).ToList(),
+                _isDesktop);
+        }
+
+        // Avis écrit du rapport préachat. Le rapport HTML de l'analyse est enregistré (le même
+        // que « Exporter le rapport » rouvre), puis reçoit avant son pied de page la section
+        // « Avis avant achat » : note et palier, goulot d'étranglement, valeur marché et
+        // symptômes signalés, avec les mêmes seuils que le rapport de performance.
+        private void AppendAvis(SystemInfo? sys, List<SymptomAnalysisResult> symptoms, int score)
+        {
+            if (sys == null || _diagnosticResults == null) return;
+            try
+            {
+                _lastReportPath = HtmlReportService.SaveReport(sys, _batteryInfo ?? new BatteryInfo(),
+                    _startupEntries ?? new List<StartupEntry>(), _diagnosticResults, _driverResult, symptoms, _securityInfo);
+                var (bnName, bnScore, bnImpact) = FindBottleneck(BenchmarkService.Compute(sys));
+                var (usedMin, usedMax, newMin, newMax) = EstimateMarketPrice(score);
+                var flagged = symptoms.Where(s => s.Severity == ResultSeverity.Warning || s.Severity == ResultSeverity.Critical)
+                                      .Select(s => s.SymptomLabel + " : " + s.Verdict).ToList();
+                string AvisCard(string box, string head, string value, string rec) =>
+                    $"<div class='card {box}'><h3>{WebUtility.HtmlEncode(head)}</h3><div class='value'>{WebUtility.HtmlEncode(value)}</div><div class='rec'>{WebUtility.HtmlEncode(rec)}</div></div>";
+
+                var avis = "<h2>Avis avant achat</h2><div class='grid'>"
+                    + AvisCard("info-box", "Verdict", $"{GetUsageGrade(score)} · {GetUsageTierLabel(score, true)} · {score}/100",
+                        flagged.Count == 0 ? "Aucun symptôme signalé pendant l'analyse." : "À vérifier avant l'achat : " + string.Join(" · ", flagged))
+                    + AvisCard("warn-box", "Goulot d'étranglement", $"{bnName} ({GetUsageGrade(bnScore)} · {bnScore}/100)",
+                        "Le levier le plus rentable sur ce PC. Impact direct : " + bnImpact)
+                    + AvisCard("ok-box", "Valeur marché", $"{usedMin} - {usedMax} € d'occasion",
+                        $"{newMin} - {newMax} € neuf équivalent. Au-delà de {(int)(usedMax * 0.87)} € sans garantie : négocie.")
+                    + "</div>";
+                var html = File.ReadAllText(_lastReportPath);
+                int at = html.LastIndexOf("<div class='footer'>", StringComparison.Ordinal);
+                File.WriteAllText(_lastReportPath, html.Insert(at < 0 ? html.LastIndexOf("</body>", StringComparison.Ordinal) : at, avis), System.Text.Encoding.UTF8);
+            }
+            catch { }
+        }
+
+        // Le cadre de score du rapport enregistré prend la couleur du mode (en préachat celle de la
+        // note d'usage, pas le rouge « panne » du diagnostic) ; son halo garde les paliers du
+        // rapport : 0.25 dès 80, 0.20 dès 40, 0.30 en dessous.
+        private void ApplyScoreBoxStyle(int score, WpfColor color)
+        {
+            if (string.IsNullOrEmpty(_lastReportPath) || !File.Exists(_lastReportPath)) return;
+            try
+            {
+                string glow = score >= 80 ? "0.25" : score >= 40 ? "0.20" : "0.30";
+                string style = $"border-color:#{color.R:X2}{color.G:X2}{color.B:X2};box-shadow:0 0 32px rgba({color.R},{color.G},{color.B},{glow})";
+                var html = System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(_lastReportPath),
+                    "<div class='score-box' style='[^']*'>", "<div class='score-box' style='" + style + "'>");
+                File.WriteAllText(_lastReportPath, html, System.Text.Encoding.UTF8);
+            }
+            catch { }
+        }
+
         // ─── Mapper les resultats de scan vers les modules symptomes ───
 
         private void MapResultsToModules()
@@ -570,6 +635,103 @@ namespace DiagHubv2
 
             // Afficher l'analyse par composant
             BuildComponentAnalysis();
+        }
+
+        // Analyse par composant (préachat) : une pastille de note par composant sur la carte
+        // repliée, le détail (matériel détecté, commentaire) dans le panneau déplié. MapToPrebuy
+        // tourne hors du thread UI pendant le scan : l'analyse (WMI) se fait sur place et
+        // l'affichage passe par le Dispatcher.
+        private void BuildComponentAnalysis()
+        {
+            var grades = ComponentAnalysisService.Analyze(_sysInfo ?? new SystemInfo());
+            _componentGrades = grades;
+            Dispatcher.Invoke(() =>
+            {
+                bool fr = _lang == "fr";
+                ComponentsCardBadges.Orientation = Orientation.Horizontal;
+                ComponentsCardBadges.Children.Clear();
+                ComponentsExpandedContent.Children.Clear();
+                foreach (var g in grades)
+                {
+                    var col = (WpfColor)WpfColorConverter.ConvertFromString(ComponentAnalysisService.GradeColor(g.Grade));
+                    var label = fr ? g.Label_FR : g.Label_EN;
+                    ComponentsCardBadges.Children.Add(new Border
+                    {
+                        Width = 26, Height = 26,
+                        Margin = new WpfThickness(0, 0, 6, 0),
+                        CornerRadius = new WpfCornerRadius(3),
+                        Background = new SolidColorBrush(WpfColor.FromArgb(0x1F, col.R, col.G, col.B)),
+                        BorderBrush = new SolidColorBrush(WpfColor.FromArgb(0xB4, col.R, col.G, col.B)),
+                        BorderThickness = new WpfThickness(1),
+                        ToolTip = label,
+                        Child = new TextBlock
+                        {
+                            Text = g.Grade,
+                            FontFamily = new FontFamily("pack://application:,,,/Fonts/#JetBrains Mono"),
+                            FontSize = 13, FontWeight = WpfFontWeights.Bold,
+                            Foreground = new SolidColorBrush(col),
+                            HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Center
+                        }
+                    });
+
+                    var head = new DockPanel { Margin = new WpfThickness(0, 0, 0, 4) };
+                    var gradeTb = new TextBlock
+                    {
+                        Text = g.Grade + "  ·  " + g.Score + "/100",
+                        FontFamily = new FontFamily("pack://application:,,,/Fonts/#JetBrains Mono"),
+                        FontSize = 12, FontWeight = WpfFontWeights.Bold,
+                        Foreground = new SolidColorBrush(col)
+                    };
+                    DockPanel.SetDock(gradeTb, Dock.Right);
+                    head.Children.Add(gradeTb);
+                    head.Children.Add(new TextBlock
+                    {
+                        Text = label.ToUpperInvariant(),
+                        FontFamily = new FontFamily("pack://application:,,,/Fonts/#JetBrains Mono"),
+                        FontSize = 11,
+                        Foreground = new SolidColorBrush(WpfColor.FromArgb(0xB4, 0x96, 0xC8, 0xD7))
+                    });
+                    var row = new StackPanel { Margin = new WpfThickness(0, 0, 0, 14) };
+                    row.Children.Add(head);
+                    row.Children.Add(new TextBlock
+                    {
+                        Text = g.Detected,
+                        FontFamily = new FontFamily("pack://application:,,,/Fonts/#Inter Tight"),
+                        FontSize = 14, FontWeight = WpfFontWeights.Medium,
+                        Foreground = new SolidColorBrush(WpfColor.FromRgb(0xE6, 0xF6, 0xFB)),
+                        TextWrapping = TextWrapping.Wrap,
+                        Margin = new WpfThickness(0, 0, 0, 4)
+                    });
+                    row.Children.Add(new TextBlock
+                    {
+                        Text = fr ? g.Comment_FR : g.Comment_EN,
+                        FontFamily = new FontFamily("pack://application:,,,/Fonts/#Inter Tight"),
+                        FontSize = 13, LineHeight = 19,
+                        Foreground = new SolidColorBrush(WpfColor.FromArgb(0xC8, 0xC5, 0xF2, 0xFB)),
+                        TextWrapping = TextWrapping.Wrap
+                    });
+                    ComponentsExpandedContent.Children.Add(row);
+                }
+                ComponentsCardChevron.Text = ComponentsExpandedPanel.Visibility == Visibility.Visible ? "▴" : "▾";
+                ComponentsCard.Visibility = grades.Count > 0 ? Visibility.Visible : Visibility.Collapsed;
+            });
+        }
+
+        // La carte des composants se déplie et se replie au clic.
+        private void ComponentsCard_Click(object sender, WpfMouseButtonEventArgs e)
+        {
+            if (ComponentsExpandedPanel.Visibility == Visibility.Visible) { HideComponentsCard(); return; }
+            ComponentsExpandedPanel.Visibility = Visibility.Visible;
+            ComponentsCardChevron.Text = "▴";
+        }
+
+        // Replie le détail des composants ; hors préachat la carte elle-même disparaît, l'analyse
+        // par composant n'appartenant qu'à ce mode (BuildComponentAnalysis la remontre).
+        private void HideComponentsCard()
+        {
+            ComponentsExpandedPanel.Visibility = Visibility.Collapsed;
+            ComponentsCardChevron.Text = "▾";
+            if (_viewMode != "prebuy") ComponentsCard.Visibility = Visibility.Collapsed;
         }
 
         // ═══════════════════════════════════════════════════════════════

@@ -174,7 +174,7 @@ namespace DiagHubv2
         /// The order matters. The selection and symptom flag must be set before BuildDetailContent,
         /// which reads _detailIsSymptom to pick the layout.
         /// </summary>
-        internal void ShowDetailPanel(string moduleKey, bool isSymptom = false)
+        internal void ShowDetailPanel(string moduleKey, bool isSymptom = false, bool instant = false)
         {
             _selectedModule = moduleKey;
             _detailIsSymptom = isSymptom;
@@ -197,7 +197,7 @@ namespace DiagHubv2
             DetailPanel.RenderTransform = new TranslateTransform(460, 0);
             // The panel slides in 460 px from the right. The close animation uses the same 460 so
             // the two stay symmetrical.
-            var anim = new DoubleAnimation(460, 0, new Duration(TimeSpan.FromMilliseconds(320)))
+            var anim = new DoubleAnimation(460, 0, new Duration(TimeSpan.FromMilliseconds(instant ? 0 : 320)))
             {
                 EasingFunction = new CubicEase { EasingMode = EasingMode.EaseOut }
             };
@@ -205,7 +205,7 @@ namespace DiagHubv2
 
             DetailBackdrop.Opacity = 0;
             DetailBackdrop.BeginAnimation(OpacityProperty,
-                new DoubleAnimation(0, 1, new Duration(TimeSpan.FromMilliseconds(220))));
+                new DoubleAnimation(0, 1, new Duration(TimeSpan.FromMilliseconds(instant ? 0 : 220))));
 
             // The border colour follows the module state only when data exists. Otherwise the
             // previous colour is left in place.

@@ -617,7 +617,7 @@ namespace DiagHubv2
             // Take(3) is applied before blank recommendations are skipped, so fewer than three
             // lines can appear even when more results exist. Null results are treated as an empty
             // list.
-            foreach (var r in (_diagnosticResults ?? new System.Collections.Generic.List<DiagnosticResult>()).Where(d => DiagnosticCardId(d.Category) == moduleKey).Take(3))
+            foreach (var r in (_diagnosticResults ?? new System.Collections.Generic.List<DiagnosticResult>()).Where(d => CategoryToModule(d.Category) == moduleKey).Take(3))
             {
                 if (string.IsNullOrWhiteSpace(r.Recommendation)) continue;
                 lines.Add(r.Recommendation);

@@ -30,7 +30,7 @@ namespace DiagHubv2
                 Color.FromArgb(160, 34, 211, 238),
                 Color.FromRgb(34, 211, 238),
                 Color.FromArgb(28, 34, 211, 238),
-                isPrimary: true,
+                enabled: true,
                 onClick: (s, e) => StartSecurityScan());
             sp.Children.Add(btn);
 
@@ -72,7 +72,7 @@ namespace DiagHubv2
                 Color.FromArgb(160, 34, 211, 238),     // border (subtle outlined)
                 Color.FromRgb(34, 211, 238),           // text (neon cyan)
                 Color.FromArgb(28, 34, 211, 238),      // hover background (subtle)
-                isPrimary: false,
+                enabled: false,
                 onClick: null);
 
             // Slow gentle opacity pulse — reads as "working" without flashing
@@ -235,7 +235,7 @@ namespace DiagHubv2
                 Color.FromArgb(120, 34, 211, 238),
                 Color.FromRgb(34, 211, 238),
                 Color.FromArgb(20, 34, 211, 238),
-                isPrimary: true,
+                enabled: true,
                 onClick: (s, e) => OpenWindowsSecurity());
             // The margin and height are set after creation. This spaces the button under the
             // result pill and keeps it at least 38px tall.
@@ -292,7 +292,7 @@ namespace DiagHubv2
                     Color.FromArgb(120, 34, 211, 238),
                     Color.FromRgb(34, 211, 238),
                     Color.FromArgb(20, 34, 211, 238),
-                    isPrimary: true,
+                    enabled: true,
                     onClick: (s, e) => OpenWindowsSecurity());
                 openBtn.Margin = new Thickness(0, 8, 0, 0);
                 openBtn.MinHeight = 38;

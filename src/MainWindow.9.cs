@@ -124,7 +124,7 @@ namespace DiagHubv2
                     // The short delay lets the overlay's collapse take effect before the restore
                     // tool opens.
                     var restoreTimer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(300) };
-                    restoreTimer.Tick += (ts, te) => { restoreTimer.Stop(); ShowAdvancedTools(restoreTool, auto: true); };
+                    restoreTimer.Tick += (ts, te) => { restoreTimer.Stop(); ShowAdvancedTools(restoreTool, autoTuto: true); };
                     restoreTimer.Start();
                 }
                 else if (IsFirstLaunch())

@@ -217,6 +217,32 @@ namespace DiagHubv2
             DetailPanelBorder.Color = SecurityStateGlowColor();
         }
 
+        // The PROTECTION pill of the top strip opens the security detail.
+        private void BtnProtection_Click(object sender, RoutedEventArgs e)
+        {
+            ShowSecurityDetail();
+        }
+
+        // Pill colour and short wording from the last SecurityInfo: the same state colours as the
+        // detail panel, and the "securityPill_" text of its state key ("securityWatchScan" →
+        // "securityPill_watchScan"). Until a status has been read it stays neutral cyan with "—".
+        internal void UpdateProtectionPill()
+        {
+            if (ProtectionPip == null || ProtectionLabelValue == null) return;
+            var label = _securityInfo?.StateLabel;
+            bool known = !string.IsNullOrEmpty(label) && label.StartsWith("security") && label.Length > 8;
+            var c = known ? SecurityStateGlowColor() : Color.FromRgb(0x22, 0xD3, 0xEE);
+            c.A = 0xFF;
+            ProtectionPip.Fill = new SolidColorBrush(c);
+            if (ProtectionPipGlow != null) ProtectionPipGlow.Color = c;
+            ProtectionLabelValue.Text = known ? T("securityPill_" + char.ToLowerInvariant(label[8]) + label.Substring(9)) : "—";
+            ProtectionLabelValue.Foreground = new SolidColorBrush(c);
+            // Red means action required: the pip pulses to catch the eye (as the tutorial says);
+            // any other state stops the pulse.
+            if (known && _securityInfo.State == ResultSeverity.Critical) BeginOpacityAnimation(ProtectionPip, 1.4, 1.0, 0.3);
+            else ProtectionPip.BeginAnimation(UIElement.OpacityProperty, null);
+        }
+
         private Color SecurityStateGlowColor()
         {
             // Without security data the glow is the neutral cyan; any state other than Warning or
@@ -467,17 +493,17 @@ namespace DiagHubv2
                 // informational notice naming it instead of a scan button.
                 return BuildScanUnavailableCta(
                     string.Format(T("scanNotAvailableThirdParty"), info.ActiveProtection),
-                    isError: false);
+                    openWindowsSecurityFallback: false);
             }
             // No real AV at all → error message, nothing to scan
             if (!info.IsAvailable)
             {
-                return BuildScanUnavailableCta(T("scanNotAvailableNoDefender"), isError: true);
+                return BuildScanUnavailableCta(T("scanNotAvailableNoDefender"), openWindowsSecurityFallback: true);
             }
             // Defender is present but MpCmdRun.exe is missing on this Windows build → bug, not normal state
             if (SecurityScanService.FindMpCmdRunPath() == null)
             {
-                return BuildScanUnavailableCta(T("scanNotAvailableNoDefender"), isError: true);
+                return BuildScanUnavailableCta(T("scanNotAvailableNoDefender"), openWindowsSecurityFallback: true);
             }
             // No recorded progress is treated as Idle, so the idle button shows.
             var progress = _scanProgress ?? new ScanProgress { State = ScanState.Idle };
@@ -490,9 +516,9 @@ namespace DiagHubv2
                 case ScanState.Cancelling:
                     return BuildScanInProgressCta(progress);
                 case ScanState.CompleteClean:
-                    return BuildScanResultCta(T("scanResultClean"), Color.FromRgb(52, 211, 153), showRerun: true);
+                    return BuildScanResultCta(T("scanResultClean"), Color.FromRgb(52, 211, 153), allowRescan: true);
                 case ScanState.CompleteThreats:
-                    return BuildScanResultCta(T("scanResultThreats"), Color.FromRgb(248, 113, 113), showRerun: true);
+                    return BuildScanResultCta(T("scanResultThreats"), Color.FromRgb(248, 113, 113), allowRescan: true);
                 case ScanState.Failed:
                     return BuildScanFailedCta();
                 // Idle and any state not listed here fall back to the idle button.

@@ -240,7 +240,7 @@ namespace DiagHubv2
                 : "All scans for \"{0}\" will be deleted permanently.").Replace("{0}", g.DisplayLabel);
             string ok = fr ? "Supprimer" : "Delete";
             string cancel = fr ? "Annuler" : "Cancel";
-            if (!ShowConfirmDialog(title, body, ok, cancel, danger: true)) return;
+            if (!ShowConfirmDialog(title, body, ok, cancel, confirmIsDestructive: true)) return;
             // Failures are swallowed here too. The reload reflects the store's real state.
             try { PcHistoryService.DeleteGroup(g.MachineName); }
             catch { /* best-effort */ }
@@ -602,7 +602,7 @@ namespace DiagHubv2
         {
             var col = GetUsageGradeColor(globalScore);
             string grade = GetUsageGrade(globalScore);
-            string tier = GetUsageTierLabel(globalScore, compact: true);
+            string tier = GetUsageTierLabel(globalScore, fr: true);
 
             var row = new System.Windows.Controls.StackPanel { Orientation = System.Windows.Controls.Orientation.Horizontal };
             row.Children.Add(new System.Windows.Controls.TextBlock {

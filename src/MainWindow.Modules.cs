@@ -688,6 +688,66 @@ namespace DiagHubv2
             }
         }
 
+        // Advanced-view sub-label: what the card's value measures, whatever its state. The
+        // spec-only modules keep their GetInfoSubLabel wording.
+        private static string GetHardwareSubLabel(string key, string lang)
+        {
+            var fr = lang == "fr";
+            switch (key)
+            {
+                case "storage":     return fr ? "Espace libre (C:)"       : "Free space (C:)";
+                case "battery":     return fr ? "Santé de la batterie"    : "Battery health";
+                case "temperature": return fr ? "Température"             : "Temperature";
+                case "updates":     return "Windows Update";
+                case "startup":     return fr ? "Programmes au démarrage" : "Startup programs";
+                default:            return GetInfoSubLabel(key, lang);
+            }
+        }
+
+        // Contextual per-state label of a health card: its own verdict line for a warn or crit
+        // state, null for any other state so the generic state label is used. GetCauseVerdictText
+        // writes in _lang, the language the only caller passes.
+        private string GetContextualHealthLabel(string key, string state, string lang)
+            => state == "warn" || state == "crit" ? GetCauseVerdictText(key, state) : null;
+
+        // Module glyph: the IconPaths shape of the key, stroked in a 24×24 canvas and scaled to
+        // size. Viewbox → Canvas → Path is the structure TintViewboxIcon and the card updates
+        // walk to recolour it.
+        private static Viewbox BuildIcon(string key, Brush brush, double size)
+        {
+            var canvas = new Canvas { Width = 24, Height = 24 };
+            if (IconPaths.TryGetValue(key, out var data))
+                canvas.Children.Add(new Path
+                {
+                    Data = Geometry.Parse(data),
+                    Stroke = brush,
+                    StrokeThickness = 1.6,
+                    StrokeStartLineCap = PenLineCap.Round,
+                    StrokeEndLineCap = PenLineCap.Round,
+                    StrokeLineJoin = PenLineJoin.Round,
+                    Fill = Brushes.Transparent,
+                });
+            return new Viewbox { Width = size, Height = size, Stretch = Stretch.Uniform, Child = canvas };
+        }
+
+        // One L-shaped corner accent of the "machined frame": a 14 px border drawing only its
+        // two outer edges, pinned to its corner. The callers' flags read as (top, left), so
+        // (true, true) is the top-left corner and (false, false) the bottom-right one.
+        private static Border BuildCornerBracket(bool topLeft, bool topRight, System.Windows.Media.Color color)
+        {
+            bool top = topLeft, left = topRight;
+            return new Border
+            {
+                Width = 14,
+                Height = 14,
+                BorderBrush = new SolidColorBrush(color),
+                BorderThickness = new Thickness(left ? 2 : 0, top ? 2 : 0, left ? 0 : 2, top ? 0 : 2),
+                HorizontalAlignment = left ? HorizontalAlignment.Left : HorizontalAlignment.Right,
+                VerticalAlignment = top ? VerticalAlignment.Top : VerticalAlignment.Bottom,
+                IsHitTestVisible = false,
+            };
+        }
+
         // Health-focused sub-label: the module description if present, otherwise the
         // contextual per-state label (not in prebuy), otherwise the generic state label.
         private string ComputeHealthSubLabel(string key, ModuleData data)

@@ -330,7 +330,7 @@ namespace DiagHubv2
             _activeSymptoms.Add(key);
             RefreshNavChipStates();
             EndFocusedDiagnostic();
-            ShowDetailPanel(key, instant: true);
+            ShowDetailPanel(key, isSymptom: true, instant: true);
         }
 
         private void ChooseSymptom(string key)
@@ -340,7 +340,7 @@ namespace DiagHubv2
             _activeSymptoms.Add(key);
             RefreshNavChipStates();
             EndFocusedDiagnostic();
-            ShowDetailPanel(key, instant: true);
+            ShowDetailPanel(key, isSymptom: true, instant: true);
         }
 
         // Triggered by the detail-panel "Launch Diagnostic" button: runs a focused
