@@ -27,6 +27,208 @@ public partial class MainWindow : Window
     // l'utilisateur de désactiver un service Windows indispensable.
     // =======================================================================
 
+    /// <summary>
+    /// The three lists are read off the UI thread; once they are in, the tab bar and the list of
+    /// the first tab replace the loading line. The list ScrollViewer must stay the grid's second
+    /// child: SwitchAutorunsTab swaps its content.
+    /// </summary>
+    private FrameworkElement BuildAutorunsTab()
+    {
+        bool fr = _lang == "fr";
+        bool isAdmin = IsAdmin();
+        var panel = new StackPanel();
+        panel.Children.Add(BuildAdvSectionHeader(fr ? "DÉMARRAGE AVANCÉ" : "ADVANCED STARTUP",
+            fr ? JargonRichLine(12, "Tout ce que Windows lance tout seul : applications au démarrage, ", ("services", "service windows"), " et ", ("tâches planifiées", "tâche planifiée"), ".")
+               : JargonRichLine(12, "Everything Windows starts on its own: startup apps, ", ("services", "service windows"), " and ", ("scheduled tasks", "tâche planifiée"), ".")));
+        var body = new Grid();
+        body.Children.Add(BuildAdvNoteCard(fr ? "Lecture des éléments de démarrage…" : "Reading startup items…"));
+        panel.Children.Add(body);
+
+        Task.Run(() => (apps: ReadAutorunsApps(fr), services: ReadAutorunsServices(fr), tasks: ReadAutorunsTasks()))
+            .ContinueWith(t =>
+            {
+                if (_currentAdvTab != "autoruns") return;
+                body.Children.Clear();
+                if (t.IsFaulted)
+                {
+                    body.Children.Add(BuildErrorPanel(t.Exception.GetBaseException().Message));
+                    return;
+                }
+                var tabs = new (string key, string label, List<Services.AutorunsEntry> items)[]
+                {
+                    ("apps", fr ? "Applications" : "Apps", t.Result.apps),
+                    ("services", "Services", t.Result.services),
+                    ("tasks", fr ? "Tâches planifiées" : "Scheduled tasks", t.Result.tasks)
+                };
+                var grid = new Grid();
+                grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+                grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+                var bar = new StackPanel { Orientation = Orientation.Horizontal, Margin = new Thickness(0, 0, 0, 14) };
+                var tabButtons = new Dictionary<string, Border>();
+                foreach (var (key, label, items) in tabs)
+                {
+                    var btn = BuildAutorunsTabButton(label, items.Count, key, fr);
+                    btn.MouseLeftButtonUp += (s, e) => SwitchAutorunsTab(key, tabs, grid, tabButtons, isAdmin);
+                    tabButtons[key] = btn;
+                    bar.Children.Add(btn);
+                }
+                grid.Children.Add(bar);
+                var scroll = new ScrollViewer { VerticalScrollBarVisibility = ScrollBarVisibility.Auto };
+                Grid.SetRow(scroll, 1);
+                grid.Children.Add(scroll);
+                body.Children.Add(grid);
+                SwitchAutorunsTab("apps", tabs, grid, tabButtons, isAdmin);
+            }, TaskScheduler.FromCurrentSynchronizationContext());
+
+        return panel;
+    }
+
+    /// <summary>
+    /// Startup apps from StartupService, named as AutorunsService.TryToggleStartupApp looks them
+    /// up: the Run value's name, or the Startup folder file's name without its extension.
+    /// </summary>
+    private static List<Services.AutorunsEntry> ReadAutorunsApps(bool fr)
+    {
+        var list = new List<Services.AutorunsEntry>();
+        foreach (var e in StartupService.GetStartupEntries())
+        {
+            // RunOnce values have no StartupApproved switch, so no toggle could reach them;
+            // Windows deletes them after their one run.
+            if (e.Location.EndsWith("RunOnce", StringComparison.OrdinalIgnoreCase)) continue;
+            ResolveStartupMeta(e.Command, out _, out string selfDesc);
+            string desc = string.IsNullOrEmpty(selfDesc) ? e.Command : selfDesc + "  ·  " + e.Command;
+            list.Add(new Services.AutorunsEntry
+            {
+                Name = e.Name,
+                Publisher = e.Publisher,
+                Location = e.Location,
+                IsEnabled = e.IsEnabled,
+                Category = "apps",
+                Description = e.IsSuspicious ? (fr ? "⚠ Emplacement inhabituel  ·  " : "⚠ Unusual location  ·  ") + desc : desc
+            });
+        }
+        return list.OrderBy(a => a.Name, StringComparer.OrdinalIgnoreCase).ToList();
+    }
+
+    /// <summary>
+    /// Services Windows starts by itself, and those turned off: a manual service starts on
+    /// demand, not with Windows. Location holds the service name, which sc config takes.
+    /// </summary>
+    private static List<Services.AutorunsEntry> ReadAutorunsServices(bool fr)
+    {
+        var list = new List<Services.AutorunsEntry>();
+        foreach (var sc in ServiceController.GetServices())
+        {
+            using (sc)
+            {
+                try
+                {
+                    var start = sc.StartType;
+                    if (start != ServiceStartMode.Automatic && start != ServiceStartMode.Disabled) continue;
+                    string image;
+                    using (var key = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Services\" + sc.ServiceName))
+                        image = key?.GetValue("ImagePath")?.ToString() ?? "";
+                    ResolveStartupMeta(image, out string publisher, out _);
+                    list.Add(new Services.AutorunsEntry
+                    {
+                        Name = sc.DisplayName,
+                        Publisher = publisher,
+                        Location = sc.ServiceName,
+                        IsEnabled = start != ServiceStartMode.Disabled,
+                        IsCritical = EssentialServices.Contains(sc.ServiceName),
+                        Category = "services",
+                        Description = sc.Status == ServiceControllerStatus.Running
+                            ? (fr ? "En cours d'exécution" : "Running")
+                            : (fr ? "Arrêté" : "Stopped")
+                    });
+                }
+                catch { /* service supprimé entre la liste et la lecture */ }
+            }
+        }
+        // Essential services go last: the ones a user may act on come first.
+        return list.OrderBy(a => a.IsCritical).ThenBy(a => a.Name, StringComparer.OrdinalIgnoreCase).ToList();
+    }
+
+    /// <summary>Services Windows cannot run without: shown, but with no action button.</summary>
+    private static readonly HashSet<string> EssentialServices = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
+    {
+        "AudioEndpointBuilder", "Audiosrv", "BFE", "BrokerInfrastructure", "CoreMessagingRegistrar", "CryptSvc",
+        "DcomLaunch", "Dhcp", "Dnscache", "EventLog", "EventSystem", "gpsvc", "LanmanWorkstation", "LSM", "mpssvc",
+        "NlaSvc", "nsi", "PlugPlay", "Power", "ProfSvc", "RpcEptMapper", "RpcSs", "SamSs", "Schedule",
+        "SecurityHealthService", "SENS", "StateRepository", "SystemEventsBroker", "TimeBrokerSvc", "UserManager",
+        "Wcmsvc", "WinDefend", "Winmgmt", "WlanSvc", "wscsvc", "wuauserv"
+    };
+
+    /// <summary>
+    /// Scheduled tasks from the Task Scheduler's folders (COM Schedule.Service, late-bound as
+    /// WindowsUpdateService does). Location holds the task's full path, which schtasks /TN takes.
+    /// Windows' own tasks under \Microsoft are left out: they maintain Windows itself.
+    /// </summary>
+    private static List<Services.AutorunsEntry> ReadAutorunsTasks()
+    {
+        var list = new List<Services.AutorunsEntry>();
+        try
+        {
+            var type = Type.GetTypeFromProgID("Schedule.Service");
+            if (type == null) return list;
+            dynamic scheduler = Activator.CreateInstance(type);
+            scheduler.Connect();
+            AddAutorunsTasks(list, scheduler.GetFolder("\\"));
+        }
+        catch { /* planificateur indisponible : les tâches lues jusque-là restent */ }
+        return list.OrderBy(a => a.Name, StringComparer.OrdinalIgnoreCase).ToList();
+    }
+
+    // Les collections du planificateur sont indexées à partir de 1.
+    private static void AddAutorunsTasks(List<Services.AutorunsEntry> list, object taskFolder)
+    {
+        dynamic folder = taskFolder;
+        // 1 = TASK_ENUM_HIDDEN: hidden tasks start like the others.
+        dynamic tasks = folder.GetTasks(1);
+        for (int i = 1; i <= (int)tasks.Count; i++)
+        {
+            var entry = new Services.AutorunsEntry { Category = "tasks" };
+            dynamic task;
+            try
+            {
+                task = tasks[i];
+                entry.Name = (string)task.Name;
+                entry.Location = (string)task.Path;
+                entry.IsEnabled = (bool)task.Enabled;
+            }
+            catch { continue; }
+            try
+            {
+                // The definition can be unreadable without administrator rights; the task is
+                // still listed.
+                dynamic definition = task.Definition;
+                dynamic actions = definition.Actions;
+                string command = "";
+                for (int a = 1; a <= (int)actions.Count; a++)
+                {
+                    dynamic action = actions[a];
+                    // 0 = TASK_ACTION_EXEC, the only kind that starts a program.
+                    if ((int)action.Type != 0) continue;
+                    command = "\"" + ((string)action.Path ?? "").Trim('"') + "\" " + ((string)action.Arguments ?? "");
+                    break;
+                }
+                ResolveStartupMeta(command, out string publisher, out string selfDesc);
+                string desc = (string)definition.RegistrationInfo.Description ?? "";
+                entry.Publisher = publisher.Length > 0 ? publisher : ((string)definition.RegistrationInfo.Author ?? "");
+                entry.Description = desc.Length > 0 ? desc : selfDesc.Length > 0 ? selfDesc : command.Trim();
+            }
+            catch { }
+            list.Add(entry);
+        }
+        dynamic folders = folder.GetFolders(0);
+        for (int i = 1; i <= (int)folders.Count; i++)
+        {
+            dynamic sub = folders[i];
+            if (((string)sub.Path).Equals(@"\Microsoft", StringComparison.OrdinalIgnoreCase)) continue;
+            AddAutorunsTasks(list, (object)sub);
+        }
+    }
+
     private Border BuildAutorunsTabButton(string label, int count, string tabKey, bool fr)
     {
         // The Tag holds the tab key so a click handler can tell which tab was pressed. The tab
@@ -445,5 +647,121 @@ public partial class MainWindow : Window
         }, System.Threading.Tasks.TaskScheduler.FromCurrentSynchronizationContext());
 
         return container;
+    }
+
+    /// <summary>
+    /// BuildBatteryHealthTab first renders null into the still empty container while powercfg
+    /// writes its report: that is the loading state. A null that comes after it means Windows
+    /// produced no battery report, which is the case of a PC without a battery.
+    /// </summary>
+    private void RenderBatteryTabContent(Grid container, BatteryReportParser.Report report)
+    {
+        bool fr = _lang == "fr";
+        bool loading = report == null && container.Children.Count == 0;
+        container.Children.Clear();
+        var panel = new StackPanel();
+        container.Children.Add(panel);
+        panel.Children.Add(BuildAdvSectionHeader(fr ? "SANTÉ DE LA BATTERIE" : "BATTERY HEALTH",
+            fr ? JargonRichLine(12, "Rapport de Windows : capacité d'origine face à la capacité actuelle (usure), ", ("cycles", "cycle"), " de charge et ", ("autonomie", "autonomie"), " estimée.")
+               : JargonRichLine(12, "Windows' report: design capacity against current capacity (wear), charge ", ("cycles", "cycle"), " and estimated ", ("autonomy", "autonomie"), ".")));
+
+        if (loading)
+        {
+            panel.Children.Add(BuildAdvNoteCard(fr ? "Windows prépare le rapport de batterie (powercfg)…" : "Windows is preparing the battery report (powercfg)…"));
+            return;
+        }
+        if (report == null)
+        {
+            panel.Children.Add(BuildAdvNoteCard(fr
+                ? "Aucune batterie détectée. C'est normal sur un PC fixe : il est alimenté directement par le secteur, il n'y a donc ni usure ni autonomie à mesurer. Sur un portable, cela veut dire que Windows n'a pas pu produire son rapport de batterie (batterie retirée ou non reconnue)."
+                : "No battery detected. That's normal on a desktop PC: it runs straight from the mains, so there is no wear or autonomy to measure. On a laptop, it means Windows could not produce its battery report (battery removed or not recognised)."));
+            return;
+        }
+
+        // Same bands as the battery card: health under 60 % is critical, under 80 % a warning.
+        double? wear = report.WearPercent;
+        string wearSeverity = wear == null ? "info" : wear > 40 ? "crit" : wear > 20 ? "warn" : "ok";
+        var card = BuildAdvCard(20);
+        var sp = new StackPanel();
+        card.Child = sp;
+        var ind = new WrapPanel { Margin = new Thickness(0, 0, 0, 6) };
+        AddIndicator(ind, fr ? "Capacité d'origine" : "Design capacity", FormatMWh(report.DesignCapacityMWh), "ok",
+            fr ? "Énergie que la batterie stockait neuve." : "Energy the battery held when new.");
+        AddIndicator(ind, fr ? "Capacité actuelle" : "Full charge capacity", FormatMWh(report.FullChargeCapacityMWh), wearSeverity,
+            fr ? "Énergie qu'elle stocke aujourd'hui, chargée à 100 %." : "Energy it holds today when charged to 100%.");
+        AddIndicator(ind, fr ? "Usure" : "Wear", wear == null ? "—" : wear.Value.ToString("0") + " %", wearSeverity,
+            fr ? "Part de la capacité d'origine perdue. Au-delà de 20 % l'autonomie baisse nettement, au-delà de 40 % la batterie est à remplacer."
+               : "Share of the design capacity lost. Above 20% runtime drops noticeably, above 40% the battery needs replacing.");
+        AddIndicator(ind, fr ? "Cycles" : "Cycles", report.CycleCount?.ToString() ?? "—", "ok",
+            fr ? "Cycles de charge complets. Une batterie de portable est prévue pour 300 à 1000 cycles." : "Full charge cycles. A laptop battery is designed for 300 to 1000 cycles.");
+        AddIndicator(ind, fr ? "Autonomie estimée" : "Estimated autonomy",
+            report.EstimatedAutonomy is TimeSpan a ? (int)a.TotalHours + " h " + a.Minutes.ToString("00") : "—", "ok",
+            fr ? "Estimation de Windows en usage actif, batterie pleine." : "Windows' estimate in active use, on a full battery.");
+        sp.Children.Add(ind);
+
+        string verdict = wear == null
+            ? (fr ? "La batterie ne donne pas sa capacité d'origine : l'usure ne peut pas être calculée." : "The battery doesn't report its design capacity: wear can't be computed.")
+            : fr ? $"Ta batterie garde {100 - wear.Value:0} % de sa capacité d'origine." : $"Your battery keeps {100 - wear.Value:0}% of its design capacity.";
+        sp.Children.Add(new TextBlock
+        {
+            Text = verdict,
+            FontFamily = new FontFamily("pack://application:,,,/Fonts/#Inter Tight"),
+            FontSize = 13,
+            Foreground = new SolidColorBrush(SeverityColor(wearSeverity)),
+            TextWrapping = TextWrapping.Wrap
+        });
+        panel.Children.Add(card);
+
+        if (report.RecentUsage.Count == 0) return;
+        var usage = BuildAdvCard(16);
+        var usageSp = new StackPanel();
+        usage.Child = usageSp;
+        usageSp.Children.Add(BuildAdvSectionHeader(fr ? "UTILISATION RÉCENTE" : "RECENT USAGE"));
+        // The newest changes of state first, at most a dozen.
+        foreach (var u in report.RecentUsage.OrderByDescending(u => u.Start).Take(12))
+        {
+            var row = new Grid { Margin = new Thickness(0, 0, 0, 4) };
+            row.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(150) });
+            row.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+            row.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(90) });
+            row.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(60) });
+            string[] cells =
+            {
+                u.Start.ToString("dd/MM HH:mm"),
+                UsageStateLabel(u.State, fr),
+                u.OnBattery ? (fr ? "Sur batterie" : "On battery") : (fr ? "Secteur" : "AC power"),
+                u.RemainingPercent is double pct ? pct.ToString("0") + " %" : "—"
+            };
+            for (int i = 0; i < cells.Length; i++)
+            {
+                var cell = new TextBlock
+                {
+                    Text = cells[i],
+                    FontFamily = new FontFamily("pack://application:,,,/Fonts/#JetBrains Mono"),
+                    FontSize = 11,
+                    Foreground = new SolidColorBrush(Color.FromArgb(200, 198, 230, 240))
+                };
+                Grid.SetColumn(cell, i);
+                row.Children.Add(cell);
+            }
+            usageSp.Children.Add(row);
+        }
+        panel.Children.Add(usage);
+    }
+
+    // Exemple : 52 480 mWh donne « 52,5 Wh » (séparateur décimal de la culture courante).
+    private static string FormatMWh(long mWh) => mWh > 0 ? (mWh / 1000.0).ToString("0.0") + " Wh" : "—";
+
+    /// <summary>The report's entry types; any other type is shown as Windows writes it.</summary>
+    private static string UsageStateLabel(string state, bool fr)
+    {
+        switch (state)
+        {
+            case "Active": return fr ? "Actif" : "Active";
+            case "Suspend": return fr ? "Veille" : "Sleep";
+            case "ConnectedStandby": return fr ? "Veille connectée" : "Connected standby";
+            case "ReportGenerated": return fr ? "Rapport généré" : "Report generated";
+            default: return state;
+        }
     }
 }

@@ -541,5 +541,116 @@ namespace DiagHubv2
 
             return visuals;
         }
+
+        // =================================================================
+        //  SORT, REORDER AND ROW ACTIONS
+        // =================================================================
+
+        /// <summary>
+        /// Sorts on the header's keys: name, pid, cpu, mem, status (any other key sorts on CPU).
+        /// Ties keep PID order, so equal rows do not swap places from one tick to the next.
+        /// </summary>
+        private static List<Services.ProcessSnapshot> ApplySortToProcesses(List<Services.ProcessSnapshot> list, string sortBy, bool desc)
+        {
+            Comparison<Services.ProcessSnapshot> compare;
+            switch (sortBy)
+            {
+                case "name": compare = (a, b) => string.Compare(a.Name, b.Name, StringComparison.OrdinalIgnoreCase); break;
+                case "pid": compare = (a, b) => a.Pid.CompareTo(b.Pid); break;
+                case "mem": compare = (a, b) => a.MemoryMb.CompareTo(b.MemoryMb); break;
+                case "status": compare = (a, b) => a.Status.CompareTo(b.Status); break;
+                default: compare = (a, b) => a.CpuPercent.CompareTo(b.CpuPercent); break;
+            }
+            var comparer = Comparer<Services.ProcessSnapshot>.Create(compare);
+            var sorted = desc ? list.OrderByDescending(p => p, comparer) : list.OrderBy(p => p, comparer);
+            return sorted.ThenBy(p => p.Pid).ToList();
+        }
+
+        /// <summary>
+        /// Moves the existing rows into the list's order. A row already in its place is not
+        /// touched, so it keeps its hover and its open menu; nothing is rebuilt.
+        /// </summary>
+        private void ReorderProcessRows(System.Windows.Controls.StackPanel panel, List<Services.ProcessSnapshot> list)
+        {
+            // There is one row per listed process after the header scaffold, so the first row
+            // slot is the number of the other children.
+            int first = panel.Children.Count - list.Count;
+            if (first < 0) return;
+            for (int i = 0; i < list.Count; i++)
+            {
+                if (!_processRows.TryGetValue(list[i].Pid, out var visuals)) continue;
+                int current = panel.Children.IndexOf(visuals.Container);
+                if (current < 0 || current == first + i) continue;
+                panel.Children.RemoveAt(current);
+                panel.Children.Insert(first + i, visuals.Container);
+            }
+        }
+
+        private void KillProcess(Services.ProcessSnapshot proc, bool fr)
+        {
+            bool confirm = ShowConfirmDialog(
+                fr ? "Arrêter le processus" : "Kill process",
+                fr ? $"Arrêter « {proc.Name} » (PID {proc.Pid}) ?\n\nSes données non enregistrées seront perdues. Arrêter un processus de Windows peut rendre le système instable jusqu'au prochain redémarrage."
+                   : $"Kill \"{proc.Name}\" (PID {proc.Pid})?\n\nIts unsaved data will be lost. Killing a Windows process can make the system unstable until the next restart.",
+                fr ? "Arrêter" : "Kill",
+                fr ? "Annuler" : "Cancel",
+                true);
+            if (!confirm) return;
+
+            string ended = fr ? "Ce processus s'est déjà terminé." : "This process has already ended.";
+            string error = null;
+            try
+            {
+                using (var p = Process.GetProcessById(proc.Pid))
+                {
+                    // The row's snapshot may be old: a PID now held by another program is not killed.
+                    if (!string.Equals(p.ProcessName, proc.Name, StringComparison.OrdinalIgnoreCase))
+                        error = ended;
+                    else
+                    {
+                        p.Kill();
+                        p.WaitForExit(3000);
+                    }
+                }
+            }
+            // GetProcessById throws ArgumentException for a PID that no longer runs.
+            catch (ArgumentException) { error = ended; }
+            catch (InvalidOperationException) { error = ended; }
+            catch (System.ComponentModel.Win32Exception ex) when (ex.NativeErrorCode == 5)
+            {
+                error = fr ? "Accès refusé : ce processus appartient à Windows ou à un autre utilisateur. Relance DiagHub en administrateur pour l'arrêter."
+                           : "Access denied: this process belongs to Windows or another user. Restart DiagHub as administrator to kill it.";
+            }
+            catch (Exception ex) { error = ex.Message; }
+
+            if (error != null)
+                ShowInfoDialog(fr ? "Impossible d'arrêter" : "Could not kill", $"{proc.Name} (PID {proc.Pid})\n\n{error}");
+        }
+
+        private void LocateProcess(Services.ProcessSnapshot proc)
+        {
+            bool fr = _lang == "fr";
+            // ProcessMonitor gives "-" when Windows keeps the executable's path from DiagHub.
+            if (string.IsNullOrEmpty(proc.FilePath) || proc.FilePath == "-" || !File.Exists(proc.FilePath))
+            {
+                ShowInfoDialog(fr ? "Fichier introuvable" : "File not found",
+                    fr ? $"Windows ne donne pas l'emplacement de « {proc.Name} » : processus système, ou protégé. Relance DiagHub en administrateur pour le voir."
+                       : $"Windows doesn't give the location of \"{proc.Name}\": system or protected process. Restart DiagHub as administrator to see it.");
+                return;
+            }
+            try
+            {
+                // /select opens the folder with the executable highlighted.
+                Process.Start(new ProcessStartInfo("explorer.exe", "/select,\"" + proc.FilePath + "\"") { UseShellExecute = true });
+            }
+            catch (Exception ex) { ShowInfoDialog(fr ? "Erreur" : "Error", ex.Message); }
+        }
+
+        private void SearchProcessOnline(Services.ProcessSnapshot proc)
+        {
+            // ProcessName has no extension; "name.exe" is what people search for.
+            try { Process.Start("https://www.google.com/search?q=" + Uri.EscapeDataString(proc.Name + ".exe")); }
+            catch { }
+        }
     }
 }

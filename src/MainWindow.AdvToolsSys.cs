@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
@@ -508,6 +510,275 @@ namespace DiagHubv2
             if (days < 365) return days + (fr ? " j" : " d") + "  (" + hours + " h)";
             double years = days / 365.0;
             return years.ToString("0.0") + (fr ? " ans" : " yr") + "  (" + hours + " h)";
+        }
+
+        // =================================================================
+        //  DISK HEALTH TAB
+        // =================================================================
+
+        /// <summary>
+        /// One BuildDiskHealthCard per physical drive. SmartReader runs off the UI thread; its
+        /// result is dropped when the user has left the tab in the meantime.
+        /// </summary>
+        private FrameworkElement BuildDiskHealthTab()
+        {
+            bool fr = _lang == "fr";
+            bool admin = IsAdmin();
+            StackPanel panel = new StackPanel();
+            panel.Children.Add(BuildAdvSectionHeader(fr ? "SANTÉ DES DISQUES" : "DISK HEALTH",
+                fr ? JargonRichLine(12, "État ", ("SMART", "smart"), " de chaque disque physique : température, heures d'utilisation, secteurs défectueux, usure.")
+                   : JargonRichLine(12, ("SMART", "smart"), " status of each physical drive: temperature, power-on hours, bad sectors, wear.")));
+
+            StackPanel drivesPanel = new StackPanel();
+            drivesPanel.Children.Add(BuildAdvNoteCard(fr ? "Lecture des disques en cours…" : "Reading drives…"));
+            panel.Children.Add(drivesPanel);
+
+            Task.Run(() => SmartReader.ReadAll()).ContinueWith(t =>
+            {
+                if (_currentAdvTab != "disk") return;
+                drivesPanel.Children.Clear();
+                if (t.IsFaulted)
+                {
+                    drivesPanel.Children.Add(BuildErrorPanel(t.Exception.GetBaseException().Message));
+                    return;
+                }
+                List<SmartDrive> drives = t.Result;
+                if (drives == null || drives.Count == 0)
+                {
+                    drivesPanel.Children.Add(BuildAdvNoteCard(fr ?
+                        "Aucun disque n'a répondu à la lecture SMART. Les disques virtuels, certains contrôleurs RAID et les boîtiers USB ne transmettent pas ces données à Windows." :
+                        "No drive answered the SMART read. Virtual disks, some RAID controllers and USB enclosures don't pass this data on to Windows."));
+                    // Without administrator rights Windows withholds SMART, which alone can leave
+                    // the list empty.
+                    if (!admin) drivesPanel.Children.Add(BuildLockedSmartPanel(fr));
+                    return;
+                }
+                foreach (SmartDrive d in drives) drivesPanel.Children.Add(BuildDiskHealthCard(d, fr, admin));
+            }, TaskScheduler.FromCurrentSynchronizationContext());
+
+            return panel;
+        }
+
+        /// <summary>A plain line of text in an advanced-tools card: loading and empty states.</summary>
+        private Border BuildAdvNoteCard(string text)
+        {
+            Border card = BuildAdvCard(16);
+            card.Child = new TextBlock
+            {
+                Text = text,
+                FontFamily = new FontFamily("pack://application:,,,/Fonts/#Inter Tight"),
+                FontSize = 13,
+                Foreground = new SolidColorBrush(Color.FromArgb(150, 198, 230, 240)),
+                TextWrapping = TextWrapping.Wrap
+            };
+            return card;
+        }
+
+        // =================================================================
+        //  SENSORS TAB
+        // =================================================================
+
+        /// <summary>
+        /// Temperatures and system load, read by SensorsLive every two seconds off the UI thread
+        /// (the last reading is kept in _sensorsLiveData), then the CPU throttling measured during
+        /// the last analysis. StopAdvToolsTimers stops the timer and cancels a read in flight.
+        /// </summary>
+        private FrameworkElement BuildSensorsTab()
+        {
+            bool fr = _lang == "fr";
+            StackPanel panel = new StackPanel();
+            panel.Children.Add(BuildAdvSectionHeader(fr ? "CAPTEURS EN DIRECT" : "LIVE SENSORS",
+                fr ? JargonRichLine(12, "Températures et charge de ton PC, relevées toutes les 2 secondes. Au-delà de 85 °C, le processeur se ", ("bride", "throttle"), " pour se protéger.")
+                   : JargonRichLine(12, "Your PC's temperatures and load, read every 2 seconds. Above 85 °C the processor ", ("throttles", "throttle"), " to protect itself.")));
+
+            WrapPanel temps = new WrapPanel();
+            TextBlock tempsNote = new TextBlock();
+            panel.Children.Add(BuildSensorsCard(fr ? "TEMPÉRATURES" : "TEMPERATURES", temps, tempsNote));
+            WrapPanel metrics = new WrapPanel();
+            TextBlock metricsNote = new TextBlock();
+            panel.Children.Add(BuildSensorsCard(fr ? "CHARGE SYSTÈME" : "SYSTEM LOAD", metrics, metricsNote));
+            tempsNote.Text = metricsNote.Text = fr ? "Lecture des capteurs…" : "Reading sensors…";
+            panel.Children.Add(BuildThrottleCard(fr));
+
+            var cts = new System.Threading.CancellationTokenSource();
+            _advToolsCts = cts;
+            TaskScheduler ui = TaskScheduler.FromCurrentSynchronizationContext();
+            bool reading = false;
+            void Refresh()
+            {
+                // A slow read is not stacked with the next tick's.
+                if (reading) return;
+                reading = true;
+                Task.Run(() => SensorsLive.GetSensorsData(), cts.Token).ContinueWith(t =>
+                {
+                    reading = false;
+                    if (cts.IsCancellationRequested) return;
+                    // A failed read keeps the previous values on screen.
+                    if (t.Status == TaskStatus.RanToCompletion && t.Result != null) _sensorsLiveData = t.Result;
+                    RenderSensors(temps, tempsNote, metrics, metricsNote, fr);
+                }, ui);
+            }
+
+            Refresh();
+            _advToolsTimer = new System.Windows.Threading.DispatcherTimer { Interval = TimeSpan.FromSeconds(2) };
+            _advToolsTimer.Tick += (s, e) => Refresh();
+            _advToolsTimer.Start();
+            return panel;
+        }
+
+        private Border BuildSensorsCard(string title, WrapPanel tiles, TextBlock note)
+        {
+            Border card = BuildAdvCard(16);
+            StackPanel sp = new StackPanel();
+            sp.Children.Add(BuildAdvSectionHeader(title));
+            sp.Children.Add(tiles);
+            note.FontFamily = new FontFamily("pack://application:,,,/Fonts/#Inter Tight");
+            note.FontSize = 12;
+            note.Foreground = new SolidColorBrush(Color.FromArgb(200, 197, 242, 251));
+            note.TextWrapping = TextWrapping.Wrap;
+            sp.Children.Add(note);
+            card.Child = sp;
+            return card;
+        }
+
+        private void RenderSensors(WrapPanel temps, TextBlock tempsNote, WrapPanel metrics, TextBlock metricsNote, bool fr)
+        {
+            SensorsLiveData data = _sensorsLiveData;
+            List<SensorReading> t = data.Temperatures ?? new List<SensorReading>();
+            List<SensorReading> m = data.SystemMetrics ?? new List<SensorReading>();
+            tempsNote.Text = fr ?
+                "Aucune sonde de température lisible : ce PC n'expose pas ses capteurs à Windows (fréquent sur les PC de bureau et certaines cartes mères)." :
+                "No readable temperature probe: this PC doesn't expose its sensors to Windows (common on desktops and some motherboards).";
+            tempsNote.Visibility = t.Count == 0 ? Visibility.Visible : Visibility.Collapsed;
+            metricsNote.Text = fr ? "Mesures système indisponibles." : "System metrics unavailable.";
+            metricsNote.Visibility = m.Count == 0 ? Visibility.Visible : Visibility.Collapsed;
+            RenderSensorTiles(temps, t, true, fr);
+            RenderSensorTiles(metrics, m, false, fr);
+        }
+
+        /// <summary>
+        /// The tiles are rebuilt only when the list of sensors changes. Otherwise only each value
+        /// and its colour change, so a tooltip the user is reading stays open.
+        /// </summary>
+        private void RenderSensorTiles(WrapPanel tiles, List<SensorReading> readings, bool isTemperature, bool fr)
+        {
+            string names = string.Join("|", readings.Select(r => r.Name));
+            bool rebuild = !(tiles.Tag is string shown && shown == names);
+            if (rebuild)
+            {
+                tiles.Children.Clear();
+                tiles.Tag = names;
+            }
+            for (int i = 0; i < readings.Count; i++)
+            {
+                SensorReading r = readings[i];
+                string value, severity;
+                if (isTemperature)
+                {
+                    // Same bands as the temperature symptom: above 85 °C critical, from 70 °C high.
+                    value = r.Value.ToString("0") + " °C";
+                    severity = r.Value > 85 ? "crit" : r.Value >= 70 ? "warn" : "ok";
+                }
+                else
+                {
+                    // The system metrics are loads in %.
+                    value = r.Value.ToString("0") + " %";
+                    severity = r.Value > 90 ? "crit" : r.Value > 75 ? "warn" : "ok";
+                }
+
+                if (rebuild)
+                {
+                    string source = string.IsNullOrEmpty(r.Source) ? "" : (fr ? "Source : " : "Source: ") + r.Source + ". ";
+                    AddIndicator(tiles, SensorLabel(r.Name, fr), value, severity, source + (isTemperature
+                        ? (fr ? "Normal sous 70 °C, élevé de 70 à 85 °C, critique au-delà." : "Normal below 70 °C, high from 70 to 85 °C, critical above.")
+                        : (fr ? "Mesure en direct." : "Live reading.")));
+                    continue;
+                }
+                // AddIndicator's tile: a border around the label and the value.
+                Border tile = (Border)tiles.Children[i];
+                TextBlock valueText = (TextBlock)((StackPanel)tile.Child).Children[1];
+                Color c = SeverityColor(severity);
+                valueText.Text = value;
+                valueText.Foreground = new SolidColorBrush(c);
+                tile.BorderBrush = new SolidColorBrush(Color.FromArgb(40, c.R, c.G, c.B));
+            }
+        }
+
+        /// <summary>SensorsLive names the two loads in English ("CPU usage", "RAM usage").</summary>
+        private static string SensorLabel(string name, bool fr)
+        {
+            if (name == "CPU usage") return fr ? "Charge CPU" : "CPU load";
+            if (name == "RAM usage") return fr ? "Mémoire utilisée" : "Memory used";
+            return name;
+        }
+
+        /// <summary>
+        /// The throttling test runs during the analysis (ThrottleDetectionService); before any
+        /// analysis the card says so instead of showing figures.
+        /// </summary>
+        private FrameworkElement BuildThrottleCard(bool fr)
+        {
+            ThrottleResult thr = _lastThrottleResult;
+            Border card = BuildAdvCard(16);
+            StackPanel sp = new StackPanel();
+            card.Child = sp;
+            sp.Children.Add(BuildAdvSectionHeader(fr ? "BRIDAGE DU PROCESSEUR · DERNIÈRE ANALYSE" : "CPU THROTTLING · LAST ANALYSIS"));
+
+            string severity, text;
+            if (thr == null)
+            {
+                severity = "info";
+                text = fr ? "Pas encore mesuré : le test de bridage (throttle) se fait pendant l'analyse du PC. Lance une analyse pour le voir ici."
+                          : "Not measured yet: the throttle test runs during the PC analysis. Run an analysis to see it here.";
+            }
+            else if (thr.Detected && thr.Reason == ThrottleReason.Thermal)
+            {
+                severity = "crit";
+                text = fr ? $"Bridage thermique : sous charge, le processeur ne tournait qu'à {thr.AvgMaxFreqPercent} % de sa fréquence maximale, à {thr.MaxTempCelsius:F0} °C. Dépoussière les ventilateurs ; si ça persiste, la pâte thermique est à refaire."
+                          : $"Thermal throttling: under load the processor ran at only {thr.AvgMaxFreqPercent}% of its maximum frequency, at {thr.MaxTempCelsius:F0} °C. Dust the fans; if it persists, the thermal paste needs replacing.";
+            }
+            else if (thr.Detected)
+            {
+                // Power-limit throttling (eco mode, battery) says nothing about heat.
+                severity = "info";
+                text = fr ? $"Le processeur se bride un peu (mode éco ou batterie), sans rapport avec la chaleur : {thr.AvgMaxFreqPercent} % de sa fréquence maximale sous charge."
+                          : $"The processor throttles a bit (eco mode or battery), unrelated to heat: {thr.AvgMaxFreqPercent}% of its maximum frequency under load.";
+            }
+            else if (thr.Reason == ThrottleReason.Unknown)
+            {
+                severity = "info";
+                text = fr ? $"Processeur au repos pendant la mesure ({thr.AvgCpuLoadPercent} % de charge) : impossible de conclure."
+                          : $"Processor idle during the measurement ({thr.AvgCpuLoadPercent}% load): no conclusion possible.";
+            }
+            else
+            {
+                severity = "ok";
+                text = fr ? $"Aucun bridage : fréquence stable à {thr.AvgMaxFreqPercent} % du maximum sous {thr.AvgCpuLoadPercent} % de charge."
+                          : $"No throttling: frequency steady at {thr.AvgMaxFreqPercent}% of maximum under {thr.AvgCpuLoadPercent}% load.";
+            }
+
+            TextBlock verdict = new TextBlock
+            {
+                FontFamily = new FontFamily("pack://application:,,,/Fonts/#Inter Tight"),
+                FontSize = 13,
+                Foreground = new SolidColorBrush(SeverityColor(severity)),
+                TextWrapping = TextWrapping.Wrap,
+                Margin = new Thickness(0, 0, 0, 10)
+            };
+            SetJargonInlines(verdict, text);
+            sp.Children.Add(verdict);
+            if (thr == null) return card;
+
+            WrapPanel ind = new WrapPanel();
+            AddIndicator(ind, fr ? "Fréquence" : "Frequency", thr.AvgMaxFreqPercent + " %", thr.Detected ? "warn" : "ok",
+                fr ? "Moyenne de la fréquence en % du maximum. Sous 80 % en charge = bridage." : "Average frequency as % of maximum. Below 80% under load = throttling.");
+            AddIndicator(ind, fr ? "Charge CPU" : "CPU load", thr.AvgCpuLoadPercent + " %", "ok",
+                fr ? "Charge moyenne pendant la mesure. Sous 15 %, pas de conclusion possible." : "Average load during the measurement. Below 15%, no conclusion is possible.");
+            AddIndicator(ind, fr ? "Temp. max" : "Max temp", thr.MaxTempCelsius > 0 ? thr.MaxTempCelsius.ToString("0") + " °C" : "—",
+                thr.MaxTempCelsius >= 80 ? "crit" : "ok",
+                fr ? "Zone la plus chaude pendant la mesure. À 80 °C et plus, le bridage est thermique." : "Hottest zone during the measurement. At 80 °C and above, throttling is thermal.");
+            sp.Children.Add(ind);
+            return card;
         }
     }
 }
