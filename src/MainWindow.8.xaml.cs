@@ -599,7 +599,7 @@ namespace DiagHubv2
             {
                 // The title uses TotalCount, while the rows come from Updates.Count. The two
                 // counts are taken from different fields.
-                this.AddUpdatesSectionTitle(string.Format(this.T("updatesListTitle"), details.TotalCount));
+                this.AddSecuritySectionTitle(string.Format(this.T("updatesListTitle"), details.TotalCount));
                 var scrollViewer = new ScrollViewer
                 {
                     VerticalScrollBarVisibility = ScrollBarVisibility.Auto,
@@ -644,6 +644,178 @@ namespace DiagHubv2
 
             // The drivers guide is always appended last, whatever the update state.
             this.BuildDriversGuideSection();
+        }
+
+        // One pending update: category chip, then the title over its KB and download size.
+        private Border BuildUpdateLine(UpdateEntry update)
+        {
+            Color accent = update.IsSecurity || update.Category == UpdateCategory.Security ? Color.FromRgb(0xF8, 0x71, 0x71)
+                : update.Category == UpdateCategory.Critical ? Color.FromRgb(0xFB, 0xBF, 0x24)
+                : Color.FromRgb(0x22, 0xD3, 0xEE);
+
+            var grid = new Grid();
+            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+
+            var chip = new Border
+            {
+                Background = new SolidColorBrush(Color.FromArgb(28, accent.R, accent.G, accent.B)),
+                BorderBrush = new SolidColorBrush(Color.FromArgb(120, accent.R, accent.G, accent.B)),
+                BorderThickness = new Thickness(1),
+                CornerRadius = new CornerRadius(3),
+                Padding = new Thickness(6, 2, 6, 2),
+                Margin = new Thickness(0, 1, 10, 0),
+                VerticalAlignment = VerticalAlignment.Top,
+                Child = new TextBlock
+                {
+                    Text = T("updatesCat" + update.Category),
+                    FontFamily = new FontFamily("pack://application:,,,/Fonts/#JetBrains Mono"),
+                    FontSize = 11,
+                    Foreground = new SolidColorBrush(accent)
+                }
+            };
+            Grid.SetColumn(chip, 0);
+            grid.Children.Add(chip);
+
+            var text = new StackPanel();
+            text.Children.Add(new TextBlock
+            {
+                Text = update.Title,
+                FontFamily = new FontFamily("pack://application:,,,/Fonts/#Inter Tight"),
+                FontSize = 13,
+                Foreground = new SolidColorBrush(Color.FromRgb(240, 252, 255)),
+                TextTrimming = TextTrimming.CharacterEllipsis,
+                ToolTip = update.Title
+            });
+            // KB and size are each left out when the update has none.
+            string meta = update.Kb ?? "";
+            if (!string.IsNullOrEmpty(update.SizeLabel)) meta += (meta.Length > 0 ? " · " : "") + update.SizeLabel;
+            if (meta.Length > 0)
+            {
+                text.Children.Add(new TextBlock
+                {
+                    Text = meta,
+                    FontFamily = new FontFamily("pack://application:,,,/Fonts/#JetBrains Mono"),
+                    FontSize = 11,
+                    Foreground = new SolidColorBrush(Color.FromArgb(200, 150, 200, 215)),
+                    Margin = new Thickness(0, 2, 0, 0)
+                });
+            }
+            Grid.SetColumn(text, 1);
+            grid.Children.Add(text);
+
+            return new Border
+            {
+                Background = new SolidColorBrush(Color.FromArgb(80, 7, 14, 22)),
+                BorderBrush = new SolidColorBrush(Color.FromArgb(40, accent.R, accent.G, accent.B)),
+                BorderThickness = new Thickness(0, 0, 0, 1),
+                Padding = new Thickness(6, 8, 6, 8),
+                Child = grid
+            };
+        }
+
+        // Install progress or outcome, read from _updatesInstallState. Idle shows nothing.
+        private FrameworkElement BuildInstallArea()
+        {
+            var wrap = new StackPanel { Margin = new Thickness(0, 0, 0, 16) };
+            void AddBanner(string message, Color tint)
+            {
+                wrap.Children.Add(new Border
+                {
+                    Background = new SolidColorBrush(Color.FromArgb(28, tint.R, tint.G, tint.B)),
+                    BorderBrush = new SolidColorBrush(Color.FromArgb(140, tint.R, tint.G, tint.B)),
+                    BorderThickness = new Thickness(1),
+                    CornerRadius = new CornerRadius(3),
+                    Padding = new Thickness(16, 14, 16, 14),
+                    Margin = new Thickness(0, 0, 0, 12),
+                    Child = new TextBlock
+                    {
+                        Text = message,
+                        FontFamily = new FontFamily("pack://application:,,,/Fonts/#Inter Tight"),
+                        FontSize = 14,
+                        Foreground = new SolidColorBrush(Color.FromRgb(0xF0, 0xFC, 0xFF)),
+                        TextWrapping = TextWrapping.Wrap
+                    }
+                });
+            }
+
+            switch (_updatesInstallState)
+            {
+                case InstallState.Searching:
+                case InstallState.Downloading:
+                case InstallState.Installing:
+                {
+                    // The service only checks the token between its stages, so a cancelled run
+                    // keeps its state until the current stage ends; the button says so meanwhile.
+                    bool cancelling = _updatesInstallCts?.IsCancellationRequested == true;
+                    wrap.Children.Add(new TextBlock
+                    {
+                        Text = _updatesInstallMessage + (_updatesInstallPercent >= 0 ? "  " + _updatesInstallPercent + " %" : ""),
+                        FontFamily = new FontFamily("pack://application:,,,/Fonts/#Inter Tight"),
+                        FontSize = 14,
+                        Foreground = new SolidColorBrush(Color.FromRgb(0xF0, 0xFC, 0xFF)),
+                        TextWrapping = TextWrapping.Wrap,
+                        Margin = new Thickness(0, 0, 0, 10)
+                    });
+                    if (_updatesInstallPercent >= 0)
+                    {
+                        var bar = BuildProgressBar();
+                        // Same layout as the optimize flow: the track Grid's second child is the fill.
+                        ((Border)((Grid)bar.Child).Children[1]).Width = Math.Min(100, _updatesInstallPercent) / 100.0 * ProgressTrackWidth;
+                        bar.Margin = new Thickness(0, 0, 0, 14);
+                        wrap.Children.Add(bar);
+                    }
+                    var cancelBtn = MakeGhostButton(cancelling ? T("updatesCtaCancelling") : T("updatesCtaCancel"), () =>
+                    {
+                        try { _updatesInstallCts?.Cancel(); } catch { }
+                        RefreshUpdatesDetailIfOpen();
+                    });
+                    cancelBtn.IsEnabled = !cancelling;
+                    wrap.Children.Add(cancelBtn);
+                    return wrap;
+                }
+                case InstallState.Complete:
+                    AddBanner(string.Format(T("updatesInstallDone"), _updatesInstallCount)
+                        + (_updatesInstallReboot ? "\n" + T("updatesInstallReboot") : ""), Color.FromRgb(0x34, 0xD3, 0x99));
+                    return wrap;
+                case InstallState.Failed:
+                    AddBanner(string.IsNullOrEmpty(_updatesInstallMessage) ? T("updatesInstallFailed") : _updatesInstallMessage, Color.FromRgb(0xFB, 0xBF, 0x24));
+                    wrap.Children.Add(MakeGhostButton(T("updatesCtaRetry"), () => InstallUpdates()));
+                    return wrap;
+                case InstallState.NeedsElevation:
+                    AddBanner(_updatesInstallMessage, Color.FromRgb(0xFB, 0xBF, 0x24));
+                    wrap.Children.Add(MakeGhostButton(T("updatesInstallElevate"), () =>
+                    {
+                        SaveWindowPlacement();
+                        if (TryRelaunchAsAdmin("")) Application.Current.Shutdown();
+                    }));
+                    return wrap;
+                default:
+                    return null;
+            }
+        }
+
+        // Filled cyan button that installs every pending update.
+        private Button BuildInstallAllButton(int count)
+        {
+            var btn = new Button
+            {
+                Content = string.Format(T("updatesInstallAll"), count),
+                Foreground = new SolidColorBrush(Color.FromRgb(0x07, 0x0E, 0x16)),
+                Background = new SolidColorBrush(Color.FromRgb(0x22, 0xD3, 0xEE)),
+                BorderBrush = new SolidColorBrush(Color.FromRgb(0x22, 0xD3, 0xEE)),
+                BorderThickness = new Thickness(1),
+                FontFamily = new FontFamily("pack://application:,,,/Fonts/#Inter Tight"),
+                FontWeight = FontWeights.SemiBold,
+                FontSize = 14,
+                Padding = new Thickness(20, 10, 20, 10),
+                HorizontalAlignment = HorizontalAlignment.Stretch,
+                Cursor = Cursors.Hand,
+                Margin = new Thickness(0, 0, 0, 18),
+            };
+            btn.Template = CreateRoundedButtonTemplate(Color.FromRgb(0x22, 0xD3, 0xEE));
+            btn.Click += (s, e) => InstallUpdates();
+            return btn;
         }
     }
 }

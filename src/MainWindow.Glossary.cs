@@ -136,6 +136,26 @@ namespace DiagHubv2
             _glossaryBody.Children.Add(grid);
         }
 
+        // One-line teaser under a category card (glossary hub and tips home). Unknown
+        // categories get none, and the card then shows no teaser line.
+        private static string GetCategoryTeaser(string categoryKey, bool fr)
+        {
+            switch (categoryKey)
+            {
+                case GlossaryService.CatMateriel: return fr ? "Processeur, mémoire, carte graphique, refroidissement." : "Processor, memory, graphics card, cooling.";
+                case GlossaryService.CatStockage: return fr ? "SSD, disques durs, santé et usure." : "SSDs, hard drives, health and wear.";
+                case GlossaryService.CatEnergie: return fr ? "Batterie, charge et consommation." : "Battery, charging and power use.";
+                case GlossaryService.CatSysteme: return fr ? "BIOS, Windows et son entretien." : "BIOS, Windows and its upkeep.";
+                case GlossaryService.CatSecurite: return fr ? "Antivirus, menaces et chiffrement." : "Antivirus, threats and encryption.";
+                case GlossaryService.CatMaj: return fr ? "Les différents types de mises à jour." : "The different kinds of updates.";
+                case GlossaryService.CatDemarrage: return fr ? "Ce qui se lance avec Windows." : "What starts along with Windows.";
+                case GlossaryService.CatAffichage: return fr ? "Écrans, résolution et fluidité." : "Screens, resolution and smoothness.";
+                case GlossaryService.CatConnectique: return fr ? "Ports et connexions sans fil." : "Ports and wireless links.";
+                case GlossaryService.CatReseau: return fr ? "Box, Wi-Fi et connexion Internet." : "Router, Wi-Fi and Internet link.";
+                default: return null;
+            }
+        }
+
         /// <summary>
         /// Compact horizontal pill for the "Recently viewed" row at the top of the hub.
         /// Emoji + term label. Click goes directly to the detail view.

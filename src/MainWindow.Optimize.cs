@@ -362,6 +362,227 @@ namespace DiagHubv2
             return null;
         }
 
+        // Bouton "Optimiser mon PC" sous la sphere : meme entree que le menu.
+        private void BtnOptimizePc_Click(object sender, RoutedEventArgs e)
+        {
+            BuildHealthActionPlan();
+            ShowOptimizeProposal();
+        }
+
+        /// <summary>
+        /// Le bouton n'est propose qu'en affichage Simple, une fois le scan termine
+        /// (meme regle que l'entree du menu).
+        /// </summary>
+        internal void UpdateOptimizeButtonVisibility()
+        {
+            if (BtnOptimizePc == null) return;
+            BtnOptimizePc.Visibility = _viewMode == "simple" && _scanComplete ? Visibility.Visible : Visibility.Collapsed;
+        }
+
+        /// <summary>
+        /// Apres un scan : propose le flux une seule fois (valeur HKCU\Software\DiagHub),
+        /// en affichage Simple. Le drapeau est pose avant l'affichage, comme pour le tuto
+        /// des outils avances ; une lecture en echec compte comme "pas encore vu".
+        /// </summary>
+        private void MaybeShowOptimizeProposal()
+        {
+            if (_optimizeProposalShown || _viewMode != "simple" || !_scanComplete) return;
+            try
+            {
+                using (var k = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(OptimizeRegistryKey))
+                    if (k?.GetValue(OptimizeRegistryName) != null) return;
+            }
+            catch { }
+            try
+            {
+                using (var k = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(OptimizeRegistryKey))
+                    k?.SetValue(OptimizeRegistryName, "1");
+            }
+            catch { }
+            BuildHealthActionPlan();
+            ShowOptimizeProposal();
+        }
+
+        /// <summary>
+        /// Ouvre le flux sur l'ecran de proposition. Chaque ouverture repart d'un
+        /// bilan vide ; l'index -1 place la proposition avant l'etape 1.
+        /// </summary>
+        internal void ShowOptimizeProposal()
+        {
+            if (_optimizeOverlay == null) _optimizeOverlay = CreateGuideOverlay(out _optimizeCard);
+            _optimizeProposalShown = true;
+            _optFreedBytes = 0;
+            _optStartupDisabled = 0;
+            _optUpdatesInstalled = 0;
+            _optUpdatesReboot = false;
+            _optSteps = new Func<UIElement>[] { BuildSpaceStep, BuildStartupStep, BuildUpdatesStep };
+            _optStepIndex = -1;
+            _optimizeCard.Child = BuildOptimizeProposal();
+            RevealGuideCard(_optimizeOverlay, _optimizeCard);
+        }
+
+        // Etape suivante, puis le bilan apres la derniere.
+        private void NextOptStep()
+        {
+            _optStepIndex++;
+            _optimizeCard.Child = _optStepIndex < _optSteps.Length ? _optSteps[_optStepIndex]() : BuildBilanStep();
+            RevealGuideCard(_optimizeOverlay, _optimizeCard);
+        }
+
+        private void HideOptimizeFlow()
+        {
+            CancelUpdateSearch();
+            if (_optimizeOverlay != null) _optimizeOverlay.Visibility = Visibility.Collapsed;
+        }
+
+        // Abandonne la recherche ou l'installation en cours : son resultat n'est plus affiche.
+        private void CancelUpdateSearch()
+        {
+            try { _optUpdateCts?.Cancel(); } catch { }
+            _optUpdateCts = null;
+        }
+
+        private UIElement BuildOptimizeProposal()
+        {
+            bool fr = _lang == "fr";
+            var col = new StackPanel { Margin = new Thickness(36, 2, 36, 0) };
+            col.Children.Add(FlowMascot());
+            col.Children.Add(FlowKicker(fr ? "OPTIMISATION GUIDÉE" : "GUIDED OPTIMIZATION"));
+            col.Children.Add(FlowBigTitle(fr ? "On donne un coup de frais à ton PC ?" : "Shall we freshen up your PC?"));
+            // _planProblemCount vient de BuildHealthActionPlan, appele juste avant.
+            col.Children.Add(FlowSoftText(_planHasProblems
+                ? (fr ? "L'analyse a relevé " + _planProblemCount + (_planProblemCount > 1 ? " points à surveiller." : " point à surveiller.")
+                      : "The scan flagged " + _planProblemCount + (_planProblemCount > 1 ? " points to watch." : " point to watch."))
+                : (fr ? "L'analyse n'a rien relevé d'inquiétant." : "The scan found nothing worrying.")));
+            col.Children.Add(FlowSoftText(fr
+                ? "En trois étapes simples, on libère de l'espace, on allège le démarrage et on vérifie les mises à jour. Tu valides chaque geste : rien ne se fait sans toi."
+                : "In three simple steps, we free up space, lighten startup and check for updates. You approve every move: nothing happens without you."));
+            return BuildFlowShell(BuildFlowTopBar(null), col,
+                BuildFlowFooter(fr ? "C'est parti  →" : "Let's go  →", NextOptStep, fr ? "Plus tard" : "Later", HideOptimizeFlow));
+        }
+
+        /// <summary>
+        /// Ecran 1 du flux : jauge du disque systeme, puis les lignes de nettoyage
+        /// (fichiers temporaires, corbeille). L'espace libere alimente le bilan.
+        /// </summary>
+        private UIElement BuildSpaceStep()
+        {
+            bool fr = _lang == "fr";
+            var col = new StackPanel { Margin = new Thickness(36, 2, 36, 0) };
+            col.Children.Add(BuildStepProgress());
+            col.Children.Add(FlowMascot());
+            col.Children.Add(FlowKicker(fr ? "ÉTAPE 1 · ESPACE" : "STEP 1 · SPACE"));
+            col.Children.Add(FlowBigTitle(fr ? "On fait de la place" : "Let's make some room"));
+            col.Children.Add(FlowSoftText(fr
+                ? "Les fichiers temporaires et la corbeille prennent de la place pour rien. Tes documents, photos et programmes ne sont pas touchés."
+                : "Temporary files and the recycle bin take up space for nothing. Your documents, photos and programs are left alone."));
+            var (usedPct, freeGb, totalGb) = DiskService.GetSystemDriveUsage();
+            // -1 : disque systeme illisible, la jauge est omise.
+            if (usedPct >= 0)
+            {
+                bool ssd = _sysInfo?.HasSsd == true;
+                col.Children.Add(BuildDiskBar(usedPct, freeGb, totalGb, ComputeDiskState(usedPct, ssd), ssd, fr));
+            }
+            col.Children.Add(BuildCleanerRow(fr ? "Fichiers temporaires" : "Temporary files",
+                fr ? "Plus de 7 jours" : "Older than 7 days", fr ? "Nettoyer" : "Clean", CleanupService.CleanTempFiles, fr));
+            col.Children.Add(BuildCleanerRow(fr ? "Corbeille" : "Recycle bin",
+                fr ? "Vidée définitivement" : "Emptied for good", fr ? "Vider" : "Empty", CleanupService.EmptyRecycleBin, fr));
+            return BuildFlowShell(BuildFlowTopBar(null), col,
+                BuildFlowFooter(fr ? "Continuer  →" : "Continue  →", NextOptStep, fr ? "Passer" : "Skip", NextOptStep));
+        }
+
+        /// <summary>
+        /// Ligne de nettoyage : libelle, detail et bouton qui lance le nettoyage hors
+        /// du fil UI puis passe au vert comme une app de demarrage retiree.
+        /// </summary>
+        private Border BuildCleanerRow(string label, string detail, string action, Func<long> clean, bool fr)
+        {
+            var grid = new Grid();
+            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+            var left = new StackPanel { VerticalAlignment = VerticalAlignment.Center };
+            left.Children.Add(new TextBlock
+            {
+                Text = label,
+                FontFamily = new FontFamily("pack://application:,,,/Fonts/#Inter Tight"),
+                FontSize = 15,
+                FontWeight = FontWeights.Medium,
+                Foreground = new SolidColorBrush(OptInk)
+            });
+            var sub = new TextBlock
+            {
+                Text = detail,
+                FontFamily = new FontFamily("pack://application:,,,/Fonts/#Inter Tight"),
+                FontSize = 12,
+                Foreground = new SolidColorBrush(OptMuted),
+                Margin = new Thickness(0, 1, 0, 0)
+            };
+            left.Children.Add(sub);
+            grid.Children.Add(left);
+
+            var btn = FlowButton(action, false, null);
+            btn.Padding = new Thickness(16, 8, 16, 8);
+            btn.MouseLeftButtonUp += async (s, e) =>
+            {
+                e.Handled = true;
+                if (!btn.IsHitTestVisible) return;
+                btn.IsHitTestVisible = false;
+                long freed = 0;
+                try { freed = await Task.Run(clean); }
+                catch { /* nettoyage partiel : ce qui a ete libere est perdu pour le bilan */ }
+                _optFreedBytes += freed;
+                if (btn.Child is TextBlock t)
+                {
+                    t.Text = fr ? "Fait ✓" : "Done ✓";
+                    t.Foreground = new SolidColorBrush(OptGreen);
+                }
+                btn.Background = new SolidColorBrush(Color.FromArgb(28, 52, 211, 153));
+                btn.BorderBrush = new SolidColorBrush(Color.FromArgb(150, 52, 211, 153));
+                btn.Cursor = Cursors.Arrow;
+                // La corbeille n'est pas mesuree (0 octet) : seul le geste est confirme.
+                if (freed > 0) sub.Text = StorageScanner.FormatBytes(freed) + (fr ? " libérés" : " freed");
+                sub.Foreground = new SolidColorBrush(OptGreen);
+            };
+            Grid.SetColumn(btn, 1);
+            grid.Children.Add(btn);
+
+            return new Border
+            {
+                Background = new SolidColorBrush(Color.FromRgb(7, 14, 22)),
+                BorderBrush = new SolidColorBrush(Color.FromArgb(46, 34, 211, 238)),
+                BorderThickness = new Thickness(1),
+                CornerRadius = new CornerRadius(10),
+                Padding = new Thickness(16, 11, 12, 11),
+                Margin = new Thickness(0, 0, 0, 8),
+                Child = grid
+            };
+        }
+
+        /// <summary>
+        /// Ecran 2 du flux : les applications de demarrage a proposer
+        /// (ResolveStartupCandidates), chacune avec son bouton Desactiver.
+        /// </summary>
+        private UIElement BuildStartupStep()
+        {
+            bool fr = _lang == "fr";
+            var candidates = ResolveStartupCandidates();
+            var col = new StackPanel { Margin = new Thickness(36, 2, 36, 0) };
+            col.Children.Add(BuildStepProgress());
+            col.Children.Add(FlowMascot());
+            col.Children.Add(FlowKicker(fr ? "ÉTAPE 2 · DÉMARRAGE" : "STEP 2 · STARTUP"));
+            col.Children.Add(FlowBigTitle(fr ? "On allège le démarrage" : "Let's lighten startup"));
+            col.Children.Add(FlowSoftText(candidates.Count > 0
+                ? (fr ? "Ces programmes se lancent tout seuls avec Windows et le ralentissent. Retire ceux dont tu n'as pas besoin dès l'allumage : c'est réversible."
+                      : "These programs start on their own with Windows and slow it down. Remove the ones you don't need right at boot: it's reversible.")
+                : (fr ? "Aucun programme superflu ne se lance au démarrage. Rien à alléger ici !"
+                      : "No unneeded program starts with Windows. Nothing to lighten here!")));
+            var list = new StackPanel { Margin = new Thickness(0, 8, 0, 0) };
+            foreach (var item in candidates) list.Children.Add(BuildStartupCandidateRow(item, fr));
+            col.Children.Add(list);
+            return BuildFlowShell(BuildFlowTopBar(null), col,
+                BuildFlowFooter(fr ? "Continuer  →" : "Continue  →", NextOptStep, fr ? "Passer" : "Skip", NextOptStep));
+        }
+
         private UIElement BuildUpdatesStep()
         {
             bool fr = _lang == "fr";

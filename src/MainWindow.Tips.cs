@@ -259,6 +259,107 @@ namespace DiagHubv2
             }
         }
 
+        // Title row: glowing "ASTUCES" label with the tip and myth totals, close X on the right.
+        private Grid BuildTipsHeader(bool fr, int totalTips, int totalMyths)
+        {
+            var gold = Color.FromRgb(245, 200, 50);
+            var h = new Grid();
+            h.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+            h.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+
+            var titleStack = new StackPanel { Orientation = Orientation.Horizontal, VerticalAlignment = VerticalAlignment.Center };
+            titleStack.Children.Add(new TextBlock
+            {
+                Text = fr ? "ASTUCES" : "TIPS",
+                FontFamily = new FontFamily("pack://application:,,,/Fonts/#JetBrains Mono"),
+                FontSize = 14,
+                FontWeight = FontWeights.Medium,
+                Foreground = new SolidColorBrush(gold),
+                VerticalAlignment = VerticalAlignment.Center,
+                Effect = new DropShadowEffect { Color = gold, BlurRadius = 12, ShadowDepth = 0, Opacity = 0.6 }
+            });
+            titleStack.Children.Add(new TextBlock
+            {
+                Text = "  ·  " + totalTips + (fr ? (totalTips > 1 ? " astuces" : " astuce") : (totalTips > 1 ? " tips" : " tip"))
+                     + "  ·  " + totalMyths + (fr ? (totalMyths > 1 ? " idées reçues" : " idée reçue") : (totalMyths > 1 ? " myths" : " myth")),
+                FontFamily = new FontFamily("pack://application:,,,/Fonts/#JetBrains Mono"),
+                FontSize = 12,
+                Foreground = new SolidColorBrush(Color.FromArgb(0x8C, 0x96, 0xC8, 0xD7)),
+                VerticalAlignment = VerticalAlignment.Center,
+                Margin = new Thickness(0, 1, 0, 0)
+            });
+            Grid.SetColumn(titleStack, 0);
+            h.Children.Add(titleStack);
+
+            var x = new Button
+            {
+                Content = "\u2715",
+                Width = 28,
+                Height = 28,
+                Background = Brushes.Transparent,
+                BorderBrush = new SolidColorBrush(Color.FromArgb(0x40, 0x22, 0xD3, 0xEE)),
+                BorderThickness = new Thickness(1),
+                Foreground = new SolidColorBrush(Color.FromRgb(0x95, 0xC8, 0xD7)),
+                FontFamily = new FontFamily("pack://application:,,,/Fonts/#JetBrains Mono"),
+                FontSize = 13,
+                Cursor = Cursors.Hand
+            };
+            x.Click += (s, e) => HideTipsPage();
+            Grid.SetColumn(x, 1);
+            h.Children.Add(x);
+            return h;
+        }
+
+        // One tip: the glossary term it belongs to, the tip text (myths prefixed), its source.
+        private Border BuildTipCard(GlossaryEntry entry, CareTip tip, Color accent, bool isMyth, bool fr)
+        {
+            var stack = new StackPanel();
+            stack.Children.Add(new TextBlock
+            {
+                Text = (string.IsNullOrEmpty(entry.Icon) ? "" : entry.Icon + "  ") + entry.Term,
+                FontFamily = new FontFamily("pack://application:,,,/Fonts/#JetBrains Mono"),
+                FontSize = 11,
+                FontWeight = FontWeights.Medium,
+                Foreground = new SolidColorBrush(accent),
+                Margin = new Thickness(0, 0, 0, 6)
+            });
+            // English falls back to the French text when no translation exists.
+            string text = fr ? tip.Fr : (string.IsNullOrEmpty(tip.En) ? tip.Fr : tip.En);
+            stack.Children.Add(new TextBlock
+            {
+                Text = isMyth ? (fr ? "Idée reçue : " : "Myth: ") + text : text,
+                FontFamily = new FontFamily("pack://application:,,,/Fonts/#Inter Tight"),
+                FontSize = 14,
+                LineHeight = 20,
+                Foreground = isMyth
+                    ? new SolidColorBrush(Color.FromArgb(0xE4, 0xF8, 0xD6, 0xD6))
+                    : new SolidColorBrush(Color.FromRgb(0xE6, 0xF6, 0xFB)),
+                TextWrapping = TextWrapping.Wrap
+            });
+            if (!string.IsNullOrEmpty(tip.Source))
+            {
+                stack.Children.Add(new TextBlock
+                {
+                    Text = (fr ? "Source : " : "Source: ") + tip.Source,
+                    FontFamily = new FontFamily("pack://application:,,,/Fonts/#JetBrains Mono"),
+                    FontSize = 10,
+                    Foreground = new SolidColorBrush(Color.FromArgb(160, 150, 200, 215)),
+                    TextWrapping = TextWrapping.Wrap,
+                    Margin = new Thickness(0, 8, 0, 0)
+                });
+            }
+            return new Border
+            {
+                Background = new SolidColorBrush(Color.FromRgb(7, 14, 22)),
+                BorderBrush = new SolidColorBrush(Color.FromArgb(90, accent.R, accent.G, accent.B)),
+                BorderThickness = new Thickness(1),
+                CornerRadius = new CornerRadius(8),
+                Padding = new Thickness(16, 14, 16, 14),
+                Margin = new Thickness(0, 0, 0, 10),
+                Child = stack
+            };
+        }
+
         private Border BuildBackPill(string text, Color accent, Action onClick)
         {
             var bgIdle = Color.FromArgb(30, accent.R, accent.G, accent.B);

@@ -25,7 +25,7 @@ namespace DiagHubv2
                 ? T("driversSectionTitle")
                 : T("driversSectionTitle") + " · " + oem.ToUpperInvariant();
 
-            AddUpdatesSectionTitle(title);
+            AddSecuritySectionTitle(title);
 
             // Without a detected OEM there is no utility name or URL to use, so only the note is
             // shown.
@@ -622,5 +622,58 @@ namespace DiagHubv2
             wrap.Children.Add(row);
             return wrap;
         }
+
+        // Banner for a Windows Update that can't be used here. Under WSUS (or when the scan says
+        // WU is unusable) it only informs; a stopped service gets the settings escape hatch.
+        private FrameworkElement BuildUpdatesUnavailableCta(string text, bool isWsus)
+        {
+            Color tint = isWsus ? Color.FromRgb(0x60, 0xA5, 0xFA) : Color.FromRgb(0xFB, 0xBF, 0x24);
+            var wrap = new StackPanel { Margin = new Thickness(0, 0, 0, 18) };
+            wrap.Children.Add(new Border
+            {
+                Background = new SolidColorBrush(Color.FromArgb(28, tint.R, tint.G, tint.B)),
+                BorderBrush = new SolidColorBrush(Color.FromArgb(140, tint.R, tint.G, tint.B)),
+                BorderThickness = new Thickness(1),
+                CornerRadius = new CornerRadius(3),
+                Padding = new Thickness(16, 14, 16, 14),
+                Margin = new Thickness(0, 0, 0, isWsus ? 0 : 12),
+                Child = new TextBlock
+                {
+                    Text = text,
+                    FontFamily = new FontFamily("pack://application:,,,/Fonts/#Inter Tight"),
+                    FontSize = 14,
+                    LineHeight = 20,
+                    Foreground = new SolidColorBrush(Color.FromRgb(0xF0, 0xFC, 0xFF)),
+                    TextWrapping = TextWrapping.Wrap,
+                },
+            });
+            if (!isWsus)
+                wrap.Children.Add(MakeGhostButton(T("updatesCtaOpenSettings"), OpenWindowsUpdateSettings));
+            return wrap;
+        }
+
+        // Cyan outline button of the updates panel (same recipe as the re-verify button).
+        private Button MakeGhostButton(string label, Action action)
+        {
+            var btn = new Button
+            {
+                Content = label,
+                Foreground = new SolidColorBrush(Color.FromRgb(0x22, 0xD3, 0xEE)),
+                Background = new SolidColorBrush(Color.FromArgb(20, 0x22, 0xD3, 0xEE)),
+                BorderBrush = new SolidColorBrush(Color.FromArgb(120, 0x22, 0xD3, 0xEE)),
+                BorderThickness = new Thickness(1),
+                FontFamily = new FontFamily("pack://application:,,,/Fonts/#Inter Tight"),
+                FontSize = 14,
+                Padding = new Thickness(16, 8, 16, 8),
+                HorizontalAlignment = HorizontalAlignment.Stretch,
+                Cursor = Cursors.Hand,
+            };
+            btn.Template = CreateRoundedButtonTemplate(Color.FromArgb(120, 0x22, 0xD3, 0xEE));
+            btn.Click += (s, e) => action();
+            return btn;
+        }
+
+        // Same ms-settings page as the Windows Update action command of the scan results.
+        private void OpenWindowsUpdateSettings() => LaunchActionCommand("ms-settings:windowsupdate");
     }
 }
