@@ -447,6 +447,8 @@ namespace DiagHubv2
             _sessionTimer.Tick += SessionTimer_Tick;
             _sessionTimer.Start();
 
+            // Read before the columns are built: desktops get no battery card (RightKeys).
+            _isDesktop = Services.FormFactorService.IsDesktop();
             BuildSphere();
             BuildModuleColumns();
             BuildMoreMenu();
@@ -465,7 +467,6 @@ namespace DiagHubv2
                 // These steps run in Loaded rather than in the constructor, so layout and the
                 // intro start only once the window is part of the visual tree.
                 ApplyResponsiveLayout();
-                _isDesktop = Services.FormFactorService.IsDesktop();
                 StartIntroAndScan();
                 UsageVerdictBackdrop.MouseLeftButtonUp += (bs, be) => HideUsageVerdict();
                 Services.AdviceService.EnsureLoadedAsync();

@@ -161,6 +161,9 @@ namespace DiagHubv2
             // view as done.
             if (_viewMode == "prebuy") _scanCompletePrebuy = true; else _scanCompleteHealth = true;
 
+            // Chaque analyse terminée entre dans l'historique « Mes PC évalués ».
+            SaveHistoryEntry(score, _scenario);
+
             ApplyIdleDim(false);
 
             if (_viewMode == "prebuy")
