@@ -140,7 +140,7 @@ namespace DiagHubv2.Services
                     DateTime lastTime;
                     // Skips only when the same fingerprint was sent less than 24 hours ago. A
                     // different build or different hardware sends at once.
-                    if (lastFp == fingerprint && DateTime.TryParse(lastAt, out lastTime) &&
+                    if (lastFp == fingerprint && DateTime.TryParse(lastAt, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.RoundtripKind, out lastTime) &&
                         (DateTime.UtcNow - lastTime).TotalHours < 24)
                         return; // rapport déjà envoyé récemment pour cette machine+build — silence
                 }
