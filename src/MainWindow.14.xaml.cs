@@ -639,7 +639,7 @@ namespace DiagHubv2
                 if (t.Result == null)
                 {
                     ShowScanProgressUI(false);
-                    StorageScanRootLabel.Text = "Analyse impossible. Voir storage-scan-error.log à côté de l'exécutable.";
+                    StorageScanRootLabel.Text = "Analyse impossible. Voir storage-scan-error.log dans " + Services.SystemInfoService.UserDataPath + ".";
                     return;
                 }
                 _storageRoot = t.Result;

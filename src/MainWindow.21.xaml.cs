@@ -513,6 +513,12 @@ namespace DiagHubv2
                     e.Handled = true;
                     return;
                 }
+                if (_optimizeOverlay != null && _optimizeOverlay.Visibility == Visibility.Visible)
+                {
+                    HideOptimizeFlow();
+                    e.Handled = true;
+                    return;
+                }
                 if (FeedbackOverlay.Visibility == Visibility.Visible)
                 {
                     HideFeedbackOverlay();
@@ -545,6 +551,18 @@ namespace DiagHubv2
                 if (StorageOverlay.Visibility == Visibility.Visible)
                 {
                     CloseStorageVisualizer();
+                    e.Handled = true;
+                    return;
+                }
+                if (TipsOverlay.Visibility == Visibility.Visible)
+                {
+                    HideTipsPage();
+                    e.Handled = true;
+                    return;
+                }
+                if (InfoOverlay.Visibility == Visibility.Visible)
+                {
+                    BtnCloseInfo_Click(null, null);
                     e.Handled = true;
                     return;
                 }

@@ -59,6 +59,8 @@ public partial class MainWindow
         AddMoreMenuSection(isFr ? "AIDE & RÉGLAGES" : "HELP & SETTINGS");
         AddMoreMenuItem(isFr ? "Apprendre  ·  glossaire & astuces" : "Learn  ·  glossary & tips", isFr ? "Comprendre les termes techniques + conseils d'entretien" : "Understand technical terms + maintenance tips", () =>
         { MoreMenuPanel.Visibility = Visibility.Collapsed; ShowGlossaryPage(); });
+        AddMoreMenuItem(isFr ? "Astuces" : "Tips", isFr ? "Conseils d'entretien et idées reçues" : "Care tips and myths", () =>
+        { MoreMenuPanel.Visibility = Visibility.Collapsed; ShowTipsPage(); });
         AddMoreMenuItem(isFr ? "Aide & tutoriel" : "Help & tutorial", isFr ? "Revoir le tour de DiagHub" : "Replay the DiagHub tour", () =>
         { MoreMenuPanel.Visibility = Visibility.Collapsed; RelaunchTutorial(); });
         bool consentGranted = Services.ScanReportService.GetConsent() == Services.ScanReportService.Consent.Granted;

@@ -571,8 +571,10 @@ namespace DiagHubv2
             // double-clic sur dossier → drill-down dans le treemap
             item.PreviewMouseDoubleClick += (s, e) =>
             {
+                // Every enclosing item raises the event too, outermost first: only the clicked
+                // item, which the first click selected, drills down.
                 var src = s as TreeViewItem;
-                if (src == null) return;
+                if (src == null || !src.IsSelected) return;
                 var n = src.Tag as StorageScanner.FolderNode;
                 if (n != null && !n.IsFile)
                 {

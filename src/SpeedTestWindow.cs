@@ -170,6 +170,9 @@ namespace DiagHubv2
             };
             closeBtn.MouseEnter += (s, e) => closeBtn.Background = new SolidColorBrush(System.Windows.Media.Color.FromArgb(28, Cyan.R, Cyan.G, Cyan.B));
             closeBtn.MouseLeave += (s, e) => closeBtn.Background = Brushes.Transparent;
+            // The press is handled so it does not reach the HUD's DragMove, which would swallow
+            // the release.
+            closeBtn.MouseLeftButtonDown += (s, e) => e.Handled = true;
             closeBtn.MouseLeftButtonUp += (s, e) => Close();
             hud.Children.Add(closeBtn);
 
