@@ -72,7 +72,7 @@ public partial class MainWindow : Window, IComponentConnector
 
 	/// <summary>
 	/// Fin du sondage (envoi, passer, fermer, Échap) : mémorise la date, envoie les réponses
-	/// données, puis quitte l'application après au plus 10 s d'attente des envois.
+	/// données, puis quitte l'application après au plus 2,5 s d'attente des envois.
 	/// </summary>
 	private void FinishAndCloseApp()
 	{
@@ -91,6 +91,8 @@ public partial class MainWindow : Window, IComponentConnector
 		{
 		}
 		Hide();
+		// Le commentaire saisi part aussi quand le sondage est quitté sans « Envoyer ».
+		_esComment = _esCommentBox?.Text ?? _esComment;
 		List<Task> sends = new List<Task>();
 		try
 		{
@@ -109,7 +111,7 @@ public partial class MainWindow : Window, IComponentConnector
 		catch
 		{
 		}
-		Task.WhenAny(Task.WhenAll(sends), Task.Delay(10000)).ContinueWith(_ =>
+		Task.WhenAny(Task.WhenAll(sends), Task.Delay(2500)).ContinueWith(_ =>
 			Dispatcher.BeginInvoke(new Action(() => Application.Current.Shutdown())));
 	}
 
@@ -560,8 +562,8 @@ public partial class MainWindow : Window, IComponentConnector
 		};
 		sendBtn.MouseLeftButtonUp += delegate
 		{
-			// The comment is read only when Send is used, so skip, close and Escape leave
-			// _esComment unchanged even if text was typed.
+			// Send reads the comment before quitting; skip, close and Escape reach
+			// FinishAndCloseApp, which reads the box too, so typed text is never lost.
 			_esComment = _esCommentBox?.Text ?? "";
 			FinishAndCloseApp();
 		};

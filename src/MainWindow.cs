@@ -365,7 +365,7 @@ namespace DiagHubv2
             {
                 UpdateProgressText.Text = "Erreur : " + ex.Message;
                 UpdateButtonsPanel.Visibility = Visibility.Visible;
-                UpdateProgressText.Visibility = Visibility.Collapsed;
+                UpdateProgressBar.Visibility = Visibility.Collapsed;
             }
         }
 
