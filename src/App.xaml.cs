@@ -82,9 +82,11 @@ namespace DiagHubv2
                 return;
             }
 
-            // This is reached only once every check has passed, and only then does startup go on
-            // to open the main window.
+            // This is reached only once every check has passed, and only then is the main window
+            // created and shown.
             base.OnStartup(e);
+            MainWindow = new DiagHubv2.MainWindow();
+            MainWindow.Show();
         }
     }
 }

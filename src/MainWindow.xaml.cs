@@ -409,8 +409,8 @@ namespace DiagHubv2
 
         /// <summary>
         /// Premier lancement : propose une seule fois « toujours lancer en administrateur » et
-        /// mémorise la réponse (AlwaysElevate "1" ou "0"). Sur oui, relance élevée tout de suite ;
-        /// sinon le tutoriel suit. True quand le dialogue a été montré.
+        /// mémorise la réponse (AlwaysElevate "1" ou "0"). Sur oui, relance élevée tout de suite.
+        /// True quand le dialogue a été montré : l'appelant ne montre alors pas le tutoriel.
         /// </summary>
         private bool TryShowFirstLaunchElevationDialog()
         {
@@ -425,7 +425,7 @@ namespace DiagHubv2
 
             bool fr = _lang == "fr";
             bool always = ShowConfirmDialog(
-                fr ? "Lancer DiagHub en administrateur ?" : "Run DiagHub as administrator?",
+                fr ? "Profondeur du diagnostic" : "Diagnostic depth",
                 fr ? "Certaines analyses demandent les droits administrateur Windows : SMART détaillé des disques, services et tâches au démarrage, installation des mises à jour.\n\nLancer DiagHub toujours en administrateur ?"
                    : "Some checks need Windows administrator rights: detailed disk SMART, startup services and tasks, installing updates.\n\nAlways run DiagHub as administrator?",
                 fr ? "Toujours en administrateur" : "Always as administrator",
@@ -447,7 +447,6 @@ namespace DiagHubv2
                     return true;
                 }
             }
-            TryShowFirstLaunchTutorial();
             return true;
         }
 
