@@ -351,7 +351,14 @@ public partial class MainWindow
 
     private void UpdateUIStrings()
     {
+        bool isFr = _lang == "fr";
         MetaScanLabel.Text = T("scanLast") + " :";
+        BtnChangelogPillLabel.Text = T("changelogTitle");
+        BtnOptimizePc.Content = isFr ? "OPTIMISER MON PC" : "OPTIMIZE MY PC";
+        BtnAbout.Content = isFr ? "À PROPOS" : "ABOUT";
+        SphereIdleHint.Text = isFr ? "Sphère en veille" : "Sphere dormant";
+        BtnUpdateInstall.Content = isFr ? "Installer" : "Install";
+        BtnUpdateLater.Content = isFr ? "Plus tard" : "Later";
         IntroTitle.Text = T("booting");
         IntroSub.Text = T("bootSub");
         // The mode labels are refreshed only when the mode buttons exist.

@@ -616,7 +616,6 @@ namespace DiagHubv2
             ProtectionPip.Effect = ProtectionPipGlow;
             ProtectionLabelKey.Text = "PROTECTION";
             BtnProtection.Content = PlaceInRow(ProtectionPip, ProtectionLabelKey, ProtectionLabelValue);
-            BtnChangelogPillLabel.Text = "QUOI DE NEUF";
             BtnChangelogPill.Content = BtnChangelogPillLabel;
             ProtectionDivider.Width = 1;
             BtnSignalerLabel.Text = "⚑ SIGNALER";
@@ -665,7 +664,6 @@ namespace DiagHubv2
             ModulesHeader.Children.Add(ModulesHeaderText);
             PlaceIn(VerdictStack, ComponentsCard, ComponentsExpandedPanel, VerdictArea, ComprendreBlock, ModeSegmentBorder, ModulesHeader);
 
-            BtnOptimizePc.Content = "OPTIMISER MON PC";
             BtnLaunchLabel.Text = "LANCER L'ANALYSE";
             BtnLaunchAnalysis.Content = BtnLaunchLabel;
             BtnSphereRescanCaption.Content = new TextBlock(SphereRescanCaptionLabel);
@@ -695,7 +693,6 @@ namespace DiagHubv2
             SphereHitArea.Width = SphereHitArea.Height = 2 * ARC_R;
             SphereHitArea.Fill = Brushes.Transparent;
             SphereViewbox.Child = PlaceIn(new Grid(), SphereCanvas, SphereHitArea);
-            SphereIdleHint.Text = "Sphère en veille";
             SphereIdleHint.HorizontalAlignment = HorizontalAlignment.Center;
             SphereIdleHint.VerticalAlignment = VerticalAlignment.Center;
             SphereIdleHint.IsHitTestVisible = false;
@@ -705,7 +702,6 @@ namespace DiagHubv2
             PerfLegend.VerticalAlignment = VerticalAlignment.Bottom;
             PerfLegend.Margin = new Thickness(0, 0, 0, 20);
 
-            BtnAbout.Content = "À PROPOS";
             BtnSymptoms.Content = BtnSymptomsLabel;
             var bottomLeft = PlaceInRow(BtnAbout, BottomLeft, BtnSymptoms);
             bottomLeft.HorizontalAlignment = HorizontalAlignment.Left;
@@ -742,6 +738,8 @@ namespace DiagHubv2
             DetailPanel.BorderBrush = DetailPanelBorder;
             DetailPanel.BorderThickness = new Thickness(1);
             DetailPanel.HorizontalAlignment = HorizontalAlignment.Right;
+            // The detail builders cancel this padding with negative margins on their top accent.
+            DetailContent.Margin = new Thickness(36, 32, 36, 32);
             DetailScroll.Content = DetailContent;
             DetailTechFooter.Child = DetailTechContent;
             DetailTechFooter.Visibility = Visibility.Collapsed;
@@ -885,8 +883,6 @@ namespace DiagHubv2
             PlaceIn(IntroOverlay, IntroCanvas, introBelow);
 
             UpdateOverlay.Background = scrim;
-            BtnUpdateInstall.Content = "Installer";
-            BtnUpdateLater.Content = "Plus tard";
             UpdateButtonsPanel.Children.Add(PlaceInRow(BtnUpdateLater, BtnUpdateInstall));
             UpdateProgressBar.Height = 6;
             UpdateProgressBar.Visibility = UpdateProgressText.Visibility = Visibility.Collapsed;

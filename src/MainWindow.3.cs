@@ -651,6 +651,7 @@ namespace DiagHubv2
             _hoverBoostGlow = null; // force la recréation du glow au prochain survol
             SphereHitArea.Visibility = Visibility.Visible;
             BtnSphereRescanCaption.Visibility = Visibility.Visible;
+            BtnSignalerBottom.Visibility = Visibility.Visible;
             UpdateSphereRescanCaption();
             UpdatePowerReportButtonVisibility();
             UpdateOptimizeButtonVisibility();

@@ -347,13 +347,13 @@ namespace DiagHubv2
             bool fr = _lang == "fr";
 
             // --- Stockage ---
-            var (driveUsage, driveUsed, driveSize) = Services.DiskService.GetSystemDriveUsage();
+            var (driveUsage, driveFree, driveSize) = Services.DiskService.GetSystemDriveUsage();
             var storage = _moduleData["storage"];
             if (driveUsage >= 0)
             {
                 // Free and total are shown when the size is known, otherwise just the usage
-                // percent. For example, 200 used of 500 gives "300/500 Go" and "60 % free".
-                storage.Value = driveSize > 0 ? $"{driveSize - driveUsed}/{driveSize} Go" : $"{driveUsage} %";
+                // percent. For example, 200 free of 500 gives "200/500 Go" and "40 % free".
+                storage.Value = driveSize > 0 ? $"{driveFree}/{driveSize} Go" : $"{driveUsage} %";
                 storage.Description = $"{100 - driveUsage} % {(fr ? "libre" : "free")}";
                 // Above 90 % used is critical, 80 to 90 is a warning. A negative usage means the
                 // drive could not be read.

@@ -54,6 +54,8 @@ namespace DiagHubv2.Tests
             var r = Analyze(sys, new BatteryInfo(), startups, null);
 
             Assert.StartsWith("Hautes performances", r["Processeur"].Value);
+            // An 8th-generation i7 performs well but is not a recent generation.
+            Assert.StartsWith("Bon niveau de performance", Analyze(new SystemInfo { Cpu = "Intel(R) Core(TM) i7-8550U CPU @ 1.80GHz", RamGb = "8 Go" }, new BatteryInfo(), startups, null)["Processeur"].Value);
             Assert.Equal("Niveau professionnel", r["Mémoire (RAM)"].Value);
             Assert.Equal("", r["Mémoire (RAM)"].SearchQuery);
             Assert.Equal("SSD confirmé", r["Stockage"].Title);

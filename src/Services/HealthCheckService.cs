@@ -396,6 +396,8 @@ namespace DiagHubv2.Services
 
         private static (int, string) FuzzyMatch(List<(string Name, int Score)> list, string key)
         {
+            // An empty key (a name that cleans down to nothing) matches nothing.
+            if (key.Length == 0) return (0, "");
             // exact
             var exact = list.FirstOrDefault(e => e.Name.ToLowerInvariant() == key);
             if (exact.Score > 0) return (exact.Score, exact.Name);
@@ -405,8 +407,7 @@ namespace DiagHubv2.Services
             {
                 var nl = name.ToLowerInvariant();
                 // When the name and key contain one another, the highest score wins and not the
-                // closest name. An empty key is contained in every name, which would pick the top
-                // score.
+                // closest name.
                 if (nl.Contains(key) || key.Contains(nl))
                 {
                     if (score > best) { best = score; bestName = name; }
@@ -418,10 +419,13 @@ namespace DiagHubv2.Services
             int bestOverlap = 0, bestScore = 0; string bestWordName = "";
             foreach (var (name, score) in list)
             {
-                var nl = name.ToLowerInvariant();
+                var nameWords = name.ToLowerInvariant().Split(new[] { ' ', '-' }, StringSplitOptions.RemoveEmptyEntries);
                 // Words of 2 characters or fewer, such as "i7" or "ti", are not counted. Ties on
-                // overlap go to the higher score.
-                int overlap = words.Count(w => w.Length > 2 && nl.Contains(w));
+                // overlap go to the higher score. A name is kept only when the shared words include
+                // the model number (a word with a digit), so "intel" and "core" alone match nothing.
+                var shared = words.Where(w => w.Length > 2 && nameWords.Contains(w)).ToList();
+                if (!shared.Any(w => w.Any(char.IsDigit))) continue;
+                int overlap = shared.Count;
                 if (overlap > bestOverlap || (overlap == bestOverlap && score > bestScore))
                 { bestOverlap = overlap; bestScore = score; bestWordName = name; best = score; }
             }

@@ -582,9 +582,9 @@ namespace DiagHubv2.Services
             var m = System.Text.RegularExpressions.Regex.Match(c, @"\b(?:i[3579]|ryzen\s*[3579]|ultra\s*[579])[-\s]*(\d{4,5})");
             if (m.Success && m.Groups[1].Value.Length >= 2)
             {
-                // The first two digits are read as the generation: "12700" gives 12. A 4-digit
-                // model such as "8550" gives 85, which also counts as modern below.
-                int.TryParse(m.Groups[1].Value.Substring(0, 2), out gen);
+                // The generation is the model number without its last three digits: "12700"
+                // gives 12, "8550" gives 8.
+                int.TryParse(m.Groups[1].Value.Substring(0, m.Groups[1].Value.Length - 3), out gen);
             }
 
             bool isPower = c.Contains("i9") || c.Contains("ryzen 9") || c.Contains("ultra 9") || c.Contains("threadripper") || c.Contains("xeon");
