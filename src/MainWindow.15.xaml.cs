@@ -118,23 +118,18 @@ namespace DiagHubv2
         private void DrillInto(FolderNode node)
         {
             if (node == null) return;
-            // A node with no buffered children may have been scanned in aggregated form only. In
-            // that case it is rescanned on demand and the flag is cleared, so later drills skip
-            // the rescan.
-            if (node.Children == null || node.Children.Count == 0)
+            // A node scanned in aggregated form lists only its files. It is rescanned on demand
+            // for its files and subfolders, and the flag is cleared, so later drills skip the
+            // rescan.
+            if (node.ChildrenAggregatedOnly && !string.IsNullOrEmpty(node.Path))
             {
-                // Essaie un lazy-load au cas où l'enfant n'était pas bufferisé
-                if (node.ChildrenAggregatedOnly && !string.IsNullOrEmpty(node.Path))
-                {
-                    // This runs a synchronous scan on the UI thread for that path.
-                    var deeper = StorageScanner.ScanChildren(node.Path);
-                    node.Children = deeper;
-                    node.ChildrenAggregatedOnly = false;
-                }
-                // A folder that is still empty, or a file, is not pushed, so the breadcrumb never
-                // points at a level with nothing to render.
-                if (node.Children == null || node.Children.Count == 0) return;
+                // This runs a synchronous scan on the UI thread for that path.
+                node.Children = StorageScanner.ScanChildren(node.Path);
+                node.ChildrenAggregatedOnly = false;
             }
+            // A folder that is still empty, or a file, is not pushed, so the breadcrumb never
+            // points at a level with nothing to render.
+            if (node.Children == null || node.Children.Count == 0) return;
             _storageBreadcrumb.Push(node);
             RenderCurrentLevel();
         }

@@ -21,7 +21,7 @@ namespace DiagHubv2
     {
         private Grid BuildGlossaryHeader(bool fr)
         {
-            var h = new Grid { ColumnDefinitions = { new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) }, new ColumnDefinition { Width = GridLength.Auto } } };
+            var h = new Grid { ColumnDefinitions = { new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) }, new ColumnDefinition { Width = GridLength.Auto }, new ColumnDefinition { Width = GridLength.Auto } } };
             var titleStack = new StackPanel { Orientation = System.Windows.Controls.Orientation.Horizontal, VerticalAlignment = VerticalAlignment.Center };
             var titleEffect = new System.Windows.Media.Effects.DropShadowEffect { Color = System.Windows.Media.Color.FromRgb(0x22, 0xD3, 0xEE), BlurRadius = 12, ShadowDepth = 0, Opacity = 0.6 };
             var title = new TextBlock
@@ -55,6 +55,27 @@ namespace DiagHubv2
             Grid.SetColumn(titleStack, 0);
             h.Children.Add(titleStack);
 
+            // Writes the glossary as JSON (GlossaryExporter) and tells its path; built like the ✕ beside it.
+            var export = new Button
+            {
+                Content = fr ? "EXPORTER" : "EXPORT",
+                Height = 28, Padding = new Thickness(10, 0, 10, 0), Margin = new Thickness(0, 0, 8, 0),
+                Background = System.Windows.Media.Brushes.Transparent,
+                BorderBrush = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromArgb(0x40, 0x22, 0xD3, 0xEE)),
+                BorderThickness = new Thickness(1),
+                Foreground = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(0x95, 0xC8, 0xD7)),
+                FontFamily = new System.Windows.Media.FontFamily("pack://application:,,,/Fonts/#JetBrains Mono"),
+                FontSize = 11,
+                Cursor = System.Windows.Input.Cursors.Hand
+            };
+            export.Click += (s, e) =>
+            {
+                try { ShowExportToast((fr ? "✓  Glossaire exporté : " : "✓  Glossary exported: ") + GlossaryExporter.ExportToJson()); }
+                catch (Exception ex) { ShowExportToast(fr ? $"Erreur export : {ex.Message}" : $"Export error: {ex.Message}"); }
+            };
+            Grid.SetColumn(export, 1);
+            h.Children.Add(export);
+
             var x = new Button
             {
                 Content = "\u2715", // ✕
@@ -68,7 +89,7 @@ namespace DiagHubv2
                 Cursor = System.Windows.Input.Cursors.Hand
             };
             x.Click += (s, e) => HideGlossaryPage();
-            Grid.SetColumn(x, 1);
+            Grid.SetColumn(x, 2);
             h.Children.Add(x);
             return h;
         }

@@ -561,7 +561,7 @@ namespace DiagHubv2
                 Foreground = new SolidColorBrush(Color.FromRgb(0xF0, 0xFC, 0xFF))
             };
             // Lazy-load : on ajoute un placeholder to déclenche l'expand event.
-            if (node.Children != null && node.Children.Count > 0)
+            if (node.Children != null && (node.Children.Count > 0 || node.ChildrenAggregatedOnly))
             {
                 // A single null item is the placeholder that makes the expander arrow appear
                 // before the children are built.

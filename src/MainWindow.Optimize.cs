@@ -39,6 +39,9 @@ namespace DiagHubv2
                 // Entries already disabled are skipped: offering to disable them again would only
                 // count a second time in the summary.
                 if (!entry.IsEnabled) continue;
+                // RunOnce values have no StartupApproved switch, so "Désactiver" could not reach
+                // them; Windows deletes them after their one run.
+                if (entry.Location.EndsWith("RunOnce", StringComparison.OrdinalIgnoreCase)) continue;
                 string publisher, selfDesc;
                 ResolveStartupMeta(entry.Command, out publisher, out selfDesc);
                 // Microsoft se juge sur l'editeur REEL du fichier, pas sur le

@@ -39,6 +39,27 @@ namespace DiagHubv2.Tests
         }
 
         [Fact]
+        public void AFolderBelowTheScanDepthOpensOnItsFilesAndSubfoldersInTurn()
+        {
+            using var tmp = new TempFolder();
+            tmp.File("a/b/c/d/local.dat", 50);
+            tmp.File("a/b/c/d/e/big.bin", 900);
+            tmp.File("a/b/c/d/e/f/deep.bin", 400);
+
+            // The program's scan depth of 4 leaves d at the limit: its files are listed, e is summed.
+            var d = StorageScanner.Scan(tmp.Path);
+            foreach (var name in new[] { "a", "b", "c", "d" }) d = d.Children.Single(c => Leaf(c.Path) == name);
+            Assert.True(d.ChildrenAggregatedOnly);
+
+            // Opening it (map or tree) lists its files and subfolders; a subfolder opens the same way.
+            var opened = StorageScanner.ScanChildren(d.Path);
+            Assert.Equal(new[] { "e", "local.dat" }, opened.Select(c => Leaf(c.Path)));
+            Assert.Equal(1300, opened[0].Size);
+            Assert.True(opened[0].ChildrenAggregatedOnly);
+            Assert.Equal(new[] { "big.bin", "f" }, StorageScanner.ScanChildren(opened[0].Path).Select(c => Leaf(c.Path)));
+        }
+
+        [Fact]
         public void ChildrenComeLargestFirstAndAMissingFolderIsEmpty()
         {
             using var tmp = new TempFolder();

@@ -66,7 +66,9 @@ namespace DiagHubv2.Services
                 try
                 {
                     var power = SystemInformation.PowerStatus;
-                    bool hasBattery = (power.BatteryChargeStatus & (BatteryChargeStatus.NoSystemBattery | BatteryChargeStatus.Unknown)) == 0;
+                    // The status is a set of flags (High, Charging...): only NoSystemBattery or
+                    // Unknown alone mean there is no battery.
+                    bool hasBattery = power.BatteryChargeStatus != BatteryChargeStatus.NoSystemBattery && power.BatteryChargeStatus != BatteryChargeStatus.Unknown;
                     if (hasBattery && power.BatteryLifePercent <= 1) snap.Metrics["batteryChargePct"] = power.BatteryLifePercent * 100;
                     // -1 while plugged in or when Windows has no estimate yet.
                     if (hasBattery && power.BatteryLifeRemaining > 0) snap.Metrics["batteryRunMinutes"] = power.BatteryLifeRemaining / 60;

@@ -131,38 +131,21 @@ namespace DiagHubv2.Services
         }
 
         /// <summary>
-        /// Construit la liste des sous-dossiers SHALLOW (taille seulement, pas de récursion).
-        /// Utilisé par la toile pour afficher la première couche + permettre le drill-in
-        /// par scans ciblés du dossier cliqué.
+        /// Construit la couche suivante d'un dossier : ses fichiers et ses sous-dossiers.
+        /// Utilisé par la toile et l'arbre pour le drill-in par scans ciblés du dossier cliqué
+        /// (un dossier à la profondeur limite n'a listé que ses fichiers).
         /// </summary>
         internal static List<FolderNode> ScanChildren(string path, CancellationToken ct = default)
         {
-            var children = new List<FolderNode>();
-            if (string.IsNullOrWhiteSpace(path)) return children;
+            var folder = new FolderNode { Path = path };
+            if (string.IsNullOrWhiteSpace(path)) return folder.Children;
 
-            // Énumérer les sous-dossiers et calculer leur taille récursive
-            EnumerateDirectChildren(path, ct, (entryPath, attrs, size, isDir) =>
-            {
-                if (!isDir) return;
-                // Junctions and symlinks are skipped everywhere to avoid loops and double counting
-                // of the same data.
-                if (IsReparsePoint(attrs)) return;
-                // Same exclusions as the tree scan, so sizes from both entry points match.
-                if (IsSkippableSpecial(entryPath)) return;
-                var child = new FolderNode
-                {
-                    Path = entryPath,
-                    Name = SafeName(entryPath),
-                    Category = ClassifyFolder(entryPath),
-                };
-                // Each direct child is measured with its own full walk. This is the costly step
-                // for large folders.
-                child.Size = AggregateSizeNative(entryPath, ct);
-                children.Add(child);
-            });
-
+            // One level deep: each subfolder lists its files and only sums its own subfolders
+            // (ChildrenAggregatedOnly), so it can be opened the same way in turn. Each subfolder
+            // is measured with a full walk, the costly step for large folders.
+            ScanShallow(folder, 0, 1, new ProgressCounter(null), ct);
             // Largest first, so the view can draw the biggest entries first.
-            return children.OrderByDescending(c => c.Size).ToList();
+            return folder.Children.OrderByDescending(c => c.Size).ToList();
         }
 
         private static void ScanShallow(FolderNode node, int depth, int maxDepth,
