@@ -256,9 +256,9 @@ namespace DiagHubv2
                 // Return commits and then the rebuild removes the box, which can also raise
                 // LostFocus, so CommitRename may run twice for one edit with the same text.
                 renameBox.LostFocus += (s, e) => CommitRename(g, renameBox.Text);
-                // Marking the mouse-down as handled keeps clicks inside the text box from bubbling
+                // Marking the mouse-up as handled keeps clicks inside the text box from bubbling
                 // to the row and toggling the accordion while the user is editing.
-                renameBox.PreviewMouseLeftButtonDown += (s, e) => e.Handled = true;
+                renameBox.MouseLeftButtonUp += (s, e) => e.Handled = true;
                 left.Children.Add(renameBox);
             }
             else
