@@ -599,12 +599,13 @@ namespace DiagHubv2
             StorageActionToast.Text = result.Message ?? "";
             StorageActionToast.Foreground = new SolidColorBrush(result.Success ? Color.FromRgb(0x22, 0xD3, 0xEE) : Color.FromRgb(0xF5, 0x9E, 0x0B));
             StorageActionToast.Visibility = Visibility.Visible;
-            StorageActionToast.BeginAnimation(UIElement.OpacityProperty, new DoubleAnimation(0, 1, new Duration(TimeSpan.FromMilliseconds(180))));
+            var fadeIn = new DoubleAnimation(0, 1, new Duration(TimeSpan.FromMilliseconds(180)));
 
             // The fade-out is delayed four seconds. Its completion collapses the toast.
             var fadeOut = new DoubleAnimation(1, 0, new Duration(TimeSpan.FromMilliseconds(220))) { BeginTime = TimeSpan.FromSeconds(4) };
             fadeOut.Completed += (s, e) => StorageActionToast.Visibility = Visibility.Collapsed;
-            StorageActionToast.BeginAnimation(UIElement.OpacityProperty, fadeOut);
+            fadeIn.Completed += (s, e) => StorageActionToast.BeginAnimation(UIElement.OpacityProperty, fadeOut);
+            StorageActionToast.BeginAnimation(UIElement.OpacityProperty, fadeIn);
         }
     }
 }
