@@ -648,6 +648,7 @@ namespace DiagHubv2
             _lastScanTime = DateTime.Now;
 
             // Achievement #38 : affichage du hit area + caption de re-scan
+            if (_hoverBoostGlow != null) SphereCanvas.Children.Remove(_hoverBoostGlow);
             _hoverBoostGlow = null; // force la recréation du glow au prochain survol
             SphereHitArea.Visibility = Visibility.Visible;
             BtnSphereRescanCaption.Visibility = Visibility.Visible;
