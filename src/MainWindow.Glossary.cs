@@ -359,6 +359,8 @@ namespace DiagHubv2
                 // AngleX is -1.5°. The centre gives 0.
                 double nx = (pos.X / card.ActualWidth)  * 2.0 - 1.0;  // -1..1
                 double ny = (pos.Y / card.ActualHeight) * 2.0 - 1.0;
+                cardSkew.BeginAnimation(SkewTransform.AngleXProperty, null);
+                cardSkew.BeginAnimation(SkewTransform.AngleYProperty, null);
                 cardSkew.AngleX =  nx * TILT_RANGE_DEG;
                 // The Y axis is negated, so the top edge (ny = -1) gives AngleY = +1.5°.
                 cardSkew.AngleY = -ny * TILT_RANGE_DEG;
