@@ -484,8 +484,8 @@ namespace DiagHubv2
                     dc.DrawRectangle(
                         new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(4, 7, 13)),
                         null,
-                        new System.Windows.Rect(0, 0, w * scale, h * scale));
-                    dc.DrawImage(rtb, new System.Windows.Rect(0, 0, w * scale, h * scale));
+                        new System.Windows.Rect(0, 0, w, h));
+                    dc.DrawImage(rtb, new System.Windows.Rect(0, 0, w, h));
                 }
                 var finalRtb = new System.Windows.Media.Imaging.RenderTargetBitmap(
                     w * scale, h * scale, 192, 192,
