@@ -109,10 +109,12 @@ namespace DiagHubv2
                 { EasingMode = System.Windows.Media.Animation.EasingMode.EaseIn }
             };
             // Children are cleared only after the slide ends, so the content stays visible while
-            // it moves out. A ShowSymptomsPanel call before this fires would have its freshly
-            // built content wiped.
+            // it moves out. A ShowSymptomsPanel call before this fires replaces the transform,
+            // and the handler then leaves the reopened panel alone.
+            var hidingTransform = SymptomsPanel.RenderTransform;
             slide.Completed += (s, e) =>
             {
+                if (!ReferenceEquals(SymptomsPanel.RenderTransform, hidingTransform)) return;
                 SymptomsPanel.Visibility = Visibility.Collapsed;
                 SymptomsHeader.Children.Clear();
                 SymptomsContent.Children.Clear();
