@@ -34,6 +34,10 @@ namespace DiagHubv2
             // changes.
             var progress = new Progress<(string Message, int Percent)>(u =>
             {
+                if (_updatesInstallState != InstallState.Searching
+                 && _updatesInstallState != InstallState.Downloading
+                 && _updatesInstallState != InstallState.Installing)
+                    return;
                 if (u.Message.StartsWith("Téléchargement")) _updatesInstallState = InstallState.Downloading;
                 else if (u.Message.StartsWith("Installation")) _updatesInstallState = InstallState.Installing;
                 _updatesInstallMessage = u.Message;
@@ -122,6 +126,9 @@ namespace DiagHubv2
 
             var progress = new Progress<string>(msg =>
             {
+                if (_updatesScanProgress.State != ScanState.Starting
+                 && _updatesScanProgress.State != ScanState.Scanning)
+                    return;
                 _updatesScanProgress = new ScanProgress
                 {
                     State   = ScanState.Scanning,
