@@ -310,7 +310,7 @@ namespace DiagHubv2
             ["securityNone"] = "Aucune protection détectée",
             ["securityPill_protected"] = "ACTIVE",
             ["securityPill_activityRecent"] = "ACTIVE · NETTOYÉE",
-            ["securityPill_watchSignatures"] = "SIGNATURES À JOUR",
+            ["securityPill_watchSignatures"] = "MAJ SIGNATURES",
             ["securityPill_watchScan"] = "SCAN RECOMMANDÉ",
             ["securityPill_watchActivity"] = "À SURVEILLER",
             ["securityPill_disabled"] = "DÉSACTIVÉE",
