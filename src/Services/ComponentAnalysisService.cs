@@ -256,7 +256,7 @@ public static class ComponentAnalysisService
             }
 
             // Memory type mapping: SMBIOS 24=DDR3, 26=DDR4, 34=DDR5
-            string typeLabel = memoryType >= 34 ? "DDR5" : memoryType >= 26 ? "DDR5" : memoryType == 24 ? "DDR3" : "DDR4";
+            string typeLabel = memoryType >= 34 ? "DDR5" : memoryType >= 26 ? "DDR4" : memoryType == 24 ? "DDR3" : "DDR4";
             if (memoryType == 34) typeLabel = "DDR5";
             else if (memoryType == 26) typeLabel = "DDR4";
             else if (memoryType == 24) typeLabel = "DDR3";
