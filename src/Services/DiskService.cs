@@ -41,16 +41,30 @@ namespace DiagHubv2.Services
         {
             var disks = new List<PhysicalDiskSnapshot>();
             AddWin32DiskDrives(disks);
-            AddStoragePhysicalDisks(disks);
+            var storageDisks = new List<PhysicalDiskSnapshot>();
+            AddStoragePhysicalDisks(storageDisks);
 
             // Both sources can report the same disk, so entries are grouped by model with
-            // whitespace collapsed and case ignored. Removable media is filtered after merging, so
+            // whitespace collapsed and case ignored, paired by their order among same-model disks
+            // within each source. Removable media is filtered after merging, so
             // a card reader counts only once toward the check and is always dropped.
-            return disks
-                .GroupBy(d => NormalizeDiskModel(d.Model), StringComparer.OrdinalIgnoreCase)
-                .Select(g => MergeDiskSnapshots(g.ToList()))
+            return KeyByModelOccurrence(disks).Concat(KeyByModelOccurrence(storageDisks))
+                .GroupBy(p => p.Key, StringComparer.OrdinalIgnoreCase)
+                .Select(g => MergeDiskSnapshots(g.Select(p => p.Disk).ToList()))
                 .Where(d => !LooksLikeRemovableMedia(d.Model))
                 .ToList();
+        }
+
+        private static IEnumerable<(string Key, PhysicalDiskSnapshot Disk)> KeyByModelOccurrence(List<PhysicalDiskSnapshot> source)
+        {
+            var seen = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
+            foreach (var disk in source)
+            {
+                string model = NormalizeDiskModel(disk.Model);
+                seen.TryGetValue(model, out int count);
+                seen[model] = count + 1;
+                yield return (model + "#" + count, disk);
+            }
         }
 
         private static bool LooksLikeRemovableMedia(string model)
