@@ -66,8 +66,8 @@ namespace DiagHubv2.Services
             {
                 var pct = Math.Round(100.0 * fullCap / designCap);
                 bat.HealthPercent = $"{pct}%"; bat.HealthPercentInt = (int)pct;
-                bat.DesignCapacity = $"{Math.Round(designCap / 1000.0)} mWh";
-                bat.FullCapacity = $"{Math.Round(fullCap / 1000.0)} mWh";
+                bat.DesignCapacity = $"{Math.Round(designCap / 1000.0)} Wh";
+                bat.FullCapacity = $"{Math.Round(fullCap / 1000.0)} Wh";
             }
             bat.Voltage = voltage > 0 ? $"{voltage / 1000.0} V" : "—";
             bat.CycleCount = cycleCount > 0 ? cycleCount.ToString() : "—";
