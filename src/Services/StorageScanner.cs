@@ -327,7 +327,7 @@ namespace DiagHubv2.Services
             string longPath = ToLongPath(path);
             // This lists every entry of the folder, which CombinePath later rebuilds from the
             // original, unprefixed path.
-            string searchPattern = longPath + "\\*";
+            string searchPattern = longPath.TrimEnd('\\') + "\\*";
             IntPtr handle = FindFirstFileExW(
                 searchPattern,
                 FINDEX_INFO_LEVELS.FindExInfoBasic,
