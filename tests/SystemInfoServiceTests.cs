@@ -91,7 +91,8 @@ namespace DiagHubv2.Tests
                 SystemInfoService.CleanupLegacyData();
 
                 Assert.False(File.Exists(Path.Combine(install, "crash.log")));
-                Assert.False(Directory.Exists(Path.Combine(install, "history")));
+                // The old copy that could not move stays in the old folder.
+                Assert.Contains("OLD-" + id, File.ReadAllText(Path.Combine(install, "history", Path.GetFileName(keptScan))));
                 Assert.False(Directory.Exists(Path.Combine(install, "rapports")));
                 Assert.Contains("LEGACY-" + id, File.ReadAllText(movedScan));
                 // A scan already in the user's folder is never overwritten.
@@ -101,6 +102,7 @@ namespace DiagHubv2.Tests
             finally
             {
                 foreach (var f in new[] { movedScan, keptScan, movedReport }) File.Delete(f);
+                if (Directory.Exists(Path.Combine(install, "history"))) Directory.Delete(Path.Combine(install, "history"), true);
             }
         }
     }

@@ -98,13 +98,12 @@ namespace DiagHubv2.Services
                     {
                         string dest = Path.Combine(newHistory, Path.GetFileName(f));
                         // An existing file at the destination is never overwritten; the old copy
-                        // then stays behind until the folder delete below removes it with the
-                        // rest.
+                        // then stays behind in the old folder.
                         try { if (!File.Exists(dest)) File.Move(f, dest); } catch { }
                     }
-                    // Recursive delete also removes subfolders, which were never migrated because
-                    // only top-level files are moved.
-                    try { Directory.Delete(oldHistory, recursive: true); } catch { }
+                    // The old folder is removed only once it is empty, so files and subfolders
+                    // that were not migrated are kept.
+                    try { Directory.Delete(oldHistory, recursive: false); } catch { }
                 }
 
                 // rapports/ → migrate to Documents\DiagHub\rapports
@@ -118,7 +117,7 @@ namespace DiagHubv2.Services
                         // access, so no separate create call is needed here.
                         try { if (!File.Exists(dest)) File.Move(f, dest); } catch { }
                     }
-                    try { Directory.Delete(oldReports, recursive: true); } catch { }
+                    try { Directory.Delete(oldReports, recursive: false); } catch { }
                 }
             }
             catch
@@ -718,7 +717,15 @@ namespace DiagHubv2.Services
                     // The registry product name is preferred, with "Microsoft " removed; the
                     // version number is used only when it is missing or unreadable.
                     if (!string.IsNullOrEmpty(productName))
-                        return productName.Replace("Microsoft ", "").Trim();
+                    {
+                        productName = productName.Replace("Microsoft ", "").Trim();
+                        // Windows 11 may still read as Windows 10 in the registry; the build
+                        // number beside it separates them.
+                        int.TryParse(key.GetValue("CurrentBuildNumber")?.ToString(), out int build);
+                        if (build >= 22000)
+                            productName = productName.Replace("Windows 10", "Windows 11");
+                        return productName;
+                    }
                 }
             }
             catch { }
