@@ -13,6 +13,7 @@ namespace DiagHubv2.Services
         // Latest GA builds.
         private const int Win10LatestBuild = 19045; // 22H2
         private const int Win11LatestBuild = 26100; // 24H2
+        private const int Win11PreviousBuild = 22631; // 23H2
 
         // ===============================================================
         // 1. Fast read-only summary.
@@ -46,9 +47,10 @@ namespace DiagHubv2.Services
             var details = new WindowsUpdateDetails();
             ReadBuildInfoDetails(details);
 
-            var task = System.Threading.Tasks.Task.Run(() => DoSearch(details));
-            // A timeout returns without waiting for the search, which keeps writing into the same
-            // details object in the background. IsWsusManaged is then left unset.
+            var search = new WindowsUpdateDetails();
+            var task = System.Threading.Tasks.Task.Run(() => DoSearch(search));
+            // A timeout returns without waiting for the search, which keeps writing into its own
+            // object in the background. IsWsusManaged is then left unset.
             bool completed = task.Wait(TimeSpan.FromSeconds(timeoutSeconds));
             if (!completed)
             {
@@ -59,6 +61,7 @@ namespace DiagHubv2.Services
             }
 
             // WSUS state is filled only after a finished search, timed out results leave it false.
+            CopySearchResult(search, details);
             details.IsWsusManaged = IsWsusManaged();
             return details;
         }
@@ -76,7 +79,8 @@ namespace DiagHubv2.Services
                                  "Analyse des correctifs…", "Évaluation de la sévérité…", "Finalisation…" };
             progress?.Report(stepsFr[0]);
 
-            var searchTask = System.Threading.Tasks.Task.Run(() => DoSearch(details));
+            var search = new WindowsUpdateDetails();
+            var searchTask = System.Threading.Tasks.Task.Run(() => DoSearch(search));
 
             using var localCts = System.Threading.CancellationTokenSource
                 .CreateLinkedTokenSource(ct);
@@ -111,7 +115,7 @@ namespace DiagHubv2.Services
                 // cancellation yields "Annulé". The finally block cancelling localCts does not.
                 if (ct.IsCancellationRequested) { details.FailureReason = "Annulé"; return details; }
                 // When the delay wins, DoSearch keeps running on the pool and may still fill
-                // details after this object has been returned as timed out.
+                // its own object, which is never returned.
                 if (winner != searchTask)
                 {
                     details.TimedOut = true;
@@ -120,6 +124,7 @@ namespace DiagHubv2.Services
                     return details;
                 }
 
+                CopySearchResult(search, details);
                 details.IsWsusManaged = IsWsusManaged();
                 return details;
             }
@@ -130,6 +135,21 @@ namespace DiagHubv2.Services
                 // swallowed.
                 try { localCts.Cancel(); } catch { }
             }
+        }
+
+        private static void CopySearchResult(WindowsUpdateDetails from, WindowsUpdateDetails to)
+        {
+            to.Updates           = from.Updates;
+            to.TotalCount        = from.TotalCount;
+            to.SecurityCount     = from.SecurityCount;
+            to.RebootRequired    = from.RebootRequired;
+            to.CriticalCount     = from.CriticalCount;
+            to.DriverCount       = from.DriverCount;
+            to.FeatureCount      = from.FeatureCount;
+            to.OptionalCount     = from.OptionalCount;
+            to.LastSearchSuccess = from.LastSearchSuccess;
+            to.Success           = from.Success;
+            to.FailureReason     = from.FailureReason;
         }
 
         // ---------------------------------------------------------------
@@ -379,8 +399,8 @@ namespace DiagHubv2.Services
                 if (currentBuild >= latest) { s.BuildStatus = BuildStatus.UpToDate; return; }
                 int diff = latest - currentBuild;
                 // The gap is measured in build numbers. For example, Windows 11 build 22631 is
-                // 3469 behind 26100, which exceeds 3000, so it is TwoOrMoreBehind.
-                int releaseNumDiff = isWin11 ? 3000 : 2000;
+                // 3469 behind 26100, which does not exceed the previous-release gap, so it is OneBehind.
+                int releaseNumDiff = isWin11 ? Win11LatestBuild - Win11PreviousBuild : 2000;
                 s.BuildStatus = diff > releaseNumDiff ? BuildStatus.TwoOrMoreBehind : BuildStatus.OneBehind;
                 // Only the values 1 and 2 are ever set here, so 2 means "two or more".
                 s.BuildVersionsBehind = s.BuildStatus == BuildStatus.TwoOrMoreBehind ? 2 : 1;
