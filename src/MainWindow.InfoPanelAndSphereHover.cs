@@ -322,7 +322,7 @@ namespace DiagHubv2
         // ============================================================
 
         // ============================================================
-        // LAYOUT DUMP — INSTRUMENTATION (achievement #41)
+        // LAYOUT DUMP — INSTRUMENTATION
         // Journal d'audit des géométries réelles WPF (points device pixels,
         // RootGrid.ActualHeight = frame visible fiable).
         // Activation : $env:DIAGHUB_LAYOUTDUMP="1" avant lancement de l'exe.
@@ -392,7 +392,7 @@ namespace DiagHubv2
             };
 
             // Dumps horodatés sur la trajectoire du scan automatique
-            // Achievement #37 : avec DIAGHUB_AUTOSCAN=1 le scan est auto-déclenché
+            // Avec DIAGHUB_AUTOSCAN=1 le scan est auto-déclenché
             //   (rescan à T+1.6s). Sans ça, toutes les captures étaient en état initial.
             bool autoScan = Environment.GetEnvironmentVariable("DIAGHUB_AUTOSCAN") == "1";
             // With autoscan, the default first dump at 6800 ms leaves time for the scan started at
@@ -436,7 +436,7 @@ namespace DiagHubv2
             // default delay.
             ScheduleDump("late", baseDelay + 2800);
 
-            // DIAGHUB_AUTOCAPTURE=1 : capture d'écran automatique 1.6s après le dump "settled" (achievement #38)
+            // DIAGHUB_AUTOCAPTURE=1 : capture d'écran automatique 1.6s après le dump "settled"
             if (Environment.GetEnvironmentVariable("DIAGHUB_AUTOCAPTURE") == "1")
             {
                 // The screenshot is taken 1600 ms after the "settled" dump, e.g. at 3000 ms
@@ -641,13 +641,13 @@ namespace DiagHubv2
             BtnReplayIntro_Click(null, null);
         }
 
-        // Achievement #37 : appelé à la complétion du scan, pour que le sous-titre
+        // Appelé à la complétion du scan, pour que le sous-titre
         // contextuel sous la sphère s'affiche immédiatement et se rafraîchisse toutes les 30 s.
         private void NotifyScanFinishedForContextual()
         {
             _lastScanTime = DateTime.Now;
 
-            // Achievement #38 : affichage du hit area + caption de re-scan
+            // Affichage du hit area + caption de re-scan
             if (_hoverBoostGlow != null) SphereCanvas.Children.Remove(_hoverBoostGlow);
             _hoverBoostGlow = null; // force la recréation du glow au prochain survol
             SphereHitArea.Visibility = Visibility.Visible;
@@ -712,7 +712,7 @@ namespace DiagHubv2
         }
 
         // ─────────────────────────────────────────────
-        // SPRITE HOVER BOOST GLOW (achievement #38)
+        // SPRITE HOVER BOOST GLOW
         // ─────────────────────────────────────────────
         // Ellipse 520x520 avec RadialGradientBrush opacité maximale au centre,
         // inséré dans SphereCanvas à Children[1] (juste après outerGlow).

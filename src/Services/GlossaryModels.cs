@@ -5,7 +5,7 @@ namespace DiagHubv2.Services
 {
     /// <summary>
     /// Une entrée du glossaire : un terme technique expliqué en français simple.
-    /// Conçu pour zéro-jargon (DA+ principe #3) — pas de mots anglais non traduits.
+    /// Conçu pour zéro-jargon — pas de mots anglais non traduits.
     /// </summary>
     public class GlossaryEntry
     {
