@@ -123,8 +123,8 @@ namespace DiagHubv2
                 c.Children.Add(dot);
 
                 // Grade letter + number showing prebuy score
-                var lbl24Stack = new StackPanel();
-                lbl24Stack.Children.Add(new TextBlock
+                var gradeLabelStack = new StackPanel();
+                gradeLabelStack.Children.Add(new TextBlock
                 {
                     Text       = GetUsageGrade(score),
                     FontFamily = new FontFamily("pack://application:,,,/Fonts/#JetBrains Mono"),
@@ -134,7 +134,7 @@ namespace DiagHubv2
                     HorizontalAlignment = HorizontalAlignment.Left,
                     Effect     = new DropShadowEffect { Color = vc, BlurRadius = 8, ShadowDepth = 0, Opacity = 0.7 },
                 });
-                lbl24Stack.Children.Add(new TextBlock
+                gradeLabelStack.Children.Add(new TextBlock
                 {
                     Text       = score.ToString(),
                     FontFamily = new FontFamily("pack://application:,,,/Fonts/#JetBrains Mono"),
@@ -143,20 +143,20 @@ namespace DiagHubv2
                 });
 
                 // offset labels so they don't clip the canvas
-                double lx2 = vx, ly2 = vy;
+                double labelX = vx, labelY = vy;
                 // Per-side offsets keep the grade label beside its vertex without covering the dot
                 // or running off the 500×420 canvas; the left side moves 32 px left so the label
                 // ends before the dot.
                 switch (face)
                 {
-                    case "top":    lx2 = vx + 10; ly2 = vy - 30; break;
-                    case "right":  lx2 = vx + 13; ly2 = vy - 11; break;
-                    case "bottom": lx2 = vx + 10; ly2 = vy + 8;  break;
-                    case "left":   lx2 = vx - 32; ly2 = vy - 11; break;
+                    case "top":    labelX = vx + 10; labelY = vy - 30; break;
+                    case "right":  labelX = vx + 13; labelY = vy - 11; break;
+                    case "bottom": labelX = vx + 10; labelY = vy + 8;  break;
+                    case "left":   labelX = vx - 32; labelY = vy - 11; break;
                 }
-                Canvas.SetLeft(lbl24Stack, lx2);
-                Canvas.SetTop(lbl24Stack, ly2);
-                c.Children.Add(lbl24Stack);
+                Canvas.SetLeft(gradeLabelStack, labelX);
+                Canvas.SetTop(gradeLabelStack, labelY);
+                c.Children.Add(gradeLabelStack);
             }
 
             // Vertex category labels (outside)
@@ -169,7 +169,7 @@ namespace DiagHubv2
             };
             // Category labels use fixed positions just outside the 150 px outer diamond, so they
             // do not move with the scores.
-            foreach (var (text, lx2, ty) in catLabels)
+            foreach (var (text, labelX, ty) in catLabels)
             {
                 var tb = new TextBlock
                 {
@@ -179,7 +179,7 @@ namespace DiagHubv2
                     FontWeight = FontWeights.Medium,
                     Foreground = new SolidColorBrush(Color.FromArgb(155, 197, 242, 251)),
                 };
-                Canvas.SetLeft(tb, lx2);
+                Canvas.SetLeft(tb, labelX);
                 Canvas.SetTop(tb,  ty);
                 c.Children.Add(tb);
             }

@@ -13,7 +13,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using DiagHubv2.Models;
 using Microsoft.CSharp.RuntimeBinder;
-using MDiag = System.Management.ManagementObject;
 using Mgmt = System.Management;
 
 namespace DiagHubv2.Services
@@ -41,20 +40,20 @@ namespace DiagHubv2.Services
 
             // The queries run in parallel and each one writes its own local. A query that fails
             // leaves its value at 0 or empty, and only the first instance is read.
-            var t1 = Task.Run(() => { try { using var s = new Mgmt.ManagementObjectSearcher(new Mgmt.ManagementScope(@"root\WMI"), new Mgmt.ObjectQuery("SELECT FullChargedCapacity FROM BatteryFullChargedCapacity"), opts); foreach (MDiag m in s.Get()) { fullCap = Convert.ToUInt32(m["FullChargedCapacity"] ?? 0); break; } } catch { } });
-            var t2 = Task.Run(() => { try { using var s = new Mgmt.ManagementObjectSearcher(new Mgmt.ManagementScope(@"root\WMI"), new Mgmt.ObjectQuery("SELECT DesignedCapacity FROM BatteryStaticData"), opts); foreach (MDiag m in s.Get()) { designCap = Convert.ToUInt32(m["DesignedCapacity"] ?? 0); break; } } catch { } });
+            var t1 = Task.Run(() => { try { using var s = new Mgmt.ManagementObjectSearcher(new Mgmt.ManagementScope(@"root\WMI"), new Mgmt.ObjectQuery("SELECT FullChargedCapacity FROM BatteryFullChargedCapacity"), opts); foreach (Mgmt.ManagementObject m in s.Get()) { fullCap = Convert.ToUInt32(m["FullChargedCapacity"] ?? 0); break; } } catch { } });
+            var t2 = Task.Run(() => { try { using var s = new Mgmt.ManagementObjectSearcher(new Mgmt.ManagementScope(@"root\WMI"), new Mgmt.ObjectQuery("SELECT DesignedCapacity FROM BatteryStaticData"), opts); foreach (Mgmt.ManagementObject m in s.Get()) { designCap = Convert.ToUInt32(m["DesignedCapacity"] ?? 0); break; } } catch { } });
             // Charging takes priority over discharging. Neither flag gives "Branché". Status stays
             // unset if this query fails.
-            var t3 = Task.Run(() => { try { using var s = new Mgmt.ManagementObjectSearcher(new Mgmt.ManagementScope(@"root\WMI"), new Mgmt.ObjectQuery("SELECT Charging,Discharging FROM BatteryStatus"), opts); foreach (MDiag m in s.Get()) { bool c2 = Convert.ToUInt16(m["Charging"] ?? 0) > 0, d2 = Convert.ToUInt16(m["Discharging"] ?? 0) > 0; bat.Status = c2 ? "En charge" : d2 ? "Sur batterie" : "Branché"; break; } } catch { } });
-            var t4 = Task.Run(() => { try { using var s = new Mgmt.ManagementObjectSearcher(new Mgmt.ManagementScope(@"root\WMI"), new Mgmt.ObjectQuery("SELECT DesignVoltage FROM BatteryStaticData"), opts); foreach (MDiag m in s.Get()) { voltage = Convert.ToUInt32(m["DesignVoltage"] ?? 0); break; } } catch { } });
-            var t5 = Task.Run(() => { try { using var s = new Mgmt.ManagementObjectSearcher(new Mgmt.ManagementScope(@"root\WMI"), new Mgmt.ObjectQuery("SELECT CycleCount FROM BatteryCycleCount"), opts); foreach (MDiag m in s.Get()) { cycleCount = Convert.ToUInt32(m["CycleCount"] ?? 0); break; } } catch { } });
-            var t6 = Task.Run(() => { try { using var s = new Mgmt.ManagementObjectSearcher(new Mgmt.ManagementScope(@"root\CIMV2"), new Mgmt.ObjectQuery("SELECT Chemistry FROM Win32_Battery"), opts); foreach (MDiag m in s.Get()) { chemistry = (m["Chemistry"] ?? "—").ToString()!; break; } } catch { } });
-            var t7 = Task.Run(() => { try { using var s = new Mgmt.ManagementObjectSearcher(new Mgmt.ManagementScope(@"root\CIMV2"), new Mgmt.ObjectQuery("SELECT Manufacturer FROM Win32_Battery"), opts); foreach (MDiag m in s.Get()) { manufacturer = (m["Manufacturer"] ?? "—").ToString()!; break; } } catch { } });
+            var t3 = Task.Run(() => { try { using var s = new Mgmt.ManagementObjectSearcher(new Mgmt.ManagementScope(@"root\WMI"), new Mgmt.ObjectQuery("SELECT Charging,Discharging FROM BatteryStatus"), opts); foreach (Mgmt.ManagementObject m in s.Get()) { bool c2 = Convert.ToUInt16(m["Charging"] ?? 0) > 0, d2 = Convert.ToUInt16(m["Discharging"] ?? 0) > 0; bat.Status = c2 ? "En charge" : d2 ? "Sur batterie" : "Branché"; break; } } catch { } });
+            var t4 = Task.Run(() => { try { using var s = new Mgmt.ManagementObjectSearcher(new Mgmt.ManagementScope(@"root\WMI"), new Mgmt.ObjectQuery("SELECT DesignVoltage FROM BatteryStaticData"), opts); foreach (Mgmt.ManagementObject m in s.Get()) { voltage = Convert.ToUInt32(m["DesignVoltage"] ?? 0); break; } } catch { } });
+            var t5 = Task.Run(() => { try { using var s = new Mgmt.ManagementObjectSearcher(new Mgmt.ManagementScope(@"root\WMI"), new Mgmt.ObjectQuery("SELECT CycleCount FROM BatteryCycleCount"), opts); foreach (Mgmt.ManagementObject m in s.Get()) { cycleCount = Convert.ToUInt32(m["CycleCount"] ?? 0); break; } } catch { } });
+            var t6 = Task.Run(() => { try { using var s = new Mgmt.ManagementObjectSearcher(new Mgmt.ManagementScope(@"root\CIMV2"), new Mgmt.ObjectQuery("SELECT Chemistry FROM Win32_Battery"), opts); foreach (Mgmt.ManagementObject m in s.Get()) { chemistry = (m["Chemistry"] ?? "—").ToString()!; break; } } catch { } });
+            var t7 = Task.Run(() => { try { using var s = new Mgmt.ManagementObjectSearcher(new Mgmt.ManagementScope(@"root\CIMV2"), new Mgmt.ObjectQuery("SELECT Manufacturer FROM Win32_Battery"), opts); foreach (Mgmt.ManagementObject m in s.Get()) { manufacturer = (m["Manufacturer"] ?? "—").ToString()!; break; } } catch { } });
 
             int runtimeMinutes = -1;
             // Only values strictly inside the accepted range are kept. Everything else leaves -1,
             // meaning unknown.
-            var t8 = Task.Run(() => { try { using var s = new Mgmt.ManagementObjectSearcher(new Mgmt.ManagementScope(@"root\CIMV2"), new Mgmt.ObjectQuery("SELECT EstimatedRunTime FROM Win32_Battery"), opts); foreach (Mgmt.ManagementBaseObject m in s.Get()) { int rt = Convert.ToInt32(((MDiag)m)["EstimatedRunTime"] ?? -1); if (rt > 0 && rt < 71582788) runtimeMinutes = rt; break; } } catch { } });
+            var t8 = Task.Run(() => { try { using var s = new Mgmt.ManagementObjectSearcher(new Mgmt.ManagementScope(@"root\CIMV2"), new Mgmt.ObjectQuery("SELECT EstimatedRunTime FROM Win32_Battery"), opts); foreach (Mgmt.ManagementBaseObject m in s.Get()) { int rt = Convert.ToInt32(m["EstimatedRunTime"] ?? -1); if (rt > 0 && rt < 71582788) runtimeMinutes = rt; break; } } catch { } });
 
             // All locals are read only after every task has finished, so nothing here sees a
             // partial result.
