@@ -34,7 +34,7 @@ namespace DiagHubv2
             // Lists the same cards the result panel later reports, so the "checking" line and the
             // verified list name the same modules.
             var names = CardsForSymptom(symptomKey).Select(k => T("mod_" + k));
-            stack.Children.Add(new TextBlock { Text = (isFr ? "On vérifie : " : "Checking: ") + string.Join(", ", names), FontFamily = new FontFamily("pack://application:,,,/Fonts/#Inter Tight"), FontSize = 13, Foreground = new SolidColorBrush(Color.FromArgb(176, 180, 215, 225)), HorizontalAlignment = HorizontalAlignment.Center, TextAlignment = TextAlignment.Center, TextWrapping = TextWrapping.Wrap, MaxWidth = ProgressTrackWidth, Margin = new Thickness(0, 0, 0, 24) });
+            stack.Children.Add(new TextBlock { Text = (isFr ? "On vérifie : " : "Checking: ") + string.Join(", ", names), FontFamily = new FontFamily("pack://application:,,,/Fonts/#Inter Tight"), FontSize = 13, Foreground = new SolidColorBrush(Color.FromArgb(176, 180, 215, 225)), HorizontalAlignment = HorizontalAlignment.Center, TextAlignment = TextAlignment.Center, TextWrapping = TextWrapping.Wrap, MaxWidth = 360, Margin = new Thickness(0, 0, 0, 24) });
             var track = new Border { Width = 240, Height = 4, CornerRadius = new CornerRadius(2), Background = new SolidColorBrush(Color.FromArgb(40, 34, 211, 238)), HorizontalAlignment = HorizontalAlignment.Center, ClipToBounds = true };
             // The fill is the full track width and grows through ScaleX from a left-edge origin,
             // so layout never changes; the track's ClipToBounds keeps the rounded fill inside it.

@@ -405,7 +405,7 @@ namespace DiagHubv2
             st.Children.Add(new TextBlock { Text = isMyth ? "\u2715" : "\u2022", FontFamily = new System.Windows.Media.FontFamily("pack://application:,,,/Fonts/#JetBrains Mono"), FontSize = 14, FontWeight = FontWeights.Medium, Foreground = isMyth ? new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromArgb(0xDC, 0xF8, 0x71, 0x71)) : new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromArgb(0xDC, 0x34, 0xD3, 0x99)), Margin = new Thickness(0, 0, 8, 0), VerticalAlignment = VerticalAlignment.Top });
             // The fixed width lets the text wrap inside the horizontal StackPanel, which would
             // otherwise give the text unlimited width.
-            var textStack = new StackPanel { Width = ProgressTrackWidth };
+            var textStack = new StackPanel { Width = 360 };
             // English falls back to the French text when En is empty; French mode uses Fr as it
             // stands.
             string t = fr ? tip.Fr : (string.IsNullOrEmpty(tip.En) ? tip.Fr : tip.En);

@@ -786,9 +786,7 @@ namespace DiagHubv2
 
             if (_hoverBoostGlow != null)
             {
-                // The fade-out duration reuses ProgressTrackWidth as a millisecond count, so
-                // resizing the progress track also changes how long the glow takes to disappear.
-                var glowFade = new DoubleAnimation(0.0, new Duration(TimeSpan.FromMilliseconds(ProgressTrackWidth)))
+                var glowFade = new DoubleAnimation(0.0, new Duration(TimeSpan.FromMilliseconds(360)))
                 {
                     EasingFunction = new CubicEase { EasingMode = EasingMode.EaseIn }
                 };

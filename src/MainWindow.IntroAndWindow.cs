@@ -481,9 +481,9 @@ namespace DiagHubv2
             MainStage.ColumnDefinitions[1].Width = new GridLength(sphereW);
 
             double sideSpace = (w - sphereW) / 2.0 - 90;
-            // Card width is bounded below by ARC_R and above by 290, whatever space is left beside
+            // Card width is bounded below by 160 and above by 290, whatever space is left beside
             // the sphere.
-            _responsiveCardWidth = (int)Math.Max(ARC_R, Math.Min(290, sideSpace));
+            _responsiveCardWidth = (int)Math.Max(160, Math.Min(290, sideSpace));
 
             // Layout responsive maison : on serre les 2 colonnes incurvées quand
             // la fenêtre est étroite, pour qu'elles ne rentrent pas dans la sphère.

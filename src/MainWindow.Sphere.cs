@@ -496,9 +496,9 @@ namespace DiagHubv2
                 {
                     double pct = score / 100.0;
                     // Subtracting 90 degrees puts a score of 0 at the top of the dial. For
-                    // example, with a 360 degree track, 75 gives 270 - 90 = 180 degrees, which
+                    // example, 75 gives 270 - 90 = 180 degrees, which
                     // ends at (280 - ARC_R, 280) on the left.
-                    double ang = (pct * ProgressTrackWidth - 90.0) * Math.PI / 180.0;
+                    double ang = (pct * 360 - 90.0) * Math.PI / 180.0;
                     double ex = 280.0 + ARC_R * Math.Cos(ang);
                     double ey = 280.0 + ARC_R * Math.Sin(ang);
                     // The large-arc flag must be set exactly when the sweep passes 180 degrees.

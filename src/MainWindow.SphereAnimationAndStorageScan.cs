@@ -146,9 +146,8 @@ namespace DiagHubv2
             var rt = new RotateTransform(startStaticDeg);
             container.RenderTransform = rt;
 
-            // The sweep spans ProgressTrackWidth degrees per cycle, the same value the score arc
-            // uses as its full span, so particles share the arc's range.
-            var anim = new DoubleAnimation(startStaticDeg, startStaticDeg + ProgressTrackWidth, new Duration(TimeSpan.FromSeconds(seconds))) {
+            // The sweep spans a full turn per cycle.
+            var anim = new DoubleAnimation(startStaticDeg, startStaticDeg + 360, new Duration(TimeSpan.FromSeconds(seconds))) {
                 RepeatBehavior = RepeatBehavior.Forever
             };
             // Particles created before the scan finishes stay hidden and unanimated until
@@ -319,10 +318,9 @@ namespace DiagHubv2
                 }
                 else
                 {
-                    // Maps score to an end angle on a track starting at 12 o'clock (−90°): with a
-                    // track width of 360, score 25 gives 0°, the 3 o'clock point (440, 280) when
-                    // ARC_R is 160.
-                    double angle = ((score / 100.0 * ProgressTrackWidth) - 90.0) * Math.PI / 180.0;
+                    // Maps score to an end angle on a track starting at 12 o'clock (−90°): score
+                    // 25 gives 0°, the 3 o'clock point (440, 280) when ARC_R is 160.
+                    double angle = ((score / 100.0 * 360) - 90.0) * Math.PI / 180.0;
                     _arcSeg1Cache!.Point = new Point(280 + ARC_R * Math.Cos(angle), 280 + ARC_R * Math.Sin(angle));
                     _arcSeg1Cache.Size = new Size(ARC_R, ARC_R);
                     // Past half the track the sweep is over 180°, so the large-arc flag must be
