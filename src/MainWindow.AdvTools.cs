@@ -503,7 +503,7 @@ public partial class MainWindow : Window
     private bool AdvToolsTutoSeen()
     {
         // Only the presence of the value is checked, not its content.
-        try { using var k = Registry.CurrentUser.OpenSubKey(@"Software\DiagHub"); return k?.GetValue(AdvTutoRegistryName) != null; }
+        try { using var k = Registry.CurrentUser.OpenSubKey(AdvTutoRegistryKey); return k?.GetValue(AdvTutoRegistryName) != null; }
         catch { return false; }
     }
 
@@ -511,7 +511,7 @@ public partial class MainWindow : Window
     {
         // A failed write is ignored. The tutorial then shows again next time, because the read
         // above finds nothing.
-        try { using var k = Registry.CurrentUser.CreateSubKey(@"Software\DiagHub"); k?.SetValue(AdvTutoRegistryName, "1"); }
+        try { using var k = Registry.CurrentUser.CreateSubKey(AdvTutoRegistryKey); k?.SetValue(AdvTutoRegistryName, "1"); }
         catch { /* ignore */ }
     }
 

@@ -52,7 +52,7 @@ namespace DiagHubv2
         {
             try
             {
-                using (var key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\DiagHub"))
+                using (var key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(CaptureRegistryKey))
                 {
                     var v = key?.GetValue(CaptureDirValueName) as string;
                     // A blank or whitespace value is ignored, and the folder already held in
@@ -70,7 +70,7 @@ namespace DiagHubv2
             _customCaptureDir = path; // applies immediately, no restart needed
             try
             {
-                using (var key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\DiagHub"))
+                using (var key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(CaptureRegistryKey))
                     key?.SetValue(CaptureDirValueName, path, Microsoft.Win32.RegistryValueKind.String);
             }
             catch { }
@@ -82,7 +82,7 @@ namespace DiagHubv2
         {
             try
             {
-                using (var key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\DiagHub"))
+                using (var key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(CaptureRegistryKey))
                     return key?.GetValue(CaptureNoticedName) != null;
             }
             catch { return false; }
@@ -92,7 +92,7 @@ namespace DiagHubv2
         {
             try
             {
-                using (var key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\DiagHub"))
+                using (var key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(CaptureRegistryKey))
                     key?.SetValue(CaptureNoticedName, 1, Microsoft.Win32.RegistryValueKind.DWord);
             }
             catch { }
@@ -151,7 +151,7 @@ namespace DiagHubv2
         {
             try
             {
-                using (var key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\DiagHub"))
+                using (var key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(ChangelogRegistryKey))
                     return key?.GetValue(ChangelogRegistryName) as string;
             }
             catch { return null; }
@@ -161,7 +161,7 @@ namespace DiagHubv2
         {
             try
             {
-                using (var key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\DiagHub"))
+                using (var key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(ChangelogRegistryKey))
                     key?.SetValue(ChangelogRegistryName, version ?? "");
             }
             catch { }

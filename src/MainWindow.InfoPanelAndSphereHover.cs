@@ -599,13 +599,13 @@ namespace DiagHubv2
             {
                 return;
             }
-            _brandHoldTimer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(2000) };
+            _brandHoldTimer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(BrandHoldMillis) };
             _brandHoldTimer.Tick += BrandHold_Tick;
             _brandHoldTimer.Start();
 
-            // The 2000 ms fade matches the timer, so reaching opacity 0.45 coincides with the
-            // replay firing.
-            var anim = new DoubleAnimation(0.9, 0.45, new Duration(TimeSpan.FromMilliseconds(2000)));
+            // The fade matches the timer, so reaching opacity 0.45 coincides with the replay
+            // firing.
+            var anim = new DoubleAnimation(0.9, 0.45, new Duration(TimeSpan.FromMilliseconds(BrandHoldMillis)));
             BrandEasterEgg.BeginAnimation(OpacityProperty, anim);
         }
 

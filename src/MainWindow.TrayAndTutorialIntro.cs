@@ -231,7 +231,7 @@ namespace DiagHubv2
             {
                 // CreateSubKey opens the key or creates it; the null-conditional below covers a
                 // null return.
-                using var key = Registry.CurrentUser.CreateSubKey(@"Software\DiagHub");
+                using var key = Registry.CurrentUser.CreateSubKey(TutorialFlagRegistryKey);
                 // IsFirstLaunch only checks that the value exists, so the stored "1" is not
                 // otherwise read.
                 key?.SetValue(flag, "1");
@@ -260,7 +260,7 @@ namespace DiagHubv2
             var flagFile = CurrentTutorialFlagFile;
             try
             {
-                using var key = Registry.CurrentUser.OpenSubKey(@"Software\DiagHub");
+                using var key = Registry.CurrentUser.OpenSubKey(TutorialFlagRegistryKey);
                 // Any non-null value counts as seen; a missing key gives null and falls through to
                 // the file check.
                 if (key?.GetValue(flag) != null) return false;

@@ -161,7 +161,7 @@ namespace DiagHubv2
             // Counter shown one-based, e.g. index 0 is displayed as "1 / 7".
             TutorialModalHeader.Children.Add(new TextBlock
             {
-                Text = (_tutorialFullStep + 1) + " / 7",
+                Text = (_tutorialFullStep + 1) + " / " + FullTourSlideCount,
                 FontFamily = new FontFamily("pack://application:,,,/Fonts/#JetBrains Mono"),
                 FontSize = 10,
                 Foreground = new SolidColorBrush(Color.FromArgb(0xB0, 0x22, 0xD3, 0xEE)),
@@ -169,7 +169,7 @@ namespace DiagHubv2
             });
 
             // The last step centres its title and swaps Skip/Next for a single Done button.
-            bool isLast = _tutorialFullStep == 6; // index 6 = step 7/7
+            bool isLast = _tutorialFullStep == FullTourSlideCount - 1;
 
             TutorialModalHeader.Children.Add(new TextBlock
             {

@@ -305,7 +305,7 @@ namespace DiagHubv2
 
                 // CreateSubKey opens the key, creating it if it does not exist yet. This is the
                 // same key that RestoreWindowPlacement opens read-only.
-                using var rkey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\DiagHub");
+                using var rkey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(WinPlacementKey);
                 if (rkey == null) return;
                 rkey.SetValue(RegWinState, savedState, Microsoft.Win32.RegistryValueKind.DWord);
                 // All four bounds are written together or not at all. RestoreWindowPlacement only
@@ -329,7 +329,7 @@ namespace DiagHubv2
         {
             try
             {
-                using var rkey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\DiagHub");
+                using var rkey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(WinPlacementKey);
                 // On a first run with no DiagHub key, the window opens maximized.
                 if (rkey == null)
                 {
