@@ -434,7 +434,7 @@ namespace DiagHubv2
             // Action button — backup shortcut
             if (severity == "crit" || severity == "warn")
             {
-                Border selcTestBtn = new Border
+                Border backupBtn = new Border
                 {
                     Background = new SolidColorBrush(Color.FromArgb(50, 34, 211, 238)),
                     BorderBrush = new SolidColorBrush(Color.FromRgb(34, 211, 238)),
@@ -445,7 +445,7 @@ namespace DiagHubv2
                     Cursor = Cursors.Hand,
                     HorizontalAlignment = HorizontalAlignment.Left
                 };
-                selcTestBtn.Child = new TextBlock
+                backupBtn.Child = new TextBlock
                 {
                     Text = fr ? "OUVRIR SAUVEGARDE WINDOWS  →" : "OPEN WINDOWS BACKUP  →",
                     FontFamily = new FontFamily("pack://application:,,,/Fonts/#JetBrains Mono"),
@@ -453,13 +453,13 @@ namespace DiagHubv2
                     FontWeight = FontWeights.Medium,
                     Foreground = new SolidColorBrush(Color.FromRgb(34, 211, 238))
                 };
-                selcTestBtn.MouseLeftButtonUp += (s, e) =>
+                backupBtn.MouseLeftButtonUp += (s, e) =>
                 {
                     // Opens the Windows backup settings page through the shell. Failures are
                     // swallowed, so on systems without that URI the click does nothing.
                     try { Process.Start(new ProcessStartInfo("ms-settings:backup") { UseShellExecute = true }); } catch { }
                 };
-                sp.Children.Add(selcTestBtn);
+                sp.Children.Add(backupBtn);
             }
             return sp;
         }

@@ -186,7 +186,7 @@ namespace DiagHubv2
             });
 
             // Progress bar (animated only while scanning).
-            var trackBar2 = new Border
+            var trackFill = new Border
             {
                 Height = 3,
                 Width = 0,
@@ -194,7 +194,7 @@ namespace DiagHubv2
                 Background = new SolidColorBrush(screenLight),
                 CornerRadius = new CornerRadius(2),
             };
-            trackBar2.Effect = new DropShadowEffect
+            trackFill.Effect = new DropShadowEffect
             {
                 Color = screenLight,
                 BlurRadius = 6,
@@ -211,7 +211,7 @@ namespace DiagHubv2
                 Background = new SolidColorBrush(Color.FromArgb(25, 0x22, 0xd3, 0xee)),
                 CornerRadius = new CornerRadius(2),
                 Margin = new Thickness(0, 0, 0, 16),
-                Child = trackBar2
+                Child = trackFill
             };
             analysisContent.Children.Add(trackBorder);
 
@@ -224,7 +224,7 @@ namespace DiagHubv2
                 // 2600 ms elapsed gives 200 ms instead of 100 ms, so a nearly finished scan still
                 // shows visible motion.
                 double dur = Math.Max(200, 2700 - _scoreProgressElapsed);
-                trackBar2.BeginAnimation(Border.WidthProperty,
+                trackFill.BeginAnimation(Border.WidthProperty,
                     new DoubleAnimation(0, 280, new System.Windows.Duration(TimeSpan.FromMilliseconds(dur)))
                     { EasingFunction = new System.Windows.Media.Animation.CubicEase { EasingMode = System.Windows.Media.Animation.EasingMode.EaseOut }});
             }

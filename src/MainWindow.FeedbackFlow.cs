@@ -144,8 +144,8 @@ namespace DiagHubv2
                     // displayed translation.
                     var it = new ComboBoxItem
                     {
-                        Content = fr ? z.Item2 : z.Item3,
-                        Tag = z.Item1,
+                        Content = fr ? z.LabelFr : z.LabelEn,
+                        Tag = z.Key,
                     };
                     FeedbackZoneCombo.Items.Add(it);
                 }
@@ -589,8 +589,8 @@ namespace DiagHubv2
             {
                 // Myths are filtered out first and then at most two tips are kept, in their
                 // original order.
-                var judicialTips = entry.CareTips.Where(c => !c.IsMyth).Take(2).ToList();
-                if (judicialTips.Count > 0)
+                var practicalTips = entry.CareTips.Where(c => !c.IsMyth).Take(2).ToList();
+                if (practicalTips.Count > 0)
                 {
                     panel.Children.Add(new Border
                     {
@@ -601,7 +601,7 @@ namespace DiagHubv2
                     });
                     panel.Children.Add(new TextBlock
                     {
-                        Text = judicialTips.Count == 1 ? "ASTUCE" : "ASTUCES",
+                        Text = practicalTips.Count == 1 ? "ASTUCE" : "ASTUCES",
                         FontFamily = new System.Windows.Media.FontFamily("pack://application:,,,/Fonts/#JetBrains Mono"),
                         FontSize = 10,
                         FontWeight = FontWeights.Medium,
@@ -609,7 +609,7 @@ namespace DiagHubv2
                             System.Windows.Media.Color.FromArgb(0xC8, 0x34, 0xD3, 0x99)),
                         Margin = new Thickness(0, 0, 0, 6),
                     });
-                    foreach (var tip in judicialTips)
+                    foreach (var tip in practicalTips)
                     {
                         var tipPanel = new StackPanel
                         {

@@ -287,13 +287,13 @@ namespace DiagHubv2
             activeFill.GradientStops.Add(new GradientStop(Color.FromArgb(65, 34, 211, 238), 0.0));
             activeFill.GradientStops.Add(new GradientStop(Color.FromArgb(28, 34, 211, 238), 1.0));
 
-            var activeOff  = Brushes.Transparent;
+            var inactiveFill  = Brushes.Transparent;
             var activeFg   = new SolidColorBrush(Color.FromRgb(197, 242, 251));
             var inactiveFg = new SolidColorBrush(Color.FromArgb(165, 150, 200, 215));
 
-            BtnModeSimple.Background = _viewMode == "simple" ? (Brush)activeFill : activeOff;
+            BtnModeSimple.Background = _viewMode == "simple" ? (Brush)activeFill : inactiveFill;
             BtnModeSimple.Foreground = _viewMode == "simple" ? activeFg : inactiveFg;
-            BtnModePrebuy.Background = _viewMode == "prebuy" ? (Brush)activeFill : activeOff;
+            BtnModePrebuy.Background = _viewMode == "prebuy" ? (Brush)activeFill : inactiveFill;
             BtnModePrebuy.Foreground = _viewMode == "prebuy" ? activeFg : inactiveFg;
 
             BtnModeSimpleDot.Visibility = _viewMode == "simple" ? Visibility.Visible : Visibility.Collapsed;

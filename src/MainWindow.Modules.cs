@@ -200,7 +200,7 @@ namespace DiagHubv2
             {
                 // The octagon path spans 0..48 on both axes, matching the 48×48 container so the
                 // shape fills it exactly.
-                var hexPath = System.Windows.Media.Geometry.Parse("M 9,0 L 39,0 L 48,9 L 48,39 L 39,48 L 9,48 L 0,39 L 0,9 Z");
+                var octagonGeometry = System.Windows.Media.Geometry.Parse("M 9,0 L 39,0 L 48,9 L 48,39 L 39,48 L 9,48 L 0,39 L 0,9 Z");
                 var fillLayerColor = System.Windows.Media.Color.FromArgb(0x3C, 0x22, 0xD3, 0xEE);
 
                 var gradeContainer = new Grid
@@ -217,14 +217,14 @@ namespace DiagHubv2
 
                 var gradeFill = new Path
                 {
-                    Data = hexPath,
+                    Data = octagonGeometry,
                     Fill = new SolidColorBrush(System.Windows.Media.Color.FromArgb(
                         0x19, fillLayerColor.R, fillLayerColor.G, fillLayerColor.B)),
                 };
 
                 var gradeStroke = new System.Windows.Shapes.Path
                 {
-                    Data = hexPath,
+                    Data = octagonGeometry,
                     Fill = System.Windows.Media.Brushes.Transparent,
                     Stroke = new SolidColorBrush(System.Windows.Media.Color.FromArgb(
                         0xB4, fillLayerColor.R, fillLayerColor.G, fillLayerColor.B)),
@@ -330,10 +330,10 @@ namespace DiagHubv2
             // The flag pairs pick the corner: (true,true) top-left, (true,false) top-right,
             // (false,true) bottom-left, (false,false) bottom-right; the names and the array order
             // below depend on this mapping.
-            var tlBracket = BuildCornerBracket(topLeft: true,  topRight: true,  color: sc.fg);
-            var trBracket = BuildCornerBracket(topLeft: true,  topRight: false, color: sc.fg);
-            var blBracket = BuildCornerBracket(topLeft: false, topRight: true,  color: sc.fg);
-            var brBracket = BuildCornerBracket(topLeft: false, topRight: false, color: sc.fg);
+            var tlBracket = BuildCornerBracket(top: true,  left: true,  color: sc.fg);
+            var trBracket = BuildCornerBracket(top: true,  left: false, color: sc.fg);
+            var blBracket = BuildCornerBracket(top: false, left: true,  color: sc.fg);
+            var brBracket = BuildCornerBracket(top: false, left: false, color: sc.fg);
 
             outerGrid.Children.Add(tlBracket);
             outerGrid.Children.Add(trBracket);
@@ -733,9 +733,8 @@ namespace DiagHubv2
         // One L-shaped corner accent of the "machined frame": a 14 px border drawing only its
         // two outer edges, pinned to its corner. The callers' flags read as (top, left), so
         // (true, true) is the top-left corner and (false, false) the bottom-right one.
-        private static Border BuildCornerBracket(bool topLeft, bool topRight, System.Windows.Media.Color color)
+        private static Border BuildCornerBracket(bool top, bool left, System.Windows.Media.Color color)
         {
-            bool top = topLeft, left = topRight;
             return new Border
             {
                 Width = 14,

@@ -165,7 +165,7 @@ public partial class MainWindow
         Grid.SetColumn(left, 0);
         grid.Children.Add(left);
 
-        var iceColor = Color.FromRgb(74, 222, 128);   // vert = actif
+        var onColor = Color.FromRgb(74, 222, 128);   // vert = actif
         // Off state uses a semi-transparent grey (alpha 150); on state uses the opaque green above
         // for both the border and the knob.
         var offColor = Color.FromArgb(150, 150, 200, 215);
@@ -174,7 +174,7 @@ public partial class MainWindow
             Width = 38, Height = 20,
             CornerRadius = new CornerRadius(10),
             Background = new SolidColorBrush(on ? Color.FromArgb(55, 74, 222, 128) : Color.FromArgb(28, 150, 200, 215)),
-            BorderBrush = new SolidColorBrush(on ? iceColor : offColor),
+            BorderBrush = new SolidColorBrush(on ? onColor : offColor),
             BorderThickness = new Thickness(1),
             VerticalAlignment = VerticalAlignment.Center,
             Margin = new Thickness(10, 0, 0, 0),
@@ -182,7 +182,7 @@ public partial class MainWindow
         var knob = new System.Windows.Shapes.Ellipse
         {
             Width = 12, Height = 12,
-            Fill = new SolidColorBrush(on ? iceColor : offColor),
+            Fill = new SolidColorBrush(on ? onColor : offColor),
             HorizontalAlignment = on ? HorizontalAlignment.Right : HorizontalAlignment.Left,
             VerticalAlignment = VerticalAlignment.Center,
             Margin = new Thickness(3, 0, 3, 0),

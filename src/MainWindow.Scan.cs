@@ -198,7 +198,7 @@ namespace DiagHubv2
 
             // Fire-and-forget: any exception thrown inside this task goes unobserved and never
             // reaches the UI.
-            Task.Run(() => SentStartScan(score));
+            Task.Run(() => SendScanReport(score));
 
             // Compteur anonyme de scans.
             // Échec réseau silencieux : ne doit jamais bloquer l'affichage.
@@ -244,7 +244,7 @@ namespace DiagHubv2
         // Rapport anonyme de fin de scan, via ScanReportService : il vérifie lui-même le
         // consentement et ne renvoie pas deux fois le même PC en 24 h. Tourne hors du thread UI
         // (OnScanComplete le lance en tâche) : seuls des champs sont lus, aucun contrôle.
-        private void SentStartScan(int score)
+        private void SendScanReport(int score)
         {
             var sys = _sysInfo;
             if (sys == null) return;

@@ -574,13 +574,13 @@ namespace DiagHubv2
             {
                 // The stops fade from about 25 % alpha at the centre to fully transparent at the
                 // rim.
-                var rgb = new RadialGradientBrush(new GradientStopCollection
+                var glowBrush = new RadialGradientBrush(new GradientStopCollection
                 {
                     new GradientStop(Color.FromArgb(0x40, 0x22, 0xD3, 0xEE), 0.0),
                     new GradientStop(Color.FromArgb(0x0D, 0x22, 0xD3, 0xEE), 0.6),
                     new GradientStop(Color.FromArgb(0x00, 0x22, 0xD3, 0xEE), 1.0)
                 });
-                var glowCircle = new Ellipse { Width = SurroundGlowD * s, Height = SurroundGlowD * s, Fill = rgb };
+                var glowCircle = new Ellipse { Width = SurroundGlowD * s, Height = SurroundGlowD * s, Fill = glowBrush };
                 // An offset of 2 centres the 128-unit glow: 2 + 128 + 2 = 132.
                 Canvas.SetLeft(glowCircle, 2 * s);
                 Canvas.SetTop(glowCircle, 2 * s);

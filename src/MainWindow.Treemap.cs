@@ -218,7 +218,7 @@ namespace DiagHubv2
 
         private FrameworkElement CreateBlockVisual(SquarifiedTreemap.Block block)
         {
-            var (bg, htop) = ColorsForNode(block.Node);
+            var (bg, accent) = ColorsForNode(block.Node);
             // The aggregated "others" block is dimmed and gets an arrow cursor because it offers
             // no click action or context menu.
             double opacity = block.IsAggregatedOthers ? 0.45 : 1.0;
@@ -244,14 +244,14 @@ namespace DiagHubv2
             border.Child = overlay;
 
             // Rail de 3 px à gauche du block
-            var topRail = new Rectangle
+            var accentRail = new Rectangle
             {
                 Width = 3,
-                Fill = htop,
+                Fill = accent,
                 HorizontalAlignment = HorizontalAlignment.Left,
                 VerticalAlignment = VerticalAlignment.Stretch
             };
-            overlay.Children.Add(topRail);
+            overlay.Children.Add(accentRail);
 
             // Si le block a la place, afficher nom + taille.
             if (block.Bounds.Width >= 90 && block.Bounds.Height >= 38)
@@ -407,13 +407,13 @@ namespace DiagHubv2
             bool confirmed = ShowConfirmDialog(title, body, "Envoyer à la corbeille", null, true);
             if (!confirmed) return;
 
-            IntPtr pStruct = IntPtr.Zero;
+            IntPtr pathList = IntPtr.Zero;
             try
             {
                 // pFrom must be a list terminated by two nulls. A zero pointer is treated as an
                 // unusable path before any shell call.
-                pStruct = NativeMethods.AllocDoubleNullTerminated(node.Path);
-                if (pStruct == IntPtr.Zero)
+                pathList = NativeMethods.AllocDoubleNullTerminated(node.Path);
+                if (pathList == IntPtr.Zero)
                 {
                     ShowStorageActionResult(new StorageActions.ActionResult { Success = false, Message = "Chemin invalide." });
                     return;
@@ -422,7 +422,7 @@ namespace DiagHubv2
                 {
                     hwnd = IntPtr.Zero,
                     wFunc = 3,      // FO_DELETE
-                    pFrom = pStruct,
+                    pFrom = pathList,
                     pTo = IntPtr.Zero,
                     fFlags = 0x50   // FOF_ALLOWUNDO | FOF_NOCONFIRMATION
                 };
@@ -449,7 +449,7 @@ namespace DiagHubv2
             {
                 // Freed in finally so the unmanaged buffer is released on the early return, on
                 // success and on exceptions.
-                if (pStruct != IntPtr.Zero) Marshal.FreeHGlobal(pStruct);
+                if (pathList != IntPtr.Zero) Marshal.FreeHGlobal(pathList);
             }
         }
 

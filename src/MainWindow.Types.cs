@@ -35,7 +35,7 @@ namespace DiagHubv2
             public string Label;
             public Color  Accent;
             public Action OnClick;
-            public EsChoice(string e, string l, Color a, Action c) { Emoji = e; Label = l; Accent = a; OnClick = c; }
+            public EsChoice(string emoji, string label, Color accent, Action onClick) { Emoji = emoji; Label = label; Accent = accent; OnClick = onClick; }
         }
         // Row describing a startup item with a short self-description
         // and a flag for suspicious entries.
@@ -68,9 +68,9 @@ namespace DiagHubv2
             LinearGradientBrush linearGradientBrush = new LinearGradientBrush();
             // Start and end sit opposite each other on a circle of radius 0.5 around the centre: 0
             // degrees gives (0, 0.5) to (1, 0.5), and 90 gives (0.5, 0) to (0.5, 1).
-            double num = angle * Math.PI / 180.0;
-            linearGradientBrush.StartPoint = new Point(0.5 - Math.Cos(num) * 0.5, 0.5 - Math.Sin(num) * 0.5);
-            linearGradientBrush.EndPoint = new Point(0.5 + Math.Cos(num) * 0.5, 0.5 + Math.Sin(num) * 0.5);
+            double radians = angle * Math.PI / 180.0;
+            linearGradientBrush.StartPoint = new Point(0.5 - Math.Cos(radians) * 0.5, 0.5 - Math.Sin(radians) * 0.5);
+            linearGradientBrush.EndPoint = new Point(0.5 + Math.Cos(radians) * 0.5, 0.5 + Math.Sin(radians) * 0.5);
             linearGradientBrush.GradientStops.Add(new GradientStop(c1, 0.0));
             linearGradientBrush.GradientStops.Add(new GradientStop(c2, 0.5));
             linearGradientBrush.GradientStops.Add(new GradientStop(c3, 1.0));

@@ -480,8 +480,8 @@ namespace DiagHubv2
                 CornerRadius = new CornerRadius(2),
                 HorizontalAlignment = HorizontalAlignment.Left,
             };
-            var transTrans = new System.Windows.Media.TranslateTransform();
-            segment.RenderTransform = transTrans;
+            var segmentShift = new System.Windows.Media.TranslateTransform();
+            segment.RenderTransform = segmentShift;
             track.Child = segment;
             wrap.Children.Add(track);
 
@@ -501,13 +501,13 @@ namespace DiagHubv2
                     RepeatBehavior = System.Windows.Media.Animation.RepeatBehavior.Forever,
                     EasingFunction = new System.Windows.Media.Animation.SineEase { EasingMode = System.Windows.Media.Animation.EasingMode.EaseInOut },
                 };
-                transTrans.BeginAnimation(System.Windows.Media.TranslateTransform.XProperty, anim);
+                segmentShift.BeginAnimation(System.Windows.Media.TranslateTransform.XProperty, anim);
             };
             track.Unloaded += (s, e) =>
             {
                 // Passing null removes the running animation from X. Without this, the animation
                 // would keep running after the panel is discarded.
-                transTrans.BeginAnimation(System.Windows.Media.TranslateTransform.XProperty, null);
+                segmentShift.BeginAnimation(System.Windows.Media.TranslateTransform.XProperty, null);
             };
 
             var cancelBtn = new Button

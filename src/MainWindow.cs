@@ -472,14 +472,14 @@ namespace DiagHubv2
                 var btn = BtnFeedbackAttachImage;
                 if (btn == null || btn.ActualWidth <= 0) return;
                 var fr = _lang == "fr";
-                var amber = Color.FromRgb(34, 211, 238);   // cyan DiagHub
+                var cyanAccent = Color.FromRgb(34, 211, 238);   // cyan DiagHub
                 var origin = btn.TranslatePoint(new Point(0, 0), RootGrid);
                 double w = btn.ActualWidth + 12, h = btn.ActualHeight + 12;
                 double bx = Math.Max(0, origin.X - 6), by = Math.Max(0, origin.Y - 6);
 
                 var ring = new Border
                 {
-                    BorderBrush = new SolidColorBrush(amber), BorderThickness = new Thickness(2),
+                    BorderBrush = new SolidColorBrush(cyanAccent), BorderThickness = new Thickness(2),
                     CornerRadius = new CornerRadius(6), Width = w, Height = h,
                     HorizontalAlignment = HorizontalAlignment.Left,
                     VerticalAlignment = VerticalAlignment.Top,
@@ -487,7 +487,7 @@ namespace DiagHubv2
                     IsHitTestVisible = false,
                     Effect = new System.Windows.Media.Effects.DropShadowEffect
                     {
-                        Color = amber, BlurRadius = 22, ShadowDepth = 0, Opacity = 0.85
+                        Color = cyanAccent, BlurRadius = 22, ShadowDepth = 0, Opacity = 0.85
                     }
                 };
                 var pulse = (System.Windows.Media.Effects.DropShadowEffect)ring.Effect;
@@ -499,13 +499,13 @@ namespace DiagHubv2
                 var tip = new Border
                 {
                     Background = new SolidColorBrush(Color.FromRgb(12, 22, 32)),
-                    BorderBrush = new SolidColorBrush(amber), BorderThickness = new Thickness(1),
+                    BorderBrush = new SolidColorBrush(cyanAccent), BorderThickness = new Thickness(1),
                     CornerRadius = new CornerRadius(10), Padding = new Thickness(14, 10, 14, 10),
                     MaxWidth = 300, HorizontalAlignment = HorizontalAlignment.Left,
                     VerticalAlignment = VerticalAlignment.Top, IsHitTestVisible = false,
                     Effect = new System.Windows.Media.Effects.DropShadowEffect
                     {
-                        Color = amber, BlurRadius = 18, ShadowDepth = 0, Opacity = 0.5
+                        Color = cyanAccent, BlurRadius = 18, ShadowDepth = 0, Opacity = 0.5
                     },
                     Child = new TextBlock
                     {
@@ -567,11 +567,11 @@ namespace DiagHubv2
             };
             var host = new Grid { Width = 540, HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Center };
             host.Children.Add(_captureGuideCard);
-            var brassE = Color.FromRgb(34, 211, 238);   // cyan DiagHub
-            host.Children.Add(BuildCornerBracket(true, true, brassE));
-            host.Children.Add(BuildCornerBracket(true, false, brassE));
-            host.Children.Add(BuildCornerBracket(false, true, brassE));
-            host.Children.Add(BuildCornerBracket(false, false, brassE));
+            var cyanAccent = Color.FromRgb(34, 211, 238);   // cyan DiagHub
+            host.Children.Add(BuildCornerBracket(true, true, cyanAccent));
+            host.Children.Add(BuildCornerBracket(true, false, cyanAccent));
+            host.Children.Add(BuildCornerBracket(false, true, cyanAccent));
+            host.Children.Add(BuildCornerBracket(false, false, cyanAccent));
             _captureGuideOverlay.Children.Add(host);
             RootGrid.Children.Add(_captureGuideOverlay);
         }

@@ -633,10 +633,8 @@ namespace DiagHubv2
             for (int i = 0; i < AdvTabs.Length; i++)
             {
                 var tab = AdvTabs[i];
-                // Each AdvTabs entry holds its key in Item1 and an argument passed through in
-                // Item4, with the French strings in Item2/Item5 and the English ones in
-                // Item3/Item6. A language other than "fr" always takes the English pair.
-                var card = BuildToolCard(tab.Item1, tab.Item4, fr ? tab.Item2 : tab.Item3, fr ? tab.Item5 : tab.Item6);
+                // A language other than "fr" always takes the English pair.
+                var card = BuildToolCard(tab.Key, tab.Icon, fr ? tab.FrLabel : tab.EnLabel, fr ? tab.FrSubtitle : tab.EnSubtitle);
                 // Cards fill left to right, then top to bottom. Index i goes to column i % 2 and
                 // row i / 2, so card 0 sits at (row 0, col 0), card 1 at (0, 1), card 2 at (1, 0),
                 // and a fifth card at (2, 0) leaves the right cell of the last row empty.

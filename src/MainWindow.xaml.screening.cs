@@ -23,8 +23,8 @@ namespace DiagHubv2
             string usageLabel = GetUsageLabel(usageKey, fr);
             int usageScore = ComputeUsageScore(usageKey, bench);
 
-            var mssFr = new FontFamily("pack://application:,,,/Fonts/#JetBrains Mono");
-            var interFr = new FontFamily("pack://application:,,,/Fonts/#Inter Tight");
+            var monoFont = new FontFamily("pack://application:,,,/Fonts/#JetBrains Mono");
+            var interFont = new FontFamily("pack://application:,,,/Fonts/#Inter Tight");
 
             var stack = new StackPanel();
 
@@ -35,7 +35,7 @@ namespace DiagHubv2
             hdr.Children.Add(new TextBlock
             {
                 Text = usageLabel,
-                FontFamily = mssFr, FontSize = 18, FontWeight = FontWeights.Bold,
+                FontFamily = monoFont, FontSize = 18, FontWeight = FontWeights.Bold,
                 Foreground = new SolidColorBrush(Color.FromArgb(255, 34, 211, 238)),
                 HorizontalAlignment = HorizontalAlignment.Center,
                 TextAlignment = TextAlignment.Center,
@@ -44,7 +44,7 @@ namespace DiagHubv2
             var closeBtn = new TextBlock
             {
                 Text = "✕",
-                FontFamily = mssFr, FontSize = 13,
+                FontFamily = monoFont, FontSize = 13,
                 Foreground = new SolidColorBrush(Color.FromArgb(110, 197, 242, 251)),
                 Cursor = Cursors.Hand,
                 VerticalAlignment = VerticalAlignment.Center,
@@ -182,7 +182,7 @@ namespace DiagHubv2
                 gemInner.Children.Add(new TextBlock
                 {
                     Text = gemGrade,
-                    FontFamily = mssFr, FontSize = 34, FontWeight = FontWeights.Bold,
+                    FontFamily = monoFont, FontSize = 34, FontWeight = FontWeights.Bold,
                     Foreground = new SolidColorBrush(Color.FromArgb(245, gemColor.R, gemColor.G, gemColor.B)),
                     HorizontalAlignment = HorizontalAlignment.Center,
                     VerticalAlignment = VerticalAlignment.Center,
@@ -201,7 +201,7 @@ namespace DiagHubv2
                 gemCol.Children.Add(new TextBlock
                 {
                     Text = GetUsageTierLabel(usageScore, fr),
-                    FontFamily = mssFr, FontSize = 11, FontWeight = FontWeights.Bold,
+                    FontFamily = monoFont, FontSize = 11, FontWeight = FontWeights.Bold,
                     Foreground = new SolidColorBrush(Color.FromArgb(170, gemColor.R, gemColor.G, gemColor.B)),
                     HorizontalAlignment = HorizontalAlignment.Center,
                     Margin = new Thickness(0, 6, 0, 0),
@@ -221,7 +221,7 @@ namespace DiagHubv2
                 {
                     var introLabel = new TextBlock
                     {
-                        FontFamily = interFr,
+                        FontFamily = interFont,
                         FontSize = 15,
                         Foreground = new SolidColorBrush(Color.FromArgb(210, 197, 242, 251)),
                         TextWrapping = TextWrapping.Wrap,
@@ -264,7 +264,7 @@ namespace DiagHubv2
                 view1.Children.Add(new TextBlock
                 {
                     Text = fr ? "POURQUOI CES COULEURS ?" : "WHY THESE COLORS?",
-                    FontFamily = mssFr, FontSize = 10, FontWeight = FontWeights.Bold,
+                    FontFamily = monoFont, FontSize = 10, FontWeight = FontWeights.Bold,
                     Foreground = new SolidColorBrush(Color.FromArgb(150, 34, 211, 238)),
                     Margin = new Thickness(0, 16, 0, 10),
                 });
@@ -277,7 +277,7 @@ namespace DiagHubv2
                 view1.Children.Add(new TextBlock
                 {
                     Text = fr ? "PAR ACTIVITÉ" : "BY ACTIVITY",
-                    FontFamily = mssFr, FontSize = 9, FontWeight = FontWeights.Medium,
+                    FontFamily = monoFont, FontSize = 9, FontWeight = FontWeights.Medium,
                     Foreground = new SolidColorBrush(Color.FromArgb(120, 34, 211, 238)),
                     Margin = new Thickness(0, 14, 0, 8),
                 });
@@ -294,7 +294,7 @@ namespace DiagHubv2
                 Text = fr
                     ? "Score calculé vs le parc grand public 2026 (workstations et serveurs exclus)."
                     : "Score calculated against the 2026 consumer market (workstations and servers excluded).",
-                FontFamily = interFr, FontSize = 10,
+                FontFamily = interFont, FontSize = 10,
                 FontStyle = FontStyles.Italic,
                 Foreground = new SolidColorBrush(Color.FromArgb(90, 197, 242, 251)),
                 TextWrapping = TextWrapping.Wrap,
@@ -312,7 +312,7 @@ namespace DiagHubv2
                 view1.Children.Add(new TextBlock
                 {
                     Text = fr ? "ET MAINTENANT ?" : "WHAT NOW?",
-                    FontFamily = mssFr, FontSize = 10, FontWeight = FontWeights.Bold,
+                    FontFamily = monoFont, FontSize = 10, FontWeight = FontWeights.Bold,
                     Foreground = new SolidColorBrush(Color.FromArgb(150, 34, 211, 238)),
                     Margin = new Thickness(0, 0, 0, 10),
                 });
@@ -332,7 +332,7 @@ namespace DiagHubv2
             var btnLabel = new TextBlock
             {
                 Text = labelSee,
-                FontFamily = mssFr, FontSize = 11, FontWeight = FontWeights.Medium,
+                FontFamily = monoFont, FontSize = 11, FontWeight = FontWeights.Medium,
                 Foreground = new SolidColorBrush(Color.FromArgb(220, 34, 211, 238)),
                 HorizontalAlignment = HorizontalAlignment.Center,
                 VerticalAlignment = VerticalAlignment.Center,

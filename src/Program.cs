@@ -8,7 +8,7 @@ namespace DiagHubv2
     public partial class MainWindow : System.Windows.Window, System.Windows.Markup.IComponentConnector
     {
         /// <summary>
-        /// Key is the identifier; LabelFr/LabelEn and DescFr/DescEn are the per-language texts.
+        /// Key is the identifier; FrLabel/EnLabel and FrSubtitle/EnSubtitle are the per-language texts.
         /// Array order is the declaration order. The keys "battery" and "storage" also appear as
         /// health keys, so the same string serves more than one role.
         /// </summary>
