@@ -181,7 +181,7 @@ public partial class MainWindow : Window
     }
 
     // ═══════════════════════════════════════════════════════════════════
-    // BuildAdvSectionHeader — clean v3 section title
+    // BuildAdvSectionHeader — clean section title
     // ═══════════════════════════════════════════════════════════════════
     internal FrameworkElement BuildAdvSectionHeader(string title, string? subtitle = null)
     {
@@ -239,7 +239,7 @@ public partial class MainWindow : Window
         return stack;
     }
 
-    // v3 card wrapper
+    // Card wrapper
     internal System.Windows.Controls.Border BuildAdvCard(double padding = 16)
     {
         var grad = new System.Windows.Media.LinearGradientBrush(

@@ -20,7 +20,7 @@ namespace DiagHubv2;
 public partial class MainWindow : Window
 {
     // =======================================================================
-    // v1.5.0 — AUTORUNS TAB HELPERS
+    // AUTORUNS TAB HELPERS
     // Onglets : services Windows, tâches planifiées et applications au
     // démarrage. Chaque item : Nom, Éditeur, État, Action (Désactiver / Activer).
     // L'item "essentiel" (critical) n'a pas de bouton d'action pour empêcher
@@ -622,7 +622,7 @@ public partial class MainWindow : Window
     }
 
     // =======================================================================
-    // v1.6.0 — Battery Health Tab
+    // Battery Health Tab
     // Affiche le rapport de batterie, chargé en arrière-plan puis rendu
     // une fois disponible.
     // =======================================================================

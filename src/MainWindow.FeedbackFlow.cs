@@ -12,7 +12,7 @@ namespace DiagHubv2
 {
     public partial class MainWindow : Window
     {
-        #region Easter egg
+        #region Exit survey
 
         private Border BuildBigChoiceButton(EsChoice c)
         {

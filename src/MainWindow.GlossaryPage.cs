@@ -11,7 +11,7 @@ namespace DiagHubv2
     public partial class MainWindow : Window
     {
         // ----------------------------------------------------------------
-        // ---------- v2.8.5: Glossary full-screen page -------------------
+        // ---------- Glossary full-screen page -------------------
         // ----------------------------------------------------------------
 
         /// <summary>
@@ -87,7 +87,7 @@ namespace DiagHubv2
             if (cursor < fullText.Length) tb.Inlines.Add(new Run(fullText.Substring(cursor)));
         }
 
-        // v2.8.5 -- smart auto detection TextBlock : scans GlossaryService
+        // Smart auto detection TextBlock : scans GlossaryService
         // and wraps every matching Term as a clickable jargon Run.
         internal TextBlock JargonAutoText(double fontSize, string fullText, string excludeKey = null)
         {
@@ -168,7 +168,7 @@ namespace DiagHubv2
             return tb;
         }
 
-        // ---------- v2.8.5 : Full-screen GlossaryPage rendering helpers ---------
+        // ---------- Full-screen GlossaryPage rendering helpers ---------
         private static Color GetCategoryColor(string cat)
         {
             // A null category is looked up as an empty string; any unknown category falls back to

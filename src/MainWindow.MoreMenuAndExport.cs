@@ -48,7 +48,7 @@ public partial class MainWindow
         { MoreMenuPanel.Visibility = Visibility.Collapsed; ShowAdvancedTools(null, autoTuto: true); });
 
         AddMoreMenuSection(isFr ? "SURVEILLANCE" : "MONITORING");
-        // [1.9] Widget monitoring : CPU/RAM/temp/ping/débit en direct
+        // Widget monitoring : CPU/RAM/temp/ping/débit en direct
         AddMoreMenuItem(isFr ? "Widget monitoring" : "Monitoring widget", isFr ? "CPU, RAM, température, ping, débit en direct" : "CPU, RAM, temperature, ping, throughput live", () =>
         { MoreMenuPanel.Visibility = Visibility.Collapsed; OpenMonitorWidget(); });
         AddMoreMenuItem(isFr ? "Widget réseau" : "Network widget", isFr ? "Ping et débit en direct, test de débit" : "Live ping and throughput, speed test", () =>
@@ -216,7 +216,7 @@ public partial class MainWindow
         _netWidget.Show();
     }
 
-    // [1.9] Ouvre le widget DiagHub Monitoring (fenêtre flottante indépendante).
+    // Ouvre le widget DiagHub Monitoring (fenêtre flottante indépendante).
     private void OpenMonitorWidget()
     {
         if (_monitorWidget != null)

@@ -600,7 +600,7 @@ namespace DiagHubv2
             // Clearing the flag prevents a second scan.
             if (node.ChildrenAggregatedOnly && !string.IsNullOrEmpty(node.Path) && !node.IsFile)
             {
-                // Tier-3 = chargement à la demande (Files + Folders bruts sous ce dossier).
+                // Chargement à la demande (Files + Folders bruts sous ce dossier).
                 node.Children = StorageScanner.ScanChildren(node.Path, System.Threading.CancellationToken.None);
                 node.ChildrenAggregatedOnly = false;
             }

@@ -324,7 +324,7 @@ namespace DiagHubv2
             catch { }
         }
 
-        // Plan B (absent) -> WindowState: maximized. Plan A : rétablit position/taille/état.
+        // Sans placement enregistré -> WindowState: maximized. Sinon rétablit position/taille/état.
         private void RestoreWindowPlacement()
         {
             try
@@ -396,7 +396,7 @@ namespace DiagHubv2
                         t = primary.Top + (primary.Height - h) / 2;
                     }
 
-                    // Plan A : bypasse WindowStartupLocation (override Left/Top explicite).
+                    // Bypasse WindowStartupLocation (override Left/Top explicite).
                     WindowStartupLocation = WindowStartupLocation.Manual;
                     // WindowStartupLocation must already be Manual at this point. Otherwise a
                     // centring startup location could replace these explicit Left and Top values

@@ -63,7 +63,7 @@ namespace DiagHubv2
                     Text = subLabel,
                     FontFamily = new FontFamily("pack://application:,,,/Fonts/#JetBrains Mono"),
                     FontSize = 9,
-                    Foreground = new SolidColorBrush(Color.FromArgb(95, 197, 242, 251)), // GAP-6 : #c5f2fb5F
+                    Foreground = new SolidColorBrush(Color.FromArgb(95, 197, 242, 251)), // #c5f2fb5F
                     Margin = new Thickness(0, 1, 0, 0)
                 });
                 Grid.SetColumn(lblStack, 0);
