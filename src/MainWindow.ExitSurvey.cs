@@ -484,11 +484,9 @@ public partial class MainWindow : Window, IComponentConnector
 			HorizontalAlignment = HorizontalAlignment.Center,
 			Margin = new Thickness(0.0, 0.0, 0.0, 18.0)
 		};
-		// The loop variable is copied so each star's handlers capture their own value from 1 to 5.
 		for (int i = 1; i <= 5; i++)
 		{
-			int starValue = i;
-			_esStarsRow.Children.Add(BuildStarButton(starValue));
+			_esStarsRow.Children.Add(BuildStarButton(i));
 		}
 		_esQuestionArea.Children.Add(_esStarsRow);
 		// Re-entering this step (via Back) shows the rating already chosen. A value of 0 leaves

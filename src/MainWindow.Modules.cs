@@ -273,7 +273,6 @@ namespace DiagHubv2
             {
                 var stateColor = ModuleValueColor(data.State, sc);
                 // Storage value is allowed to grow wider so multi-drive labels read clean.
-                var isStorageValue = isStorageCard;
                 // The value stays blank until the scan has completed.
                 var initialValueText = _scanComplete
                     ? (string.IsNullOrEmpty(data.Value) ? "—" : data.Value)
@@ -287,7 +286,7 @@ namespace DiagHubv2
                     Foreground = new SolidColorBrush(stateColor),
                     VerticalAlignment = VerticalAlignment.Center,
                     HorizontalAlignment = HorizontalAlignment.Right,
-                    MaxWidth = isStorageValue ? 135 : 95,
+                    MaxWidth = isStorageCard ? 135 : 95,
                     TextTrimming = TextTrimming.CharacterEllipsis,
                     TextAlignment = TextAlignment.Right,
                 };
@@ -500,27 +499,27 @@ namespace DiagHubv2
             // Prebuy mode: override the state-driven border/bracket/icon-box colours with the
             // grade colour. Other modes keep the state-coloured palette.
             var isPrebuyUpdate = _viewMode == "prebuy";
-            // pbdr starts as the state colour, so every view other than prebuy paints borders,
+            // accentColor starts as the state colour, so every view other than prebuy paints borders,
             // brackets, glyphs and the background with the state colour.
-            var pbdr = sc.fg;
+            var accentColor = sc.fg;
             if (isPrebuyUpdate)
             {
                 var scores = DiagHubv2.Services.BenchmarkService.Compute(_sysInfo ?? new DiagHubv2.Models.SystemInfo());
                 var score = ComputeUsageScore(key, scores);
-                pbdr = GetUsageGradeColor(score);
+                accentColor = GetUsageGradeColor(score);
                 var gradeLetter = GetUsageGrade(score);
 
-                // Hexagon fill + stroke
+                // Octagon fill + stroke
                 if (_moduleGradeFills.TryGetValue(key, out var gradeFill))
                 {
-                    gradeFill.Fill = new SolidColorBrush(System.Windows.Media.Color.FromArgb(0x1C, pbdr.R, pbdr.G, pbdr.B));
+                    gradeFill.Fill = new SolidColorBrush(System.Windows.Media.Color.FromArgb(0x1C, accentColor.R, accentColor.G, accentColor.B));
                 }
                 if (_moduleGradeStrokes.TryGetValue(key, out var gradeStroke))
                 {
-                    gradeStroke.Stroke = new SolidColorBrush(System.Windows.Media.Color.FromArgb(0xBE, pbdr.R, pbdr.G, pbdr.B));
+                    gradeStroke.Stroke = new SolidColorBrush(System.Windows.Media.Color.FromArgb(0xBE, accentColor.R, accentColor.G, accentColor.B));
                     gradeStroke.Effect = new System.Windows.Media.Effects.DropShadowEffect
                     {
-                        Color = pbdr,
+                        Color = accentColor,
                         BlurRadius = 10,
                         ShadowDepth = 0,
                         Opacity = 0.65,
@@ -530,7 +529,7 @@ namespace DiagHubv2
                 if (_moduleGradeLabels.TryGetValue(key, out var gradeLabel))
                 {
                     gradeLabel.Text = gradeLetter;
-                    gradeLabel.Foreground = new SolidColorBrush(System.Windows.Media.Color.FromArgb(0xE6, pbdr.R, pbdr.G, pbdr.B));
+                    gradeLabel.Foreground = new SolidColorBrush(System.Windows.Media.Color.FromArgb(0xE6, accentColor.R, accentColor.G, accentColor.B));
                 }
                 // Reveal the badge container now that the grade is painted.
                 if (_moduleGradeFills.TryGetValue(key, out var gradeFillForParent) &&
@@ -542,8 +541,8 @@ namespace DiagHubv2
                 // Pip
                 if (_moduleStatePips.TryGetValue(key, out var pipP))
                 {
-                    pipP.Fill = new SolidColorBrush(pbdr);
-                    if (pipP.Effect is System.Windows.Media.Effects.DropShadowEffect dsr) dsr.Color = pbdr;
+                    pipP.Fill = new SolidColorBrush(accentColor);
+                    if (pipP.Effect is System.Windows.Media.Effects.DropShadowEffect dsr) dsr.Color = accentColor;
                 }
             }
 
@@ -553,11 +552,10 @@ namespace DiagHubv2
                 // In views other than prebuy, the resting border is 0x2E cyan, slightly fainter
                 // than the 0x3C that build and mouse-leave use.
                 inner.BorderBrush = isPrebuyUpdate
-                    ? new SolidColorBrush(System.Windows.Media.Color.FromArgb(0x6E, pbdr.R, pbdr.G, pbdr.B))
+                    ? new SolidColorBrush(System.Windows.Media.Color.FromArgb(0x6E, accentColor.R, accentColor.G, accentColor.B))
                     : new SolidColorBrush(System.Windows.Media.Color.FromArgb(0x2E, 0x22, 0xD3, 0xEE));
 
                 // Subtle colour-tinted background gradient
-                var bgColor = pbdr;
                 // Each channel adds a scaled share of the tint to the base colour: with R=255, the
                 // top stop's red is 0x14+14=0x22. Integer division keeps the result small, and the
                 // Min caps it at 255 before the byte cast.
@@ -568,13 +566,13 @@ namespace DiagHubv2
                     GradientStops = new GradientStopCollection
                     {
                         new GradientStop(System.Windows.Media.Color.FromArgb(0xA5,
-                            (byte)Math.Min(255, 0x14 + bgColor.R * 14 / 255),
-                            (byte)Math.Min(255, 0x20 + bgColor.G * 10 / 255),
-                            (byte)Math.Min(255, 0x30 + bgColor.B * 10 / 255)), 0),
+                            (byte)Math.Min(255, 0x14 + accentColor.R * 14 / 255),
+                            (byte)Math.Min(255, 0x20 + accentColor.G * 10 / 255),
+                            (byte)Math.Min(255, 0x30 + accentColor.B * 10 / 255)), 0),
                         new GradientStop(System.Windows.Media.Color.FromArgb(0x78,
-                            (byte)Math.Min(255, 0x05 + bgColor.R * 9 / 255),
-                            (byte)Math.Min(255, 0x0A + bgColor.G * 7 / 255),
-                            (byte)Math.Min(255, 0x12 + bgColor.B * 7 / 255)), 1)
+                            (byte)Math.Min(255, 0x05 + accentColor.R * 9 / 255),
+                            (byte)Math.Min(255, 0x0A + accentColor.G * 7 / 255),
+                            (byte)Math.Min(255, 0x12 + accentColor.B * 7 / 255)), 1)
                     }
                 };
                 inner.Background = bg;
@@ -583,7 +581,7 @@ namespace DiagHubv2
             // Corner brackets
             if (_moduleCornerBrackets.TryGetValue(key, out var brackets))
             {
-                var bracketBrush = new SolidColorBrush(pbdr);
+                var bracketBrush = new SolidColorBrush(accentColor);
                 // Null entries are skipped so a bracket that failed to build does not stop the
                 // rest being recoloured.
                 foreach (var b in brackets) if (b != null) b.BorderBrush = bracketBrush;
@@ -594,10 +592,10 @@ namespace DiagHubv2
             {
                 // Prebuy: icon box uses the grade colour. Other modes: state colours.
                 System.Windows.Media.Color iconBg = isPrebuyUpdate
-                    ? System.Windows.Media.Color.FromArgb(0x1E, pbdr.R, pbdr.G, pbdr.B)
+                    ? System.Windows.Media.Color.FromArgb(0x1E, accentColor.R, accentColor.G, accentColor.B)
                     : sc.fillBg;
                 System.Windows.Media.Color iconBorder = isPrebuyUpdate
-                    ? System.Windows.Media.Color.FromArgb(0x64, pbdr.R, pbdr.G, pbdr.B)
+                    ? System.Windows.Media.Color.FromArgb(0x64, accentColor.R, accentColor.G, accentColor.B)
                     : sc.stroke;
                 iconBox.Background  = new SolidColorBrush(iconBg);
                 iconBox.BorderBrush = new SolidColorBrush(iconBorder);
@@ -606,7 +604,7 @@ namespace DiagHubv2
                 // and recolour the strokes.
                 if (iconBox.Child is Viewbox vb && vb.Child is Canvas cv)
                 {
-                    var iconBrush = new SolidColorBrush(pbdr);
+                    var iconBrush = new SolidColorBrush(accentColor);
                     foreach (var child in cv.Children)
                     {
                         if (child is System.Windows.Shapes.Path glyphPath)
@@ -618,7 +616,7 @@ namespace DiagHubv2
                             // The fill keeps its own alpha and takes only the new RGB, so
                             // translucent fills stay translucent.
                             if (glyphPath.Fill is SolidColorBrush fb && fb.Color.A > 0)
-                                glyphPath.Fill = new SolidColorBrush(System.Windows.Media.Color.FromArgb(fb.Color.A, pbdr.R, pbdr.G, pbdr.B));
+                                glyphPath.Fill = new SolidColorBrush(System.Windows.Media.Color.FromArgb(fb.Color.A, accentColor.R, accentColor.G, accentColor.B));
                         }
                     }
                 }

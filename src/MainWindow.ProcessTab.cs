@@ -308,11 +308,10 @@ namespace DiagHubv2
             var summaryTbs = tablePanel.Tag as TextBlock[];
             if (summaryTbs != null && summaryTbs.Length == 2)
             {
-                var allForSummary = processes; // unfiltered snapshot
                 // These totals cover only the 30 returned processes, so they can be lower than
                 // system-wide CPU and memory use.
-                double totalCpu = allForSummary.Sum(p => p.CpuPercent);
-                long totalMemoryMb = allForSummary.Sum(p => p.MemoryMb);
+                double totalCpu = processes.Sum(p => p.CpuPercent);
+                long totalMemoryMb = processes.Sum(p => p.MemoryMb);
                 summaryTbs[0].Text = $"CPU : {totalCpu:F1} %";
                 long physicalRamMb = 0;
                 try

@@ -499,8 +499,7 @@ namespace DiagHubv2
 
             // If the area test fails, a fixed 200-unit length scaled by s is used instead of the
             // measured path length.
-            double pathLen = pathGeom.GetFlattenedPathGeometry().GetArea() > 0 ? GetGeometryLength(pathGeom) : 200 * s;
-            double cycleLen = pathLen;
+            double cycleLen = pathGeom.GetFlattenedPathGeometry().GetArea() > 0 ? GetGeometryLength(pathGeom) : 200 * s;
 
             var flowPath = new Path
             {
@@ -647,8 +646,7 @@ namespace DiagHubv2
             root.Children.Add(basePath);
 
             // 6. Flow overlay (light-cyan segment that slides along the path).
-            double pathLen = pathGeom.GetFlattenedPathGeometry().GetArea() > 0 ? GetGeometryLength(pathGeom) : 200 * s;
-            double cycleLen = pathLen;
+            double cycleLen = pathGeom.GetFlattenedPathGeometry().GetArea() > 0 ? GetGeometryLength(pathGeom) : 200 * s;
 
             var flowPath = new Path
             {

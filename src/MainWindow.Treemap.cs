@@ -99,8 +99,7 @@ namespace DiagHubv2
             Brush bg, border;
             if (!string.IsNullOrEmpty(ext))
             {
-                var (b, br) = ColorsForExtension(ext);
-                bg = b; border = br;
+                (bg, border) = ColorsForExtension(ext);
             }
             else
             {

@@ -64,7 +64,7 @@ namespace DiagHubv2
         private TextBlock _startLabel;
 
         private SpeedPhase _phase;
-        private Color _accent = System.Windows.Media.Color.FromRgb(0x22, 0xD3, 0xEE);
+        private Color _accent = Cyan;
 
         public SpeedTestWindow()
         {
@@ -648,7 +648,7 @@ namespace DiagHubv2
 
         private static void Highlight(Border card, bool on, Color accent)
         {
-            card.BorderBrush = on ? (Brush)new SolidColorBrush(accent) : MakeBrush("#1A22D3EE");
+            card.BorderBrush = on ? new SolidColorBrush(accent) : MakeBrush("#1A22D3EE");
             card.Effect = on ? new System.Windows.Media.Effects.DropShadowEffect
             {
                 Color = accent, BlurRadius = 12, ShadowDepth = 0, Opacity = 0.5
@@ -679,7 +679,7 @@ namespace DiagHubv2
         // ============================ helpers ============================
 
         private static Color LatencyColor(int ms)
-            => ms < 40 ? Color.FromRgb(0x34, 0xD3, 0x99)   // green
+            => ms < 40 ? Green
              : ms < 100 ? Amber : Red;
 
         /// <summary>

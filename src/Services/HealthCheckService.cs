@@ -238,14 +238,12 @@ namespace DiagHubv2.Services
 
             var (cpuScore, cpuMatched) = MatchCpu(sysInfo.Cpu);
             var (gpuScore, gpuMatched) = MatchGpu(sysInfo.Gpu);
-            int ramScore = ScoreRam(sysInfo.RamGb);
-            int storageScore = ScoreStorage(sysInfo.Storage, sysInfo.HasSsd, sysInfo.StorageBusType);
             int chipScore = ScoreChipset(sysInfo.Motherboard);
 
             int cpuPct = RankPercentile(_cpu, cpuScore, IsEnterpriseChip);
             int gpuPct = RankPercentile(_gpu, gpuScore, IsEnterpriseGpu);
-            int ramPct = ramScore;
-            int storPct = storageScore;
+            int ramPct = ScoreRam(sysInfo.RamGb);
+            int storPct = ScoreStorage(sysInfo.Storage, sysInfo.HasSsd, sysInfo.StorageBusType);
 
             // Sat treats a percentile at or above the threshold as full marks for that profile.
             // With pct 30 and threshold 55, 30*100/55 = 54 in integer division. Math.Max keeps a

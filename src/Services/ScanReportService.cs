@@ -373,7 +373,7 @@ namespace DiagHubv2.Services
                         slots++;
                         try
                         {
-                            int speed = Convert.ToInt32(o["Speed"] ?? (object)0);
+                            int speed = Convert.ToInt32(o["Speed"] ?? 0);
                             if (speed > 0 && speed < maxSpeed) maxSpeed = speed;
                         }
                         catch {}
@@ -383,7 +383,7 @@ namespace DiagHubv2.Services
                         {
                             try
                             {
-                                int t = Convert.ToInt32(o["SMBIOSMemoryType"] ?? (object)0);
+                                int t = Convert.ToInt32(o["SMBIOSMemoryType"] ?? 0);
                                 switch (t)
                                 {
                                     case 20: type = "DDR";  break; // DDR legacy
@@ -473,8 +473,8 @@ namespace DiagHubv2.Services
                     {
                         try
                         {
-                            int w = Convert.ToInt32(o["CurrentHorizontalResolution"] ?? (object)0);
-                            int h = Convert.ToInt32(o["CurrentVerticalResolution"] ?? (object)0);
+                            int w = Convert.ToInt32(o["CurrentHorizontalResolution"] ?? 0);
+                            int h = Convert.ToInt32(o["CurrentVerticalResolution"] ?? 0);
                             // Controllers with no active output report 0 or null and are left out,
                             // so the list can be empty and screen_count can be 0.
                             if (w > 0 && h > 0) result.Add(w + "x" + h);

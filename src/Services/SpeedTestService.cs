@@ -136,7 +136,7 @@ namespace DiagHubv2.Services
                             {
                                 // Fin de la durée : la requête est coupée, pas terminée.
                                 if (sw.Elapsed >= PhaseDuration) { req.Abort(); break; }
-                                int n = (int)Math.Min(buffer.Length, size - sent);
+                                int n = Math.Min(buffer.Length, size - sent);
                                 s.Write(buffer, 0, n);
                                 Count(n);
                             }

@@ -35,7 +35,7 @@ namespace DiagHubv2.Services
                     if (parent == null) break;
                     dir = parent.FullName;
                 }
-                return Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) ?? AppDomain.CurrentDomain.BaseDirectory;
+                return exePath;
             }
         }
 
