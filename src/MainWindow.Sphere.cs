@@ -77,8 +77,8 @@ namespace DiagHubv2
                 double r1 = 248, r2 = major ? 260 : 254;
                 var tick = new Line
                 {
-                    X1 = 280 + Math.Cos(a) * r1, Y1 = 280 + Math.Sin(a) * r1,
-                    X2 = 280 + Math.Cos(a) * r2, Y2 = 280 + Math.Sin(a) * r2,
+                    X1 = CX + Math.Cos(a) * r1, Y1 = CY + Math.Sin(a) * r1,
+                    X2 = CX + Math.Cos(a) * r2, Y2 = CY + Math.Sin(a) * r2,
                     Stroke = new SolidColorBrush(Color.FromArgb(115, 34, 211, 238)),
                     StrokeThickness = major ? 1.2 : 0.6
                 };
@@ -109,8 +109,8 @@ namespace DiagHubv2
                 };
                 // Subtracting half the 36 px block width centres the text horizontally on its
                 // point. The 8 px lift roughly centres a 9 pt line vertically.
-                Canvas.SetLeft(tb, 280 + Math.Cos(a) * 235 - 18);
-                Canvas.SetTop(tb, 280 + Math.Sin(a) * 235 - 8);
+                Canvas.SetLeft(tb, CX + Math.Cos(a) * 235 - 18);
+                Canvas.SetTop(tb, CY + Math.Sin(a) * 235 - 8);
                 SphereCanvas.Children.Add(tb);
             }
 
@@ -152,14 +152,14 @@ namespace DiagHubv2
             // Both cached segments start at (280,120), 160 px above the centre. That point lies on
             // the arc circle only when ARC_R is 160.
             _arcSeg2Cache = new ArcSegment {
-                Point = new Point(280, 120),
+                Point = new Point(CX, CY - ARC_R),
                 Size = new Size(ARC_R, ARC_R),
                 SweepDirection = SweepDirection.Clockwise, // Strict enforcement of clockwise tracking
                 IsLargeArc = false,
                 IsStroked = true
             };
             _arcFigCache = new PathFigure {
-                StartPoint = new Point(280, 120), IsClosed = false,
+                StartPoint = new Point(CX, CY - ARC_R), IsClosed = false,
                 Segments = { _arcSeg1Cache }
             };
             _arcGeoCache = new PathGeometry(new[] { _arcFigCache });
@@ -259,7 +259,7 @@ namespace DiagHubv2
                     };
                     // Radii 138, 152 and 167 give diameters 276, 304 and 334, each centred on
                     // (280,280).
-                    Canvas.SetLeft(corona, 280 - cr); Canvas.SetTop(corona, 280 - cr);
+                    Canvas.SetLeft(corona, CX - cr); Canvas.SetTop(corona, CY - cr);
                     _coronaRings.Add(corona);
                     SphereCanvas.Children.Add(corona);
                 }
@@ -307,7 +307,7 @@ namespace DiagHubv2
             _scanSweepContainer = new Canvas { Width = 0, Height = 0 };
             // The container has zero size at the dial centre. Its transform origin is therefore
             // the centre point, so rotating it swings the arc around the dial.
-            Canvas.SetLeft(_scanSweepContainer, 280); Canvas.SetTop(_scanSweepContainer, 280);
+            Canvas.SetLeft(_scanSweepContainer, CX); Canvas.SetTop(_scanSweepContainer, CY);
             _scanSweepContainer.Visibility = Visibility.Collapsed;
 
             // Short arc from the top of the dial (0,-R) clockwise to the point at -72°
@@ -483,14 +483,14 @@ namespace DiagHubv2
             // Update arc to clockwise fill when score displays
             if (_scoreArcPath != null && score > 0)
             {
-                var figure = new PathFigure { StartPoint = new Point(280, 120), IsClosed = false };
+                var figure = new PathFigure { StartPoint = new Point(CX, CY - ARC_R), IsClosed = false };
                 // One ArcSegment whose end equals its start draws nothing. A full ring is
                 // therefore two half circles, top to bottom and back.
                 if (score >= 100)
                 {
                     // Full circle: two semicircular ArcSegments (clockwise)
-                    figure.Segments.Add(new ArcSegment(new Point(280, 440), new Size(ARC_R, ARC_R), 0, false, SweepDirection.Clockwise, true));
-                    figure.Segments.Add(new ArcSegment(new Point(280, 120), new Size(ARC_R, ARC_R), 0, false, SweepDirection.Clockwise, true));
+                    figure.Segments.Add(new ArcSegment(new Point(CX, CY + ARC_R), new Size(ARC_R, ARC_R), 0, false, SweepDirection.Clockwise, true));
+                    figure.Segments.Add(new ArcSegment(new Point(CX, CY - ARC_R), new Size(ARC_R, ARC_R), 0, false, SweepDirection.Clockwise, true));
                 }
                 else
                 {
@@ -499,8 +499,8 @@ namespace DiagHubv2
                     // example, 75 gives 270 - 90 = 180 degrees, which
                     // ends at (280 - ARC_R, 280) on the left.
                     double ang = (pct * 360 - 90.0) * Math.PI / 180.0;
-                    double ex = 280.0 + ARC_R * Math.Cos(ang);
-                    double ey = 280.0 + ARC_R * Math.Sin(ang);
+                    double ex = CX + ARC_R * Math.Cos(ang);
+                    double ey = CY + ARC_R * Math.Sin(ang);
                     // The large-arc flag must be set exactly when the sweep passes 180 degrees.
                     // Tying it to score > 50 matches that only for a 360 degree track.
                     bool largeArc = score > 50;

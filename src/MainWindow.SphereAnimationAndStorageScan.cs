@@ -104,8 +104,8 @@ namespace DiagHubv2
             };
             // 280 is the sphere centre on SphereCanvas; subtracting the radii centres the ellipse
             // there so RenderTransformOrigin 0.5,0.5 rotates it in place.
-            Canvas.SetLeft(el, 280 - rx);
-            Canvas.SetTop(el, 280 - ry);
+            Canvas.SetLeft(el, CX - rx);
+            Canvas.SetTop(el, CY - ry);
             el.RenderTransformOrigin = new Point(0.5, 0.5);
             
             var group = new TransformGroup();
@@ -128,8 +128,8 @@ namespace DiagHubv2
             double startStaticDeg = index * 72; // spread 5 particles evenly
 
             var container = new Canvas { Width = 0, Height = 0 };
-            Canvas.SetLeft(container, 280);
-            Canvas.SetTop(container, 280);
+            Canvas.SetLeft(container, CX);
+            Canvas.SetTop(container, CY);
 
             var p = new Ellipse {
                 Width = 3, Height = 3,
@@ -311,7 +311,7 @@ namespace DiagHubv2
                 // close the circle.
                 if (score >= 100.0)
                 {
-                    _arcSeg1Cache!.Point = new Point(280, 440);
+                    _arcSeg1Cache!.Point = new Point(CX, CY + ARC_R);
                     _arcSeg1Cache.Size = new Size(ARC_R, ARC_R);
                     _arcSeg1Cache.IsLargeArc = false;
                     if (_arcFigCache.Segments.Count < 2) _arcFigCache.Segments.Add(_arcSeg2Cache!);
@@ -321,7 +321,7 @@ namespace DiagHubv2
                     // Maps score to an end angle on a track starting at 12 o'clock (−90°): score
                     // 25 gives 0°, the 3 o'clock point (440, 280) when ARC_R is 160.
                     double angle = ((score / 100.0 * 360) - 90.0) * Math.PI / 180.0;
-                    _arcSeg1Cache!.Point = new Point(280 + ARC_R * Math.Cos(angle), 280 + ARC_R * Math.Sin(angle));
+                    _arcSeg1Cache!.Point = new Point(CX + ARC_R * Math.Cos(angle), CY + ARC_R * Math.Sin(angle));
                     _arcSeg1Cache.Size = new Size(ARC_R, ARC_R);
                     // Past half the track the sweep is over 180°, so the large-arc flag must be
                     // set or WPF draws the short way round.
