@@ -551,7 +551,7 @@ namespace DiagHubv2
                 // The click is logged before navigation, so it is counted even if opening the page
                 // throws. Any such exception is swallowed, so the click has no visible effect
                 // then.
-                GlossaryUsageLogger.Log(termKey, "contextual_pill");
+                GlossaryUsageLogger.Log(termKey, GlossaryUsageLogger.SrcContextual);
                 try { ShowGlossaryPage(termKey); } catch { }
             };
             stack.Children.Add(more);

@@ -501,7 +501,7 @@ namespace DiagHubv2
                 // Handled stops the click from bubbling to parent elements. The usage log is
                 // written before the page opens, so the click is recorded even if the page throws.
                 e.Handled = true;
-                Services.GlossaryUsageLogger.Log(glossaryKey, "jargon_click");
+                Services.GlossaryUsageLogger.Log(glossaryKey, Services.GlossaryUsageLogger.SrcJargonClick);
                 try { ShowGlossaryPage(glossaryKey); } catch { }
             };
 

@@ -212,7 +212,7 @@ namespace DiagHubv2
                 // The selected key is set before the view changes so that RebuildBody's detail
                 // view can read it.
                 _glossaryView = GlossaryView.Detail;
-                GlossaryUsageLogger.Log(entry.Key, "recent_pill");
+                GlossaryUsageLogger.Log(entry.Key, GlossaryUsageLogger.SrcRecentPill);
                 RebuildBody();
             };
             return pill;

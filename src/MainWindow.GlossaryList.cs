@@ -274,7 +274,7 @@ namespace DiagHubv2
                 // read _glossarySelectedTermKey to draw the selection.
                 _glossarySelectedTermKey = key;
                 bool searchMode = !string.IsNullOrWhiteSpace(_glossarySearchText);
-                DiagHubv2.Services.GlossaryUsageLogger.Log(key, searchMode ? "search" : "category");
+                DiagHubv2.Services.GlossaryUsageLogger.Log(key, searchMode ? DiagHubv2.Services.GlossaryUsageLogger.SrcSearch : DiagHubv2.Services.GlossaryUsageLogger.SrcCategory);
                 // In category mode with the detail panel on screen, the list and the detail are
                 // refreshed in place. After a search click the view switches to Detail and the
                 // search is cleared; the entry is reloaded from the stored key when the body is

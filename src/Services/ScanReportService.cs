@@ -366,7 +366,7 @@ namespace DiagHubv2.Services
                     int slots = 0;
                     // Starts at MaxValue and keeps the smallest positive Speed across modules.
                     // SpeedMhz is therefore the slowest module's speed, or 0 if none reported one.
-                    int maxSpeed = int.MaxValue;
+                    int slowestSpeed = int.MaxValue;
                     string type = null;
                     foreach (ManagementObject o in s.Get())
                     {
@@ -374,7 +374,7 @@ namespace DiagHubv2.Services
                         try
                         {
                             int speed = Convert.ToInt32(o["Speed"] ?? 0);
-                            if (speed > 0 && speed < maxSpeed) maxSpeed = speed;
+                            if (speed > 0 && speed < slowestSpeed) slowestSpeed = speed;
                         }
                         catch {}
                         // The type is taken from the first module whose code is recognised; later
@@ -400,7 +400,7 @@ namespace DiagHubv2.Services
                     // The count of memory modules WMI reports, including those whose reads failed,
                     // is sent as the channel count.
                     d.Channels = slots;
-                    if (maxSpeed != int.MaxValue) d.SpeedMhz = maxSpeed;
+                    if (slowestSpeed != int.MaxValue) d.SpeedMhz = slowestSpeed;
                     if (!string.IsNullOrEmpty(type)) d.Type = type;
                 }
             }

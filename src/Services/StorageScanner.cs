@@ -161,7 +161,7 @@ namespace DiagHubv2.Services
             var subDirs = new List<string>();
             var fileEntries = new List<FolderNode>();
             // Compteur d'extensions pour calcul de l'extension dominante du dossier
-            var extCounts = new Dictionary<string, long>(StringComparer.OrdinalIgnoreCase);
+            var extBytes = new Dictionary<string, long>(StringComparer.OrdinalIgnoreCase);
 
             EnumerateDirectChildren(node.Path, ct, (entryPath, attrs, size, isDir) =>
             {
@@ -184,8 +184,8 @@ namespace DiagHubv2.Services
                 {
                     // Weighted by bytes, not by number of files, so one large file can outweigh
                     // many small ones.
-                    if (extCounts.TryGetValue(ext, out var prev)) extCounts[ext] = prev + size;
-                    else extCounts[ext] = size;
+                    if (extBytes.TryGetValue(ext, out var prev)) extBytes[ext] = prev + size;
+                    else extBytes[ext] = size;
                 }
                 fileEntries.Add(new FolderNode
                 {
@@ -201,10 +201,10 @@ namespace DiagHubv2.Services
             // Calcule l'extension dominante du dossier
             node.Size += ownFilesSize;
             node.FileCount += ownFilesCount;
-            node.Extension = DominantExtension(extCounts);
+            node.Extension = DominantExtension(extBytes);
             // Pour la légende enrichie : on conserve aussi toutes les extensions,
             // pour permettre d'afficher "jar, exe, dat" au lieu d'un truncate basé sur size.
-            foreach (var k in extCounts.Keys) node.ExtensionsRecursive.Add(k);
+            foreach (var k in extBytes.Keys) node.ExtensionsRecursive.Add(k);
 
             // Tri descendant par taille : les plus gros fichiers en tête
             if (fileEntries.Count > 0)
@@ -274,12 +274,12 @@ namespace DiagHubv2.Services
         }
 
         // Extension la plus volumineuse (dominante) au sein d'un dossier
-        private static string DominantExtension(Dictionary<string, long> extCounts)
+        private static string DominantExtension(Dictionary<string, long> extBytes)
         {
-            if (extCounts == null || extCounts.Count == 0) return "";
+            if (extBytes == null || extBytes.Count == 0) return "";
             string best = "";
             long bestSize = 0;
-            foreach (var kv in extCounts)
+            foreach (var kv in extBytes)
             {
                 // The comparison is strict, so on a tie the first key enumerated wins. If every
                 // extension totals 0 bytes, the result is "".
