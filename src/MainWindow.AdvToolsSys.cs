@@ -40,11 +40,11 @@ namespace DiagHubv2
                  health == "info" ? "UNKNOWN" : "HEALTHY");
 
             // ── Header drive name + overall badge ──
-            Grid hdrG = new Grid { Margin = new Thickness(0, 0, 0, 14) };
+            Grid headerGrid = new Grid { Margin = new Thickness(0, 0, 0, 14) };
             // A star column for the name and an auto column for the badge keep the badge pinned
             // right however long the model name is.
-            hdrG.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
-            hdrG.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+            headerGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+            headerGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
 
             StackPanel namePanel = new StackPanel();
             StackPanel nameLine = new StackPanel { Orientation = Orientation.Horizontal };
@@ -85,7 +85,7 @@ namespace DiagHubv2
             namePanel.Children.Add(nameSub);
 
             Grid.SetColumn(namePanel, 0);
-            hdrG.Children.Add(namePanel);
+            headerGrid.Children.Add(namePanel);
 
             Border healthBadge = new Border
             {
@@ -105,8 +105,8 @@ namespace DiagHubv2
                 Foreground = new SolidColorBrush(overallColor)
             };
             Grid.SetColumn(healthBadge, 1);
-            hdrG.Children.Add(healthBadge);
-            sp.Children.Add(hdrG);
+            headerGrid.Children.Add(healthBadge);
+            sp.Children.Add(headerGrid);
 
             // ── SMART locked panel (when not admin) : replaces the indicator row
             if (!admin)

@@ -430,12 +430,12 @@ namespace DiagHubv2
 
                 // With only a To value, the animation eases from whatever skew the cursor left
                 // behind.
-                var tiltBackX = new DoubleAnimation(0, new Duration(TimeSpan.FromMilliseconds(220)))
+                var tiltBack = new DoubleAnimation(0, new Duration(TimeSpan.FromMilliseconds(220)))
                 {
                     EasingFunction = new CubicEase { EasingMode = EasingMode.EaseOut },
                 };
-                cardSkew.BeginAnimation(SkewTransform.AngleXProperty, tiltBackX);
-                cardSkew.BeginAnimation(SkewTransform.AngleYProperty, tiltBackX);
+                cardSkew.BeginAnimation(SkewTransform.AngleXProperty, tiltBack);
+                cardSkew.BeginAnimation(SkewTransform.AngleYProperty, tiltBack);
 
                 // This null check covers a leave event that arrives without a matching enter.
                 if (borderHoverBrush != null)

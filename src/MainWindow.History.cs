@@ -616,8 +616,8 @@ namespace DiagHubv2
                 Margin = new System.Windows.Thickness(0, 0, 16, 0),
             });
 
-            var col2 = new System.Windows.Controls.StackPanel { VerticalAlignment = System.Windows.VerticalAlignment.Center };
-            col2.Children.Add(new System.Windows.Controls.TextBlock {
+            var textColumn = new System.Windows.Controls.StackPanel { VerticalAlignment = System.Windows.VerticalAlignment.Center };
+            textColumn.Children.Add(new System.Windows.Controls.TextBlock {
                 Text = tier,
                 FontFamily = new System.Windows.Media.FontFamily("pack://application:,,,/Fonts/#JetBrains Mono"),
                 FontSize = 18,
@@ -636,7 +636,7 @@ namespace DiagHubv2
             // The stamp is the time the report was built, not the time of the scan.
             specs += $"  ·  {DateTime.Now:dd MMM yyyy HH:mm}";
 
-            col2.Children.Add(new System.Windows.Controls.TextBlock {
+            textColumn.Children.Add(new System.Windows.Controls.TextBlock {
                 Text = specs,
                 FontFamily = new System.Windows.Media.FontFamily("pack://application:,,,/Fonts/#JetBrains Mono"),
                 FontSize = 12,
@@ -645,7 +645,7 @@ namespace DiagHubv2
                 TextWrapping = System.Windows.TextWrapping.Wrap,
             });
 
-            row.Children.Add(col2);
+            row.Children.Add(textColumn);
             return row;
         }
     }

@@ -777,12 +777,12 @@ namespace DiagHubv2
         {
             // Without a prior enter there is nothing to shrink back.
             if (_sphereHoverScale == null) return;
-            var fadeAnim = new DoubleAnimation(1.0, new Duration(TimeSpan.FromMilliseconds(320)))
+            var scaleBackAnim = new DoubleAnimation(1.0, new Duration(TimeSpan.FromMilliseconds(320)))
             {
                 EasingFunction = new CubicEase { EasingMode = EasingMode.EaseIn }
             };
-            _sphereHoverScale.BeginAnimation(ScaleTransform.ScaleXProperty, fadeAnim);
-            _sphereHoverScale.BeginAnimation(ScaleTransform.ScaleYProperty, fadeAnim);
+            _sphereHoverScale.BeginAnimation(ScaleTransform.ScaleXProperty, scaleBackAnim);
+            _sphereHoverScale.BeginAnimation(ScaleTransform.ScaleYProperty, scaleBackAnim);
 
             if (_hoverBoostGlow != null)
             {

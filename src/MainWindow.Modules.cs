@@ -175,7 +175,7 @@ namespace DiagHubv2
             }
 
             var subBrush = new SolidColorBrush(System.Windows.Media.Color.FromArgb(0xB3, 0x96, 0xC8, 0xD7));
-            var subText_tb = new TextBlock
+            var subLabel = new TextBlock
             {
                 Text = subText,
                 FontFamily = new FontFamily("pack://application:,,,/Fonts/#JetBrains Mono"),
@@ -185,7 +185,7 @@ namespace DiagHubv2
                 VerticalAlignment = VerticalAlignment.Center,
                 TextTrimming = TextTrimming.CharacterEllipsis,
             };
-            subPanel.Children.Add(subText_tb);
+            subPanel.Children.Add(subLabel);
 
             textStack.Children.Add(nameText);
             textStack.Children.Add(subPanel);
@@ -348,7 +348,7 @@ namespace DiagHubv2
             // recolour the inner border while the outer one keeps its opacity for the entrance
             // animation.
             _moduleCardBorders[key] = innerCard;
-            _moduleStateLabels[key] = subText_tb;
+            _moduleStateLabels[key] = subLabel;
 
             innerCard.MouseEnter += (s, e) => OnModuleCardHover(key, true);
             innerCard.MouseLeave += (s, e) => OnModuleCardHover(key, false);

@@ -68,7 +68,7 @@ namespace DiagHubv2
             else labelText = T("scanRunningIndet");
 
             // Outlined cyan button carrying the status label.
-            var btnLabel = MakeScanButton(labelText,
+            var statusButton = MakeScanButton(labelText,
                 Color.FromArgb(160, 34, 211, 238),     // border (subtle outlined)
                 Color.FromRgb(34, 211, 238),           // text (neon cyan)
                 Color.FromArgb(28, 34, 211, 238),      // hover background (subtle)
@@ -84,9 +84,9 @@ namespace DiagHubv2
             };
             // The pulse is attached to this button instance only. Rebuilding the block for the
             // next progress update creates a new button and a new animation.
-            btnLabel.BeginAnimation(UIElement.OpacityProperty, pulse);
-            Grid.SetRow(btnLabel, 0);
-            grid.Children.Add(btnLabel);
+            statusButton.BeginAnimation(UIElement.OpacityProperty, pulse);
+            Grid.SetRow(statusButton, 0);
+            grid.Children.Add(statusButton);
 
             // Optional thin progress fill — only when we have a percent. Lives in row 1 so it sits under
             // the label, 4px below it.
@@ -105,11 +105,11 @@ namespace DiagHubv2
                     HorizontalAlignment = HorizontalAlignment.Left,
                     Width = 0
                 };
-                var progressStack = new Grid();
-                progressStack.Children.Add(progressBg);
-                progressStack.Children.Add(progressFill);
-                Grid.SetRow(progressStack, 1);
-                grid.Children.Add(progressStack);
+                var progressTrack = new Grid();
+                progressTrack.Children.Add(progressBg);
+                progressTrack.Children.Add(progressFill);
+                Grid.SetRow(progressTrack, 1);
+                grid.Children.Add(progressTrack);
 
                 // Compute the fill width once the fill is loaded and the background has its width.
                 progressFill.Loaded += (s, e) =>

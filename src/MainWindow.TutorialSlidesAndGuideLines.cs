@@ -289,18 +289,18 @@ namespace DiagHubv2
                 var modalTop = modalPt.Y;
 
                 // Point de départ : en haut à droite du modal.
-                var arrivalEnd = new Point(modalRight - 60, modalTop + 0);
+                var lineStart = new Point(modalRight - 60, modalTop + 0);
                 // Point de contrôle 1 : monte au-dessus du modal
-                double dx = btn.X - arrivalEnd.X;
-                double dy = btn.Y - arrivalEnd.Y;
+                double dx = btn.X - lineStart.X;
+                double dy = btn.Y - lineStart.Y;
                 // The first control point is lifted 80px above the modal's top, so the curve rises
                 // before bending toward the button; dx * 0.15 only nudges it horizontally.
-                var ctrl1 = new Point(arrivalEnd.X + dx * 0.15, arrivalEnd.Y - 80);
+                var ctrl1 = new Point(lineStart.X + dx * 0.15, lineStart.Y - 80);
                 // Point de contrôle 2 : descend légèrement vers le bouton
                 var ctrl2 = new Point(btn.X + 30, btn.Y + Math.Abs(dy) * 0.4);
 
                 // Courbe de Bézier cubique
-                var fig = new PathFigure { StartPoint = arrivalEnd };
+                var fig = new PathFigure { StartPoint = lineStart };
                 fig.Segments.Add(new BezierSegment(ctrl1, ctrl2, btn, isStroked: true));
                 var geom = new PathGeometry();
                 geom.Figures.Add(fig);
@@ -392,18 +392,18 @@ namespace DiagHubv2
                 var btn = new Point(btnPt.X + BtnSignaler.ActualWidth / 2, btnPt.Y + BtnSignaler.ActualHeight + 5);
 
                 var modalPt = TutorialModal.TranslatePoint(new Point(0, 0), TutorialOverlay);
-                var modalCenter = new Point(modalPt.X + TutorialModal.ActualWidth / 2, modalPt.Y);
+                var modalTopCenter = new Point(modalPt.X + TutorialModal.ActualWidth / 2, modalPt.Y);
 
                 // Ligne partant du haut-centre du modal vers BtnSignaler
                 // (courbe de Bézier)
-                double dy = btn.Y - modalCenter.Y;
+                double dy = btn.Y - modalTopCenter.Y;
                 // Here the curve starts at the top centre of the modal; ctrl1 sits straight above
                 // that start at 35% of the vertical gap, so the line leaves the modal vertically.
-                var ctrl1 = new Point(modalCenter.X, modalCenter.Y + dy * 0.35);
+                var ctrl1 = new Point(modalTopCenter.X, modalTopCenter.Y + dy * 0.35);
                 // ctrl2 is placed 20px right of BtnSignaler, so the line curls in from the right.
                 var ctrl2 = new Point(btn.X + 20, btn.Y + Math.Abs(dy) * 0.2);
 
-                var fig = new PathFigure { StartPoint = modalCenter };
+                var fig = new PathFigure { StartPoint = modalTopCenter };
                 fig.Segments.Add(new BezierSegment(ctrl1, ctrl2, btn, isStroked: true));
                 var geom = new PathGeometry();
                 geom.Figures.Add(fig);
@@ -480,15 +480,15 @@ namespace DiagHubv2
                 var btn = new Point(btnPt.X + BtnProtection.ActualWidth / 2, btnPt.Y + BtnProtection.ActualHeight + 5);
 
                 var modalPt = TutorialModal.TranslatePoint(new Point(0, 0), TutorialOverlay);
-                var modalCenter = new Point(modalPt.X + TutorialModal.ActualWidth / 2, modalPt.Y);
+                var modalTopCenter = new Point(modalPt.X + TutorialModal.ActualWidth / 2, modalPt.Y);
 
-                double dy = btn.Y - modalCenter.Y;
-                var ctrl1 = new Point(modalCenter.X, modalCenter.Y + dy * 0.35);
+                double dy = btn.Y - modalTopCenter.Y;
+                var ctrl1 = new Point(modalTopCenter.X, modalTopCenter.Y + dy * 0.35);
                 // Unlike the BtnSignaler guide, ctrl2 is 20px left of the button, so this line
                 // curls in from the left side.
                 var ctrl2 = new Point(btn.X - 20, btn.Y + Math.Abs(dy) * 0.2);
 
-                var fig = new PathFigure { StartPoint = modalCenter };
+                var fig = new PathFigure { StartPoint = modalTopCenter };
                 fig.Segments.Add(new BezierSegment(ctrl1, ctrl2, btn, isStroked: true));
                 var geom = new PathGeometry();
                 geom.Figures.Add(fig);

@@ -63,7 +63,7 @@ namespace DiagHubv2
                 var btnText = isInstalled
                     ? string.Format(T("driversOpenOemBtnInstalled"), util)
                     : string.Format(T("driversOpenOemBtn"), util);
-                var blueButton = new Button
+                var oemUtilityButton = new Button
                 {
                     Content = btnText,
                     Foreground = new SolidColorBrush(Color.FromRgb(0x07, 0x0E, 0x16)),
@@ -78,8 +78,8 @@ namespace DiagHubv2
                     Cursor = Cursors.Hand,
                     Margin = new Thickness(0, 0, 0, 0),
                 };
-                blueButton.Template = CreateRoundedButtonTemplate(Color.FromRgb(0x22, 0xD3, 0xEE));
-                blueButton.Click += (s, e) =>
+                oemUtilityButton.Template = CreateRoundedButtonTemplate(Color.FromRgb(0x22, 0xD3, 0xEE));
+                oemUtilityButton.Click += (s, e) =>
                 {
                     // isInstalled and installedPath are captured when the panel is built. If the
                     // utility is removed afterwards, the launch fails and the vendor page opens
@@ -113,7 +113,7 @@ namespace DiagHubv2
                         catch { try { Process.Start("explorer.exe", url); } catch { } }
                     }
                 };
-                DetailContent.Children.Add(blueButton);
+                DetailContent.Children.Add(oemUtilityButton);
             }
             else
             {

@@ -243,7 +243,7 @@ namespace DiagHubv2
             int vramGb = _sysInfo?.VramGb ?? 0;
             // Mention de la VRAM sur la ligne GPU des paliers gaming/media/pro si la carte a
             // au moins 4 GB de VRAM.
-            bool supportBonus = vramGb >= 4 && (usageKey == "gaming" || usageKey == "media" || usageKey == "pro");
+            bool showVram = vramGb >= 4 && (usageKey == "gaming" || usageKey == "media" || usageKey == "pro");
             // Désigne la ligne GPU par son libellé traduit, pas un index positionnel.
             string gpuLabel = fr ? "Carte graphique" : "Graphics";
             foreach (var comp in GetUsageComponents(usageKey, bench, fr))
@@ -251,7 +251,7 @@ namespace DiagHubv2
                 // The GPU row is found by comparing against the translated label. gpuLabel must
                 // stay identical to the "Carte graphique"/"Graphics" strings in
                 // GetUsageComponents, or the VRAM mention silently disappears.
-                string? bonus = supportBonus && comp.Label == gpuLabel ? $"{vramGb} {(fr ? "Go VRAM" : "GB VRAM")}" : null;
+                string? bonus = showVram && comp.Label == gpuLabel ? $"{vramGb} {(fr ? "Go VRAM" : "GB VRAM")}" : null;
                 view1.Children.Add(BuildComponentScoreRow(comp.Label, comp.Pct, comp.Sealed, bonus));
             }
 

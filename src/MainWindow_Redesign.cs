@@ -265,7 +265,7 @@ namespace DiagHubv2
                 }
             };
 
-            var innerGrid = new StackPanel
+            var innerStack = new StackPanel
             {
                 HorizontalAlignment = HorizontalAlignment.Center
             };
@@ -275,11 +275,11 @@ namespace DiagHubv2
             var iconEl = BuildIcon(key, new SolidColorBrush(iconColor), iconScale);
             iconEl.HorizontalAlignment = HorizontalAlignment.Center;
             iconEl.Margin = new Thickness(0, 0, 0, 6);
-            innerGrid.Children.Add(iconEl);
+            innerStack.Children.Add(iconEl);
 
             var labelText = T("sym_" + key).ToUpperInvariant();
             var labelColor = isActive ? Color.FromRgb(254, 243, 199) : Color.FromArgb(220, 197, 242, 251);
-            innerGrid.Children.Add(new TextBlock
+            innerStack.Children.Add(new TextBlock
             {
                 Text = labelText,
                 FontFamily = new FontFamily("pack://application:,,,/Fonts/#JetBrains Mono"),
@@ -291,7 +291,7 @@ namespace DiagHubv2
             });
 
             var g = new Grid();
-            g.Children.Add(innerGrid);
+            g.Children.Add(innerStack);
 
             chip.Child = g;
 

@@ -267,11 +267,11 @@ public static class ComponentAnalysisService
             // reputable brand.
             string mfrJoined = mfrSet.Count > 0 ? string.Join(", ", mfrSet) : "fabricant non renseigné";
 
-            string extraPs = $"{totalGb} Go {typeLabel}";
-            if (speedMhz > 0) extraPs += $" · {speedMhz} MHz";
-            extraPs += $" · {mfrJoined}";
+            string detectedText = $"{totalGb} Go {typeLabel}";
+            if (speedMhz > 0) detectedText += $" · {speedMhz} MHz";
+            detectedText += $" · {mfrJoined}";
             if (modules.Count > 0)
-                extraPs += "\n" + string.Join("\n", modules);
+                detectedText += "\n" + string.Join("\n", modules);
 
             // Case-sensitive Contains on each name, although the set itself compares names
             // ignoring case. So "KINGSTON" does not count as reputable.
@@ -337,7 +337,7 @@ public static class ComponentAnalysisService
                 Icon = "M4,6 H20 V10 H4 Z M4,14 H20 V18 H4 Z M7,6 V10 M10,6 V10 M13,6 V10 M16,6 V10 M7,14 V18 M10,14 V18 M13,14 V18 M16,14 V18",
                 Label_FR = "Mémoire (RAM)",
                 Label_EN = "Memory (RAM)",
-                Detected = extraPs,
+                Detected = detectedText,
                 Grade = grade,
                 Comment_FR = commentFr,
                 Comment_EN = commentEn
