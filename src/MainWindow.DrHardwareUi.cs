@@ -169,7 +169,7 @@ namespace DiagHubv2
             };
             // Category labels use fixed positions just outside the 150 px outer diamond, so they
             // do not move with the scores.
-            foreach (var (text, labelX, ty) in catLabels)
+            foreach (var (text, lx, ty) in catLabels)
             {
                 var tb = new TextBlock
                 {
@@ -179,7 +179,7 @@ namespace DiagHubv2
                     FontWeight = FontWeights.Medium,
                     Foreground = new SolidColorBrush(Color.FromArgb(155, 197, 242, 251)),
                 };
-                Canvas.SetLeft(tb, labelX);
+                Canvas.SetLeft(tb, lx);
                 Canvas.SetTop(tb,  ty);
                 c.Children.Add(tb);
             }

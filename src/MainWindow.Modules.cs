@@ -499,8 +499,8 @@ namespace DiagHubv2
             // Prebuy mode: override the state-driven border/bracket/icon-box colours with the
             // grade colour. Other modes keep the state-coloured palette.
             var isPrebuyUpdate = _viewMode == "prebuy";
-            // accentColor starts as the state colour, so every view other than prebuy paints borders,
-            // brackets, glyphs and the background with the state colour.
+            // accentColor starts as the state colour, so every view other than prebuy paints
+            // borders, brackets, glyphs and the background with the state colour.
             var accentColor = sc.fg;
             if (isPrebuyUpdate)
             {
